@@ -464,7 +464,7 @@ public class LevelDataMapUtil : MonoBehaviour
 		for (int i = 0; i < tileMap.MapSize.x; i++) {
 			for (int k = 0; k < tileMap.MapSize.y; k++) {
 				int nIndex = (int)(tileMap.MapSize.x*k+i);
-				Tile tile = (Tile)elemLayer.Tiles[nIndex];
+				tile = (Tile)elemLayer.Tiles[nIndex];
 				if (tile == null) {
 					continue;
 				}
@@ -478,7 +478,7 @@ public class LevelDataMapUtil : MonoBehaviour
 		for (int i = 0; i < tileMap.MapSize.x; i++) {
 			for (int k = 0; k < tileMap.MapSize.y; k++) {
 				int nIndex = (int)(tileMap.MapSize.x*k+i);
-				Tile tile = (Tile)elemLayer.Tiles[nIndex];
+				tile = (Tile)elemLayer.Tiles[nIndex];
 				if (tile == null) {
 					continue;
 				}
@@ -490,7 +490,7 @@ public class LevelDataMapUtil : MonoBehaviour
 		for (int i = 0; i < tileMap.MapSize.x; i++) {
 			for (int k = 0; k < tileMap.MapSize.y; k++) {
 				int nIndex = (int)(tileMap.MapSize.x*k+i);
-				Tile tile = (Tile)elemBearLayer.Tiles[nIndex];
+				tile = (Tile)elemBearLayer.Tiles[nIndex];
 				if (tile == null) {
 					continue;
 				}

@@ -14,11 +14,7 @@ public static class Program {
 				seed = int.Parse(args[++i]);
 			}
 		}
-		Engine.Reset();
-		Engine.RegisterScene("GameScene", Scenes.GameScene);
-		Engine.RegisterScene("SelectLevelScene", Scenes.SelectLevelScene);
-		Scenes.Boot();
-		UnityEngine.Random.seed = seed;
+		StartLevel(level, seed);
 
 		string line;
 		while((line = Console.ReadLine()) != null) {
@@ -35,10 +31,21 @@ public static class Program {
 		}
 	}
 
+	// boots (a new account reseeds Random in its first frame), then seeds and loads the GameScene with that level as the map screen would, and runs its first frame (the Start calls)
+	public static void StartLevel(int level, int seed) {
+		Engine.Reset();
+		Engine.RegisterScene("GameScene", Scenes.GameScene);
+		Engine.RegisterScene("SelectLevelScene", Scenes.SelectLevelScene);
+		Scenes.Boot();
+		Engine.Frame();
+		UnityEngine.Random.seed = seed;
+		RamData.level = level;
+		Application.LoadLevel("GameScene");
+		Engine.Frame();
+	}
+
 	static void Show() {
 		Console.WriteLine("frame " + Time.frameCount + ", time " + Time.time.ToString("F2", CultureInfo.InvariantCulture));
-		foreach(GameObject root in Engine.Roots()) {
-			Console.WriteLine(root.name);
-		}
+		Board.Show();
 	}
 }

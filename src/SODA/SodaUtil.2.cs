@@ -936,7 +936,7 @@ namespace SODA
             int key = (int)(m_tileMapInstance.MapSize.x * (float)row + (float)col);
 
             bool bFlag = handleNetTile(key);
-            if (bFlag && enumRewardWordPropType.elemHammerReward == tile.m_enumRewardPropType)
+            if (bFlag && enumPROPTYPE.PropType_NULL == tile.m_enumRewardPropType)
             {
                 tile.m_nRemoveType = 0;
                 return;

@@ -891,10 +891,10 @@ namespace SODA
 			Tile pGingerTile = getTileByTag(strRandTag);
 			string strDirTag = getDirTagByGrid(nRow, nCol);
 
-			Tile pElemTile = pElemLayer.Tiles[nPosKey];
-			if (pElemTile != null)
+			Tile pPosTile = pElemLayer.Tiles[nPosKey];
+			if (pPosTile != null)
 			{
-				GameObject pElemObj = pElemTile.gameObject;
+				GameObject pElemObj = pPosTile.gameObject;
 				Object.DestroyObject(pElemObj);
 				pElemLayer.Tiles[nPosKey] = null;
 			}

@@ -1,0 +1,5 @@
+public class GameItem {
+	public string name;
+	public string description;
+	public int cost;
+}

@@ -1,0 +1,4 @@
+public class RankInfo {
+	public string fbid;
+	public int score;
+}

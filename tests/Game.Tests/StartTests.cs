@@ -1,0 +1,215 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using MiniJSON;
+using UnityEngine;
+using Xunit;
+
+// The start (DontDestoryScript and its services, as the Player's boot scene builds them) and the player's data in DBHandler.
+public class StartTests
+{
+	string mPrefs = TempFile();
+
+	public StartTests()
+	{
+		Environment.SetEnvironmentVariable("PARSE_FILE", TempFile());
+		string facebook = TempFile();
+		File.Copy(Path.Combine(AppContext.BaseDirectory, "Facebook", "Facebook.json"), facebook);
+		Environment.SetEnvironmentVariable("FACEBOOK_FILE", facebook);
+	}
+
+	static string TempFile() { return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json"); }
+
+	static DBHandler db { get { return DBHandler.instance; } }
+
+	void Boot()
+	{
+		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", mPrefs);
+		Engine.Reset();
+		Scenes.Boot();
+		Engine.Frame();
+	}
+
+	// changes the saved data as time passing would, then starts again
+	void EditSavedData(Action<Dictionary<string, object>> edit)
+	{
+		var data = (Dictionary<string, object>)Json.Deserialize(Rc4Helper.DecodeRC4(PlayerPrefs.GetString("db")));
+		edit(data);
+		PlayerPrefs.SetString("db", Rc4Helper.EncodeRC4(Json.Serialize(data)));
+		Boot();
+	}
+
+	[Fact]
+	public void BootPutsEveryServiceOnOnePersistentObjectAndASecondStartReadsTheDataBack()
+	{
+		TextWriter stderr = Console.Error;
+		StringWriter log = new StringWriter();
+		Console.SetError(log);
+		try { Boot(); } finally { Console.SetError(stderr); }
+
+		GameObject persistent = DontDestoryScript.instance.gameObject;
+		foreach (Type service in new[] { typeof(DBHandler), typeof(NotificationCenter), typeof(FBHandler), typeof(MultiScreenScript),
+			typeof(AdManager), typeof(VideoManager), typeof(EffectCache), typeof(ParseHandler), typeof(HUDFPS) })
+			Assert.NotNull(persistent.GetComponent(service));
+		Assert.NotNull(AudioManager.instance);
+		string id = db.getAccountId();
+		Assert.Contains("strAccountID--------  " + id, log.ToString());
+		db.AddGem(5);
+		Assert.DoesNotContain("accountId", File.ReadAllText(mPrefs));
+
+		Boot();
+		Assert.Equal(id, db.getAccountId());
+		Assert.Equal(15, db.GetGemCount());
+	}
+
+	[Fact]
+	public void PlayerDataCallsStartFromTheNewPlayerDefaults()
+	{
+		Boot();
+		LifeInfo life = db.GetLifeInfo();
+		Assert.Equal(new[] { 5, 5, 0 }, new[] { life.maxLifeCount, life.lifeCount, life.recoverSec });
+		Assert.Equal(10, db.GetGemCount());
+		Assert.Equal(3, db.GetGameItemCount("item1"));
+		Assert.Equal(3, db.GetGameItemCount("item2"));
+		Assert.True(db.musicOn && db.soundOn && db.notification);
+		Assert.False(db.rated || db.iap);
+		Assert.Empty(db.GetScores());
+
+		Assert.Equal(20, db.AddGem(10));
+		Assert.Equal(2, db.useGameItem("item1"));
+		Assert.Equal(3, db.RefillGameItem("item1"));
+		db.RewardFirstIap();
+		Assert.Equal(30, db.GetGemCount());
+		Assert.Equal(6, db.GetGameItemCount("item1"));
+	}
+
+	[Fact]
+	public void LivesComeBackOnePerIntervalUpToTheMax()
+	{
+		Boot();
+		for (int i = 4; i >= 0; i--)
+		{
+			Assert.True(db.ReduceOneLife());
+			Assert.Equal(i, db.GetLifeInfo().lifeCount);
+		}
+		Assert.False(db.ReduceOneLife());
+		db.addOneLife();
+		Assert.Equal(1, db.GetLifeInfo().lifeCount);
+		db.refillAllHeart();
+		db.addOneLife();
+		Assert.Equal(5, db.GetLifeInfo().lifeCount);
+		Assert.True(db.ReduceOneLife());
+		Assert.Equal(4, db.GetLifeInfo().lifeCount);
+
+		EditSavedData(data => data["updatelifeSec"] = Util.GetSecondNow() - 2 * Config.LIFE_INCREASE_SEC - 100);
+		LifeInfo life = db.GetLifeInfo();
+		Assert.Equal(2, life.lifeCount);
+		Assert.InRange(life.recoverSec, 100, 101);
+
+		// the clock was set back: no life, counted again from now
+		EditSavedData(data => data["updatelifeSec"] = Util.GetSecondNow() + 600);
+		Assert.Equal(0, db.GetLifeInfo().lifeCount);
+		Assert.InRange(db.GetLifeInfo().recoverSec, 0, 1);
+		Assert.False(db.ReduceOneLife());
+	}
+
+	[Fact]
+	public void ASecondLaunchReadsEveryKindOfValueBack()
+	{
+		Boot();
+		db.AddGem(7);
+		db.useGameItem("item2");
+		db.ReduceOneLife();
+		db.SaveLevelScore(1, 1200);
+		db.SaveLevelScore(2, 900);
+		db.musicOn = false;
+		db.soundOn = false;
+		db.notification = false;
+		db.rated = true;
+		db.iap = true;
+		db.fullADInterval = 4;
+		db.rateBonus = 1;
+		db.ratePopSecond = 12345;
+		db.ratePopStartLevel = 6;
+		db.adStartLevel = 7;
+		db.dailyBonusList = new List<object> { 5, 6, 7, 8, 9 };
+		db.dailyBonusDateStringList = new List<object> { "2024-01-01", "2024-01-02" };
+		db.dailyReward = true;
+
+		Boot();
+		Assert.Equal(17, db.GetGemCount());
+		Assert.Equal(2, db.GetGameItemCount("item2"));
+		Assert.Equal(4, db.GetLifeInfo().lifeCount);
+		Assert.Equal(new List<int> { 1200, 900 }, db.GetScores());
+		Assert.False(db.musicOn || db.soundOn || db.notification);
+		Assert.True(db.rated && db.iap && db.dailyReward);
+		Assert.Equal(new[] { 4, 1, 12345, 6, 7 }, new[] { db.fullADInterval, db.rateBonus, db.ratePopSecond, db.ratePopStartLevel, db.adStartLevel });
+		Assert.Equal(new List<object> { 5, 6, 7, 8, 9 }, db.dailyBonusList);
+		Assert.Equal(new List<object> { "2024-01-01", "2024-01-02" }, db.dailyBonusDateStringList);
+	}
+
+	[Fact]
+	public void BestScoreIsKeptAndComesBackFromTheCloudOnAnotherDevice()
+	{
+		Boot();
+		FBHandler.instance.Login();
+		db.SaveLevelScore(1, 500);
+		db.SaveLevelScore(1, 300);
+		db.SaveLevelScore(2, 700);
+		Assert.Equal(new List<int> { 500, 700 }, db.GetScores());
+
+		mPrefs = TempFile();
+		Boot();
+		db.SaveLevelScore(1, 900);
+		FBHandler.instance.Login();
+		Assert.Equal(new List<int> { 900, 700 }, db.GetScores());
+		Assert.Equal(3, ParseHandler.instance.friendScores.Count);
+		Assert.Equal(new List<int> { 1800, 2400, 3100 }, ParseHandler.instance.friendScores["100002"]);
+	}
+
+	[Fact]
+	public void VideosAreLimitedPerDay()
+	{
+		Boot();
+		for (int i = 0; i < Config.MAX_WATCHVIDEOCOUNT_ONEDAY; i++)
+		{
+			Assert.True(db.CanWatchVideo());
+			db.WatchVideoDone();
+		}
+		Assert.False(db.CanWatchVideo());
+		Assert.Equal(10 + Config.MAX_WATCHVIDEOCOUNT_ONEDAY * Config.DEFAULT_VIDEO_GEM_BONUS, db.GetGemCount());
+
+		EditSavedData(data => data["watchVideoDate"] = "2000-01-01");
+		Assert.True(db.CanWatchVideo());
+		db.WatchVideoDone();
+		Assert.True(db.CanWatchVideo());
+		db.iap = true;
+		Assert.False(db.CanWatchVideo());
+	}
+
+	class Observer : MonoBehaviour
+	{
+		public List<string> received = new List<string>();
+		void OnPlain() { received.Add("plain"); }
+		void OnWithData(NotificationCenter.Notification notification) { received.Add((string)notification.data["id"]); }
+	}
+
+	[Fact]
+	public void NotificationIsDeliveredByNameWithAndWithoutItsArgument()
+	{
+		Boot();
+		NotificationCenter center = NotificationCenter.defaultCenter;
+		Observer observer = new GameObject().AddComponent<Observer>();
+		center.AddObserver(observer, "OnPlain");
+		center.AddObserver(observer, "OnWithData");
+		center.PostNotification(observer, "OnPlain");
+		center.PostNotification(observer, "OnWithData", new Hashtable { { "id", "100002" } });
+		center.RemoveObserver(observer);
+		center.PostNotification(observer, "OnPlain");
+		center.AddObserver(observer, "OnPlain");
+		UnityEngine.Object.DestroyImmediate(observer.gameObject);
+		center.PostNotification(observer, "OnPlain");
+		Assert.Equal(new[] { "plain", "100002" }, observer.received);
+	}
+}

@@ -1,13 +1,32 @@
 using UnityEngine;
 using SODA;
 
-// the 5-ball's bolt from the prop to each target: declared so that SodaUtil.4 compiles, written in issue 5
+// the 5-ball's bolt: it runs from the prop to its target, where the target's zap completes
 public class LightningBolt : MonoBehaviour
 {
+	public static float m_fFlyTime = 0.5f;
+	private Tile m_targetTile;
+
 	public static LightningBolt CreateAndShow(Tile fromTile, Tile toTile, Transform parent)
 	{
-		return null;	// issue 5
+		GameObject obj = new GameObject("LightningBolt");
+		obj.transform.SetParent(parent, false);
+		obj.transform.position = fromTile.transform.position;
+		LightningBolt bolt = obj.AddComponent<LightningBolt>();
+		bolt.m_targetTile = toTile;
+		LeanTween.move(obj, toTile.transform.position, m_fFlyTime).setOnComplete(bolt.arriveTarget);
+		return bolt;
 	}
 
-	public void delayRemoveEffect(float fTime) { }	// issue 5
+	void arriveTarget()
+	{
+		if (m_targetTile != null) {
+			m_targetTile.prop5LightningBoltArriveTarget();
+		}
+	}
+
+	public void delayRemoveEffect(float fTime)
+	{
+		Destroy(gameObject, fTime);
+	}
 }

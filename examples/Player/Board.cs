@@ -5,7 +5,26 @@ using UnityEngine.UI;
 
 // `show`'s board part: every layer of the current map that holds tiles, as a grid of tags (top row first,
 // labelled with the row and column that `swap` takes), then the HUD's moves, score and targets.
+// `swap` and `tap`: mouse input on board cells through the camera.
 public static class Board {
+
+	// a press on the first cell, a drag onto the second, a release
+	public static void Swap(int r1, int c1, int r2, int c2) {
+		Mouse(r1, c1, true);
+		Mouse(r2, c2, true);
+		Mouse(r2, c2, false);
+	}
+
+	public static void Tap(int r, int c) {
+		Mouse(r, c, true);
+		Mouse(r, c, false);
+	}
+
+	static void Mouse(int r, int c, bool pressed) {
+		Engine.SetMouse(Camera.main.WorldToScreenPoint(SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(c, r))), pressed);
+		Engine.Frame();
+		Engine.Frame();
+	}
 
 	public static void Show() {
 		TileMap map = TileMap.GetInstance();

@@ -25,6 +25,8 @@ public static class Program {
 			switch(words[0]) {
 			case "wait": Engine.Run(float.Parse(words[1], CultureInfo.InvariantCulture)); break;
 			case "show": Show(); break;
+			case "swap": Board.Swap(int.Parse(words[1]), int.Parse(words[2]), int.Parse(words[3]), int.Parse(words[4])); break;
+			case "tap": Board.Tap(int.Parse(words[1]), int.Parse(words[2])); break;
 			case "quit": return;
 			default: Console.WriteLine("unknown command"); break;
 			}

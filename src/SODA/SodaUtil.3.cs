@@ -38,7 +38,6 @@ namespace SODA
                 verChain.Clear();
                 int horNum = getHorizontalChain(tile, horiChain);
                 int verNum = getVerticalChain(tile, verChain);
-                resChain.Clear();
                 bool b5plus = get5PlusChain(ref horiChain, ref verChain, out resChain);
                 if (b5plus && resChain.Count >= 5)
                 {
@@ -59,7 +58,6 @@ namespace SODA
                 verChain.Clear();
                 int horNum = getHorizontalChain(tile, horiChain);
                 int verNum = getVerticalChain(tile, verChain);
-                resChain.Clear();
                 bool bT = getTChain(ref horiChain, ref verChain, out resChain);
                 if (bT)
                 {
@@ -80,7 +78,6 @@ namespace SODA
                 verChain.Clear();
                 int horNum = getHorizontalChain(tile, horiChain);
                 int verNum = getVerticalChain(tile, verChain);
-                resChain.Clear();
                 bool b4 = get4Chain(ref horiChain, ref verChain, out resChain);
                 if (b4)
                 {

@@ -45,6 +45,7 @@ namespace SODA
 			if(enumType == enumTILETYPE.TileType_NULL)
 			{
 				CookieLog.Log("---- useFish --fishTarget==null?--error!----");
+				m_tileMapInstance.m_bUseFishPropTime = false;
 				return;
 			}
 

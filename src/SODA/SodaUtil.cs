@@ -1039,7 +1039,7 @@ namespace SODA
         if (nCountHor >= 3 && nCountVer >= 3 && isCanReward(horizontalChain) && isCanReward(verticalChain))
         {
             chain = horizontalChain;
-            chain.InsertRange(horizontalChain.Count, verticalChain);
+            foreach (Tile tile in verticalChain) if (!horizontalChain.Contains(tile)) chain.Add(tile);
 
             return true;
         }

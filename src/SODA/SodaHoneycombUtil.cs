@@ -32,6 +32,7 @@ namespace SODA
 		
 		public static void initHoneycombs()
 		{
+			m_honeycombs.Clear();
 			TileLayer honeycombLayer = SodaUtil.getLayerByName("honeycomb");
 			if (honeycombLayer == null) {
 				return ;

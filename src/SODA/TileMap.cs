@@ -236,18 +236,35 @@ namespace SODA
 				SodaUtil.useEffect(tile, enumParticleEffectType.EnumPSEffectType_DelElem);
 			}
 			addScore(SodaUtil.getScore(tile.m_strTag));
-			if (LevelDataMapUtil.instance.isTargetType(tile.m_strTag)) {
-				LevelDataMapUtil.instance.addCollectTargetNum(tile.m_strTag, 1, 0);
-				refreshTargets();
-			}
+			countTarget(tile.m_strTag);
 			if (tile.m_strTag == "nut1") {
 				m_nCurLevelNut1 -= 1;
 			}else if (tile.m_strTag == "nut2") {
 				m_nCurLevelNut2 -= 1;
 			}
+			if (tile.isBottleElem()) {
+				SodaUtil.useSodaBottle(tile);
+			}
+			// a turn that broke one of these kinds lets none of it grow (growObstacles)
+			if (tile.m_strTag == "blackcoc") {
+				m_bDelBlackCocFlag = true;
+			}else if (tile.m_strTag.StartsWith("coc")) {
+				m_bDelWhiteCocFlag = true;
+			}else if (tile.m_strTag == "netTerrain") {
+				m_bRemoveNetTerrainFlag = true;
+			}
 			Destroy(go);
 			m_bNeedDrop = true;
 			m_bGridStableFlag = false;
+		}
+
+		// a collected target counts in LevelDataMapUtil's targets and on the HUD
+		void countTarget(string strTag)
+		{
+			if (LevelDataMapUtil.instance.isTargetType(strTag)) {
+				LevelDataMapUtil.instance.addCollectTargetNum(strTag, 1, 0);
+				refreshTargets();
+			}
 		}
 
 		void refreshTargets()
@@ -378,6 +395,7 @@ namespace SODA
 			StartCoroutine(delayCall(fDelay, () => {
 				if (SodaJamUtil.isCanGrowJam(nKey)) {
 					placeTile(SodaUtil.getTileByTag("jam"), SodaUtil.getLayerByName("jam"), nKey);
+					countTarget("jam");
 				}
 			}));
 		}
@@ -407,6 +425,8 @@ namespace SODA
 			}
 			updateInput();
 			updateTurn();
+			SodaUtil.gingerManRandomBlink();
+			SodaUtil.NutRandomAni();
 		}
 
 		// a press on a tile, then a drag or release on a neighbour: a swap
@@ -558,6 +578,9 @@ namespace SODA
 					playRemoveSound(strTag);
 					removeTile(tile.gameObject);
 					bRemoved = true;
+					if (bElemLayer) {
+						SodaBubbleUtil.checkRemoveBubble(nKey);
+					}
 					if (!bElemLayer && !tile.m_bRemoveAll && cLevel > '1' && cLevel <= '9') {
 						placeTile(SodaUtil.getTileByTag(strTag.Substring(0, strTag.Length - 1) + (char)(cLevel - 1)), layer, nKey);
 					}
@@ -647,10 +670,85 @@ namespace SODA
 			}
 		}
 
-		// once a move has played out and the board is stable: the per-turn steps of the special elements and the
-		// end-of-level checks go here; a step that moves tiles sets m_bGridStableFlag = false and the board settles again
+		// once a move has played out and the board is stable: the per-turn steps of the special elements,
+		// then the board settles again (what they moved may match, what they emptied refills)
 		void handleTurnEnd()
 		{
+			collectNuts();
+			SodaUtil.UpdateWheelElem();
+			saveBears();
+			for (int i = SodaHoneycombUtil.m_honeycombs.Count; i > 0; i--) {
+				SodaHoneycombUtil.CheckHoneycombFlag();		// frees one honeycomb a call
+			}
+			SodaConveyorUtil.updateConveyors(this);
+			updateGingermen();
+			growObstacles();
+			m_bGridStableFlag = false;
+		}
+
+		// a nut that has fallen to the bottom row leaves the board and counts
+		void collectNuts()
+		{
+			foreach (Tile tile in SodaUtil.getLayerByName("elem").Tiles) {
+				if (tile != null && tile.m_strTag.Contains("nut") && tile.m_nRow == 0) {
+					tile.m_bIsNeedRemove = true;
+				}
+			}
+		}
+
+		// a bear whose cells are clear (CheckBearFlag) is saved; an elemBear is saved as a bear is, once no ice, coc
+		// or cookie covers its cell
+		void saveBears()
+		{
+			SodaUtil.CheckBearFlag();
+			TileLayer bearLayer = SodaUtil.getLayerByName("bear");
+			foreach (BEAR bear in m_bears) {
+				Tile tile = bearLayer.Tiles[(int)(MapSize.x*bear.useGrids[0].nRow+bear.useGrids[0].nCol)];
+				if (bear.bFindFlag && tile != null) {
+					ParticleEffectObj.CreateAndShow(bear, tile, enumParticleEffectType.EnumPSEffectType_BEAR12).delayRemoveEffect(1.5f);
+					removeTile(tile.gameObject);
+				}
+			}
+			TileLayer elemBearLayer = SodaUtil.getLayerByName("elemBear");
+			for (int nKey = 0; nKey < elemBearLayer.Tiles.Length; nKey++) {
+				Tile tile = elemBearLayer.Tiles[nKey];
+				if (tile != null && SodaUtil.getLayerByName("ice").Tiles[nKey] == null && SodaUtil.getLayerByName("coc").Tiles[nKey] == null
+					&& SodaUtil.getLayerByName("cookie").Tiles[nKey] == null) {
+					SodaUtil.useEffect(tile, enumParticleEffectType.EnumPSEffectType_SAVEELEMBEAR);
+					removeTile(tile.gameObject);
+				}
+			}
+		}
+
+		// each mouse climbs once (updateGingerman moves one a call); one that reached the escape row last turn runs
+		// away (STATUS_OVER_MICERUNAWAY) and leaves its cell empty; new mice come at the gingerPos cells
+		void updateGingermen()
+		{
+			SodaUtil.resetGingermanFlag();
+			for (int i = SodaUtil.getCurLevelGingerMans(); i > 0; i--) {
+				SodaUtil.updateGingerman();
+			}
+			if (m_enumGameStatus == enumGameStatus.STATUS_OVER_MICERUNAWAY) {
+				m_bNeedDrop = true;
+			}
+			SodaUtil.updateGingerPos();
+		}
+
+		// chocolate and netTerrain spread only in a turn that broke none of their kind (removeTile sets the flags)
+		void growObstacles()
+		{
+			if (!m_bDelWhiteCocFlag) {
+				SodaUtil.growWhiteCoc();
+			}
+			if (!m_bDelBlackCocFlag) {
+				SodaUtil.growBlackCoc();
+			}
+			if (!m_bRemoveNetTerrainFlag) {
+				SodaUtil.growNetTerrain();
+			}
+			m_bDelWhiteCocFlag = false;
+			m_bDelBlackCocFlag = false;
+			m_bRemoveNetTerrainFlag = false;
 		}
 
 		// no move left: plain tiles swap places in random pairs until a move exists, then fly there

@@ -10,7 +10,7 @@ using Xunit;
 // tiles of colour 5 make exactly the shape a test needs.
 public class PlayTests
 {
-	static TileMap Start(int level, int seed)
+	internal static TileMap Start(int level, int seed)
 	{
 		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json"));
 		PopPanel.popPanels.Clear();
@@ -19,20 +19,20 @@ public class PlayTests
 		return TileMap.GetInstance();
 	}
 
-	static void Settle()
+	internal static void Settle()
 	{
 		for (int i = 0; i < 1800 && !TileMap.GetInstance().m_bGridStableFlag; i++)
 			Engine.Frame();
 		Assert.True(TileMap.GetInstance().m_bGridStableFlag, "the board never turned stable");
 	}
 
-	static Tile At(int row, int col)
+	internal static Tile At(int row, int col)
 	{
 		return SodaUtil.getLayerByName("elem").Tiles[row * 9 + col];
 	}
 
 	// a tile on a cell as LevelDataMapUtil puts one there: by its tag, its prop type read from the tag
-	static Tile Put(int row, int col, string tag)
+	internal static Tile Put(int row, int col, string tag)
 	{
 		Tile old = At(row, col), tile = SodaUtil.getTileByTag(tag);
 		tile.m_nRow = row;

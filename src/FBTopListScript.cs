@@ -69,7 +69,7 @@ public class FBTopListScript : MonoBehaviour {
 			button.onClick.AddListener(delegate() { 
 				OnInviteClicked () ;
 			}) ;
-			go.transform.SetParent (mHasLoginPart.transform , false);
+			go.transform.SetParent (scrollContent , false);
 
 		}else{
 			scrollContent.sizeDelta = new Vector2 (mRankInfoList.Count * 200 + 200, scrollContent.sizeDelta.y);

@@ -7,7 +7,54 @@ public class GameSceneUIScript : MonoBehaviour
 	public Text moveCountText;
 	public Text scoreText;
 	public Transform targetContainer;
+	public Text item1CountText;
+	public Text item2CountText;
 	public int m_nScore;
+
+	void Start()
+	{
+		NotificationCenter.defaultCenter.AddObserver(this, "OnGameItemChangedNotification");
+		OnGameItemChangedNotification();
+	}
+
+	void OnDestroy()
+	{
+		NotificationCenter.defaultCenter.RemoveObserver(this);
+	}
+
+	void OnGameItemChangedNotification()
+	{
+		item1CountText.text = DBHandler.instance.GetGameItemCount(Config.GAMEITEM_KEY[0]).ToString();
+		item2CountText.text = DBHandler.instance.GetGameItemCount(Config.GAMEITEM_KEY[1]).ToString();
+	}
+
+	// the HUD's buttons (and the back key: pause)
+	public void OnPauseClicked()
+	{
+		AudioManager.instance.PlayButtonSound();
+		QuitPanelScript.CreateAndShow(transform);
+	}
+
+	public void OnBooster1Clicked()
+	{
+		OnBoosterClicked(Config.GAMEITEM_KEY[0]);
+	}
+
+	public void OnBooster2Clicked()
+	{
+		OnBoosterClicked(Config.GAMEITEM_KEY[1]);
+	}
+
+	// none left: buy some; else the next tap on a cell uses it
+	void OnBoosterClicked(string strItemKey)
+	{
+		AudioManager.instance.PlayButtonSound();
+		if (DBHandler.instance.GetGameItemCount(strItemKey) == 0) {
+			PurchaseItemScript.CreateAndShow(transform, strItemKey);
+		}else {
+			LevelDataMapUtil.instance.m_curTileMap.selectGameItem(strItemKey);
+		}
+	}
 
 	public int moveCount
 	{

@@ -68,6 +68,7 @@ public class LevelCompleteScript : PopPanel {
 	}
 
 	public void OnShareClicked() {
+		PopPanel.mPopPanels.Clear();
 		Application.LoadLevel("GameScene");
 	}
 

@@ -58,6 +58,7 @@ public static class Board {
 		}
 		GameSceneUIScript hud = GameObject.Find("Canvas").GetComponent<GameSceneUIScript>();
 		Console.WriteLine("moves " + hud.moveCountText.text + ", score " + hud.scoreText.text);
+		Console.WriteLine("boosters item1 " + hud.item1CountText.text + ", item2 " + hud.item2CountText.text + (map.m_strGameItemKey == null ? "" : ", chosen " + map.m_strGameItemKey));
 		foreach(Transform target in hud.targetContainer) {
 			Console.WriteLine("target " + target.name + " " + target.Find("Count").GetComponent<Text>().text);
 		}

@@ -27,6 +27,9 @@ public static class Program {
 			case "show": Show(); break;
 			case "swap": Board.Swap(int.Parse(words[1]), int.Parse(words[2]), int.Parse(words[3]), int.Parse(words[4])); break;
 			case "tap": Board.Tap(int.Parse(words[1]), int.Parse(words[2])); break;
+			case "open": Panels.Open(words[1..]); break;
+			case "click": Panels.Click(words[1]); break;
+			case "back": Panels.Back(); break;
 			case "quit": return;
 			default: Console.WriteLine("unknown command"); break;
 			}
@@ -49,5 +52,6 @@ public static class Program {
 	static void Show() {
 		Console.WriteLine("frame " + Time.frameCount + ", time " + Time.time.ToString("F2", CultureInfo.InvariantCulture));
 		Board.Show();
+		Panels.Show();
 	}
 }

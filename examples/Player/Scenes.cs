@@ -7,6 +7,7 @@ public static class Scenes {
 	// the boot scene's objects, kept across scenes
 	public static void Boot() {
 		new GameObject("DontDestory").AddComponent<DontDestoryScript>();
+		DontDestoryScript.instance.gameObject.AddComponent<IabScript>();
 		new GameObject("AudioManager").AddComponent<AudioManager>();
 	}
 
@@ -19,6 +20,9 @@ public static class Scenes {
 		hud.scoreText.text = "0";
 		hud.targetContainer = new GameObject("Targets").transform;
 		hud.targetContainer.SetParent(canvas.transform, false);
+		HudButton(canvas.transform, "PauseButton", hud.OnPauseClicked);
+		hud.item1CountText = HudText(HudButton(canvas.transform, "Booster1", hud.OnBooster1Clicked), "Count", new Vector3(200, 60, 0));
+		hud.item2CountText = HudText(HudButton(canvas.transform, "Booster2", hud.OnBooster2Clicked), "Count", new Vector3(440, 60, 0));
 
 		// the level's maps: the first one in view, the next ones to its right, hidden until playNextSubLevel slides them in
 		GameObject util = new GameObject("LevelDataMapUtil");
@@ -45,6 +49,13 @@ public static class Scenes {
 		obj.transform.SetParent(canvas, false);
 		obj.transform.position = screenPosition;
 		return obj.AddComponent<Text>();
+	}
+
+	static Transform HudButton(Transform canvas, string name, UnityEngine.Events.UnityAction onClick) {
+		GameObject obj = new GameObject(name);
+		obj.transform.SetParent(canvas, false);
+		obj.AddComponent<Button>().onClick.AddListener(onClick);
+		return obj.transform;
 	}
 
 	public static void SelectLevelScene() {

@@ -39,6 +39,8 @@ namespace SODA
 	{
 		STATUS_RUNNING,
 		STATUS_OVER_MICERUNAWAY,
+		STATUS_OVER_OUTMOVE,	// OutMove (or the mice panel) is shown: no input until add5MovesPlayOn
+		STATUS_OVER_WIN,
 	}
 
 	// bits of Tile.m_nRemoveType: which neighbours a removed elem damages (a plain 3-match sets all four: 4369)

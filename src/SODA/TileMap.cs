@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace SODA
 {
-	public class TileMap : MonoBehaviour
+	public partial class TileMap : MonoBehaviour
 	{
 		public Vector2 MapSize;
 		public Vector2 TileSize;
@@ -420,7 +420,7 @@ namespace SODA
 		//------------------------------------------------ loop
 		void Update()
 		{
-			if (SodaUtil.m_tileMapInstance != this) {
+			if (SodaUtil.m_tileMapInstance != this || LevelDataMapUtil.instance.m_bSwitchSubLevelFlag) {
 				return;
 			}
 			updateInput();
@@ -434,6 +434,10 @@ namespace SODA
 		{
 			if (m_enumGameStatus != enumGameStatus.STATUS_RUNNING || !m_bGridStableFlag || PopPanel.popPanels.Count > 0) {
 				m_pressTile = null;
+				return;
+			}
+			if (m_strGameItemKey != null) {
+				updateGameItemInput();
 				return;
 			}
 			if (Input.GetMouseButtonDown(0)) {
@@ -660,6 +664,9 @@ namespace SODA
 				m_bPlayerMoved = false;
 				handleTurnEnd();
 			}
+			if (m_bGridStableFlag) {
+				checkLevelEnd();
+			}
 			m_bPlayLandedSound = false;
 			m_bSwapTwoProp6Flag = false;
 			m_nAutoMatchNum = 0;
@@ -790,7 +797,5 @@ namespace SODA
 				SodaUtil.swapTileInMemory(ref tileA, ref tileB);
 			}
 		}
-
-		public void add5MovesPlayOn() { }	// issue 7
 	}
 }

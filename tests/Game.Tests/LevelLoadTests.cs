@@ -114,7 +114,7 @@ public class LevelLoadTests
 		LevelDataMapUtil util = Load(11, 0);
 		Assert.Equal(1, util.m_nLevelID);
 		Assert.Equal("25", util.m_GameSceneUI.moveCountText.text);
-		Assert.Empty(util.m_targetInfoList);
+		Assert.Equal("elemBird", Assert.Single(util.m_targetInfoList).key);
 	}
 
 	[Fact]

@@ -14,13 +14,14 @@ public class LoaderTests
 		loader.initBaseDropElemProp(1);
 		for (int i = 0; i < 6; ++i)
 		{
-			Assert.Equal(1f / 6f, param.fElemProb[i], 0.0001f);
-			Assert.Equal(0f, param.fElemBirdProb[i]);
-			Assert.Equal(10000f * (i + 1) / 6f, loader.m_runTimeBaseDropElemProbRange[i], 0.01f);
+			// birdProb 0.1 taken from the six colours, spread over their birds
+			Assert.Equal(0.9f / 6f, param.fElemProb[i], 0.0001f);
+			Assert.Equal(0.1f / 6f, param.fElemBirdProb[i], 0.0001f);
+			Assert.Equal(9000f * (i + 1) / 6f, loader.m_runTimeBaseDropElemProbRange[i], 0.01f);
 		}
-		// every draw of 0..10000 finds a colour, and no bird
-		Assert.True(loader.m_runTimeBaseDropElemProbRange[5] >= 10000f);
-		Assert.Equal(loader.m_runTimeBaseDropElemProbRange[5], loader.m_runTimeBaseDropElemProbRange[11]);
+		// every draw of 0..10000 finds a colour or a bird
+		Assert.Equal(9000f, loader.m_runTimeBaseDropElemProbRange[5], 0.01f);
+		Assert.True(loader.m_runTimeBaseDropElemProbRange[11] >= 10000f);
 	}
 
 	[Fact]
@@ -39,7 +40,8 @@ public class LoaderTests
 	public void TargetKeysOfLevel1AndSubLevelsOfLevel10()
 	{
 		LevelTargetInfoLoader loader = LevelTargetInfoLoader.getInstance();
-		Assert.Empty(loader.getTargetKeysByLevelID(1));
+		Assert.Equal(new[] { "elemBird" }, loader.getTargetKeysByLevelID(1));
+		Assert.True(loader.isLevelTargetType(1, "elem4bird"));
 		Assert.False(loader.isLevelTargetType(1, "coc1"));
 		Assert.Null(loader.getTargetKeysByLevelID(99));
 		Assert.Equal("coc", loader.getTargetKeyByTag("coc1"));

@@ -84,7 +84,7 @@ public class PlayTests
 	[Fact]
 	public void MatchOfThreeGoesTheColumnsDropAndRefillAndAMoveIsTaken()
 	{
-		TileMap map = Start(1, 0);
+		TileMap map = Start(1, 34);
 		Tile r1c0 = At(1, 0), r1c1 = At(1, 1), r0c2 = At(0, 2), r1c2 = At(1, 2), r2c0 = At(2, 0), r3c1 = At(3, 1);
 		Assert.Equal("elem2 elem2 elem2 elem1", r1c0.m_strTag + " " + r1c1.m_strTag + " " + r0c2.m_strTag + " " + r1c2.m_strTag);
 

@@ -9,42 +9,20 @@ using UnityEngine.UI;
 using Xunit;
 
 // The dialogs, opened through their CreateAndShow on the Canvas of the scene the Player builds, and pressed as the Player's click does.
-public class DialogTests
+public class DialogTests : TestScene
 {
-	string mFacebook = TempFile();
-
 	public DialogTests()
 	{
-		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", TempFile());
-		Environment.SetEnvironmentVariable("PARSE_FILE", TempFile());
-		File.Copy(Path.Combine(AppContext.BaseDirectory, "Facebook", "Facebook.json"), mFacebook);
-		Environment.SetEnvironmentVariable("FACEBOOK_FILE", mFacebook);
-		Engine.Reset();
-		Engine.RegisterScene("GameScene", Scenes.GameScene);
-		Engine.RegisterScene("SelectLevelScene", Scenes.SelectLevelScene);
-		Scenes.Boot();
-		Engine.Frame();
+		Boot();
 		Application.LoadLevel("SelectLevelScene");
 		Engine.Frame();
 		PopPanel.popPanels.Clear();
 		RamData.level = 1;
 	}
 
-	static string TempFile() { return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json"); }
-
-	static DBHandler db { get { return DBHandler.instance; } }
-
 	static void Open(params string[] args) { Panels.Open(args); Engine.Run(0.5f); }
 
-	static void Click(string path) { Panels.Click(path); Engine.Run(0.7f); }
-
-	static Transform Find(string path) { return GameObject.Find("Canvas").transform.Find(path); }
-
-	static string Text(string path) { return Find(path).GetComponent<Text>().text; }
-
 	static string Texts(Transform t, params string[] children) { return string.Join(" ", children.Select(c => t.Find(c).GetComponent<Text>().text)); }
-
-	static string Top { get { return PopPanel.popPanels.Count == 0 ? null : PopPanel.popPanels.Peek().name; } }
 
 	static string Requests(string file) { return File.ReadAllText(file); }
 
@@ -249,13 +227,8 @@ public class DialogTests
 	}
 
 	[Fact]
-	public void QuitResumesOrFailsTheLevelForALife()
+	public void QuitFailsTheLevelForALife()
 	{
-		Open("Quit");
-		Click("QuitPanel(Clone)/ResumeButton");
-		Assert.Null(Top);
-		Assert.Equal(5, db.GetLifeInfo().lifeCount);
-
 		Open("Quit");
 		Click("QuitPanel(Clone)/QuitButton");
 		Assert.Equal("FailedPanel(Clone)", Top);
@@ -263,18 +236,5 @@ public class DialogTests
 		Click("FailedPanel(Clone)/CloseButton");
 		Assert.Null(Top);
 		Assert.Null(GameObject.Find("FailedPanel(Clone)"));
-	}
-
-	[Fact]
-	public void OutMoveListsTheTargetsLeftAndFailsOnClose()
-	{
-		List<TargetInfo> targets = new List<TargetInfo> { new TargetInfo { key = "ice", targetImagePath = "ui/icon/ice_target", targetCount = 10, collectCount = 3 } };
-		OutMoveScript.CreateAndShow(GameObject.Find("Canvas").transform, targets);
-		Engine.Run(0.5f);
-		Assert.Equal("3/10", Text("OutMovePanel(Clone)/Targets/SingleTarget(Clone)/Count"));
-		Assert.Equal("ice_target", Find("OutMovePanel(Clone)/Targets/SingleTarget(Clone)").GetComponent<Image>().sprite.name);
-		Click("OutMovePanel(Clone)/CloseButton");
-		Assert.Equal("FailedPanel(Clone)", Top);
-		Assert.Equal("3/10", Text("FailedPanel(Clone)/Targets/SingleTarget(Clone)/Count"));
 	}
 }

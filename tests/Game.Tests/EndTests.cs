@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using SODA;
 using UnityEngine;
@@ -9,25 +8,8 @@ using Xunit;
 
 // The end of a level and the boosters, in the GameScene as the Player builds it: moves through Board.Swap/Tap,
 // the HUD's and the panels' buttons through Panels.Click.
-public class EndTests
+public class EndTests : TestScene
 {
-	static TileMap Start(int level, int seed)
-	{
-		foreach (string name in new[] { "PLAYERPREFS_FILE", "PARSE_FILE" })
-			Environment.SetEnvironmentVariable(name, Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json"));
-		PopPanel.popPanels.Clear();
-		Program.StartLevel(level, seed);
-		Settle();
-		return TileMap.GetInstance();
-	}
-
-	static void Settle()
-	{
-		for (int i = 0; i < 1800 && !TileMap.GetInstance().m_bGridStableFlag; i++)
-			Engine.Frame();
-		Assert.True(TileMap.GetInstance().m_bGridStableFlag, "the board never turned stable");
-	}
-
 	// the move the game's own hint finds
 	static void Move()
 	{
@@ -37,17 +19,7 @@ public class EndTests
 		Settle();
 	}
 
-	static void Click(string path) { Panels.Click(path); Engine.Run(0.7f); }
-
-	static string Top { get { return PopPanel.popPanels.Count == 0 ? null : PopPanel.popPanels.Peek().name; } }
-
-	static string Text(string path) { return GameObject.Find("Canvas").transform.Find(path).GetComponent<Text>().text; }
-
 	static LevelDataMapUtil Util { get { return LevelDataMapUtil.instance; } }
-
-	static DBHandler db { get { return DBHandler.instance; } }
-
-	static Tile At(int row, int col) { return SodaUtil.getLayerByName("elem").Tiles[row * 9 + col]; }
 
 	[Fact]
 	public void WonLevelTurnsTheMovesLeftIntoPropsFiresThemSavesTheScoreAndShowsItsStars()

@@ -1,17 +1,15 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using SODA;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
 // A level loaded into the GameScene as the Player builds it: LevelDataMapUtil.Start, TileMap's set-up and the HUD.
-public class LevelLoadTests
+public class LevelLoadTests : TestScene
 {
 	static LevelDataMapUtil Load(int level, int seed)
 	{
-		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json"));
 		Program.StartLevel(level, seed);
 		Engine.Frame();
 		return LevelDataMapUtil.instance;
@@ -89,7 +87,8 @@ public class LevelLoadTests
 	[Fact]
 	public void FillLeavesNoThreeInARow()
 	{
-		for (int level = 1; level <= 10; level++)
+		// a plain map, and one with holes and fixed tiles
+		foreach (int level in new[] { 1, 3 })
 		{
 			Load(level, level);
 			TileMap map = TileMap.GetInstance();

@@ -1,7 +1,7 @@
 using Xunit;
 
 // The level loaders read the shipped csv files through Resources.
-public class LoaderTests
+public class LoaderTests : TestScene
 {
 	[Fact]
 	public void DropProbabilitiesOfLevel1()

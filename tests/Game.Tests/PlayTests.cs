@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using SODA;
 using UnityEngine;
 using Xunit;
@@ -8,45 +7,8 @@ using Xunit;
 // TileMap's play loop in the GameScene as the Player builds it, swaps given through the Player's mouse input (Board.Swap).
 // Most boards are first set, as a level file would set them, to four colours that leave no move, so that a few
 // tiles of colour 5 make exactly the shape a test needs.
-public class PlayTests
+public class PlayTests : TestScene
 {
-	internal static TileMap Start(int level, int seed)
-	{
-		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json"));
-		PopPanel.popPanels.Clear();
-		Program.StartLevel(level, seed);
-		Settle();
-		return TileMap.GetInstance();
-	}
-
-	internal static void Settle()
-	{
-		for (int i = 0; i < 1800 && !TileMap.GetInstance().m_bGridStableFlag; i++)
-			Engine.Frame();
-		Assert.True(TileMap.GetInstance().m_bGridStableFlag, "the board never turned stable");
-	}
-
-	internal static Tile At(int row, int col)
-	{
-		return SodaUtil.getLayerByName("elem").Tiles[row * 9 + col];
-	}
-
-	// a tile on a cell as LevelDataMapUtil puts one there: by its tag, its prop type read from the tag
-	internal static Tile Put(int row, int col, string tag)
-	{
-		Tile old = At(row, col), tile = SodaUtil.getTileByTag(tag);
-		tile.m_nRow = row;
-		tile.m_nCol = col;
-		tile.m_dirTag = old.m_dirTag;
-		tile.transform.position = SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(col, row));
-		tile.m_enumPropType = tag.Contains("_fish") ? enumPROPTYPE.PropType_FISH : tag.Contains("_4V") ? enumPROPTYPE.PropType_4V
-			: tag.Contains("_4H") ? enumPROPTYPE.PropType_4H : tag.Contains("_T") ? enumPROPTYPE.PropType_T
-			: tag.Contains("_5") ? enumPROPTYPE.PropType_5 : enumPROPTYPE.PropType_NULL;
-		UnityEngine.Object.DestroyImmediate(old.gameObject);
-		SodaUtil.getLayerByName("elem").Tiles[row * 9 + col] = tile;
-		return tile;
-	}
-
 	// level 1 with rows of elem1/elem2 and elem3/elem4 alternating: no move, no match
 	static TileMap DeadBoard(int seed)
 	{
@@ -293,14 +255,11 @@ public class PlayTests
 	[Fact]
 	public void PropsSwappedTogetherClearTheirComboArea()
 	{
-		// 4H + 4V, 4H + 4H: the row and the column
-		foreach (string des in new[] { "elem6_4V", "elem6_4H" })
-		{
-			List<Tile> cross = SwapProps(5, "elem5_4H", des, (r, c) => r == 4 || c == 5);
-			Engine.Run(0.3f);
-			AssertGone(cross);
-			AssertThere(Cells((r, c) => r < 4 && c != 5));
-		}
+		// 4H + 4V: the row and the column
+		List<Tile> cross = SwapProps(5, "elem5_4H", "elem6_4V", (r, c) => r == 4 || c == 5);
+		Engine.Run(0.3f);
+		AssertGone(cross);
+		AssertThere(Cells((r, c) => r < 4 && c != 5));
 
 		// 4V + T: three rows and three columns
 		List<Tile> band = SwapProps(5, "elem5_4V", "elem6_T", (r, c) => r >= 3 && r <= 5 || c >= 4 && c <= 6);

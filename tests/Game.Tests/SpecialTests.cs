@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 
 // The special elements and obstacles through each turn, on the levels that hold them, in the GameScene as the Player
-// builds it (PlayTests' helpers); each level's first swap is fixed by its file, other moves are made with Put.
-public class SpecialTests
+// builds it (TestScene's helpers); each level's first swap is fixed by its file, other moves are made with Put.
+public class SpecialTests : TestScene
 {
 	static Tile In(string layer, int row, int col) { return SodaUtil.getLayerByName(layer).Tiles[row * 9 + col]; }
 
@@ -16,17 +16,17 @@ public class SpecialTests
 	// a row of three of a colour at (row, col..col+2), made by a swap from the row above
 	static void MoveAt(int row, int col)
 	{
-		PlayTests.Put(row, col, "elem5"); PlayTests.Put(row, col + 1, "elem5"); PlayTests.Put(row + 1, col + 2, "elem5");
+		Put(row, col, "elem5"); Put(row, col + 1, "elem5"); Put(row + 1, col + 2, "elem5");
 		Board.Swap(row + 1, col + 2, row, col + 2);
-		PlayTests.Settle();
+		Settle();
 	}
 
 	[Fact]
 	public void BearsAndElemBearsAreSavedOnceUncoveredAndBalloonsPopBesideAMatch()
 	{
-		PlayTests.Start(5, 1);
+		Start(5, 1);
 		Board.Swap(1, 5, 0, 5);
-		PlayTests.Settle();
+		Settle();
 		Assert.Null(In("bear", 1, 3));
 		Assert.NotNull(In("bear", 6, 7));	// its ice is still on
 		Assert.Null(In("elemBear", 2, 4));	// its cookie broke beside the match
@@ -38,16 +38,16 @@ public class SpecialTests
 	[Fact]
 	public void NutsAreCollectedAtTheBottomRowAndBirdsAndTheirBubblesGoWithAMatch()
 	{
-		TileMap map = PlayTests.Start(6, 1);
+		TileMap map = Start(6, 1);
 		Board.Swap(0, 5, 1, 5);
-		PlayTests.Settle();
+		Settle();
 		Assert.Equal(0, Count("elem", "nut1"));
 		Assert.Equal(0, map.m_nCurLevelNut1);
 		Assert.Equal("1/1", Target("nut1"));
 
-		PlayTests.Start(6, 1);
+		Start(6, 1);
 		Board.Swap(4, 2, 5, 2);
-		PlayTests.Settle();
+		Settle();
 		Assert.Equal("1/2 2/2", Target("elemBird") + " " + Target("bubble"));
 		Assert.Equal(0, Count("bubble", "bubble"));
 	}
@@ -55,14 +55,14 @@ public class SpecialTests
 	[Fact]
 	public void MiceClimbARowAMoveAndOneAtTheEscapeRowRunsAway()
 	{
-		TileMap map = PlayTests.Start(7, 1);
-		Tile mouse = PlayTests.At(7, 0);
+		TileMap map = Start(7, 1);
+		Tile mouse = At(7, 0);
 		Board.Swap(1, 5, 0, 5);
-		PlayTests.Settle();
+		Settle();
 		Assert.Equal("1/3", Target("elemMan"));	// the one in the row
-		Assert.Same(mouse, PlayTests.At(8, 0));
+		Assert.Same(mouse, At(8, 0));
 		Assert.Equal(2, SodaUtil.getCurLevelGingerMans());	// a new one at a gingerPos cell
-		Assert.True(PlayTests.At(0, 7).isGingerman() || PlayTests.At(0, 8).isGingerman());
+		Assert.True(At(0, 7).isGingerman() || At(0, 8).isGingerman());
 		Assert.Equal(enumGameStatus.STATUS_RUNNING, map.m_enumGameStatus);
 
 		MoveAt(7, 4);
@@ -74,11 +74,11 @@ public class SpecialTests
 	[Fact]
 	public void WheelTurnsItsFourTilesOnceAMove()
 	{
-		PlayTests.Start(7, 1);
-		Tile[] before = { PlayTests.At(5, 6), PlayTests.At(5, 7), PlayTests.At(4, 7), PlayTests.At(4, 6) };
+		Start(7, 1);
+		Tile[] before = { At(5, 6), At(5, 7), At(4, 7), At(4, 6) };
 		Board.Swap(1, 5, 0, 5);
-		PlayTests.Settle();
-		Assert.Equal(new[] { PlayTests.At(5, 7), PlayTests.At(4, 7), PlayTests.At(4, 6), PlayTests.At(5, 6) }, before);
+		Settle();
+		Assert.Equal(new[] { At(5, 7), At(4, 7), At(4, 6), At(5, 6) }, before);
 		Assert.All(before, tile => Assert.Equal(SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(tile.m_nCol, tile.m_nRow)), (Vector2)tile.transform.position));
 	}
 
@@ -86,41 +86,41 @@ public class SpecialTests
 	public void HoneycombIsFreedOnlyWhenItsCellsAreClearAndTheBeltShiftsEachMove()
 	{
 		// one of its cells keeps ice (two hits): the honeycomb stays
-		PlayTests.Start(8, 1);
+		Start(8, 1);
 		In("ice", 1, 5).m_strTag = "ice2";
 		List<Tile> belt = new List<Tile>();
 		for (int col = 0; col < 9; col++)
-			belt.Add(PlayTests.At(3, col));
+			belt.Add(At(3, col));
 		Board.Swap(1, 5, 0, 5);
-		PlayTests.Settle();
+		Settle();
 		Assert.Equal("ice1", In("ice", 1, 5).m_strTag);
 		Assert.NotNull(In("honeycomb", 1, 4));
 		Assert.Single(SodaHoneycombUtil.m_honeycombs);
 		foreach (int col in new[] { 0, 1, 2, 6, 7, 8 })	// the others fell a row to the match first
-			Assert.Same(belt[col], PlayTests.At(3, (col + 1) % 9));
+			Assert.Same(belt[col], At(3, (col + 1) % 9));
 
 		// both clear: it goes and its bees fly (a second load of the level keeps no old honeycomb)
-		TileMap map = PlayTests.Start(8, 1);
+		TileMap map = Start(8, 1);
 		Board.Swap(1, 5, 0, 5);
 		for (int i = 0; i < 600 && !map.m_bUseFishPropTime; i++)
 			Engine.Frame();
 		Assert.True(map.m_bUseFishPropTime);
 		Assert.Null(In("honeycomb", 1, 4));
 		Assert.Empty(SodaHoneycombUtil.m_honeycombs);
-		PlayTests.Settle();
+		Settle();
 	}
 
 	[Fact]
 	public void RainbowCakeLightsAColourAMatchBesideItAndGoesWhenAllSixAreLit()
 	{
-		TileMap map = PlayTests.Start(8, 1);
+		TileMap map = Start(8, 1);
 		for (int colour = 1; colour <= 6; colour++)
 		{
-			Assert.Equal("rainbowcake", PlayTests.At(1, 6).m_strTag);
+			Assert.Equal("rainbowcake", At(1, 6).m_strTag);
 			for (int col = 6; col < 9; col++)
-				PlayTests.Put(2, col, "elem" + colour);
+				Put(2, col, "elem" + colour);
 			map.m_bGridStableFlag = false;
-			PlayTests.Settle();
+			Settle();
 		}
 		Assert.Equal(0, Count("elem", "rainbowcake"));
 		Assert.Equal("1/1", Target("rainbowcake"));
@@ -129,16 +129,16 @@ public class SpecialTests
 	[Fact]
 	public void JamSpreadsFromAMatchOnItAndABottleRaisesTheSoda()
 	{
-		PlayTests.Start(9, 1);
+		Start(9, 1);
 		Board.Swap(4, 2, 5, 2);
-		PlayTests.Settle();
+		Settle();
 		Engine.Run(1f);
 		Assert.NotNull(In("jam", 4, 2));
 		Assert.Equal("1/2", Target("jam"));
 
-		PlayTests.Start(9, 1);
+		Start(9, 1);
 		Board.Swap(2, 5, 3, 5);
-		PlayTests.Settle();
+		Settle();
 		Assert.Equal(18, Count("soda", "soda"));
 		Assert.NotNull(In("soda", 1, 4));
 	}
@@ -146,10 +146,10 @@ public class SpecialTests
 	[Fact]
 	public void NetNetTerrainAndTransBreakBesideAMatchAndNetTerrainGrowsInATurnThatBrokeNone()
 	{
-		PlayTests.Start(4, 1);
-		Tile netted = PlayTests.At(4, 2);
+		Start(4, 1);
+		Tile netted = At(4, 2);
 		Board.Swap(4, 4, 5, 4);
-		PlayTests.Settle();
+		Settle();
 		Assert.Null(In("net", 4, 2));
 		Assert.False(netted == null);	// the net broke, the tile under it stayed
 		Assert.Null(In("netTerrain", 4, 3));
@@ -164,9 +164,9 @@ public class SpecialTests
 	[Fact]
 	public void ChocolateGrowsOnlyInATurnThatBrokeNone()
 	{
-		PlayTests.Start(3, 1);
+		Start(3, 1);
 		Board.Swap(1, 2, 0, 2);
-		PlayTests.Settle();
+		Settle();
 		Assert.Equal(3, Count("coc", "coc"));
 		Assert.Equal(1, Count("coc", "blackcoc"));
 		Assert.Equal("1/2 1/4 1/4", Target("blackcoc") + " " + Target("coc") + " " + Target("cookie"));

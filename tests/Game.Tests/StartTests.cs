@@ -7,30 +7,8 @@ using UnityEngine;
 using Xunit;
 
 // The start (DontDestoryScript and its services, as the Player's boot scene builds them) and the player's data in DBHandler.
-public class StartTests
+public class StartTests : TestScene
 {
-	string mPrefs = TempFile();
-
-	public StartTests()
-	{
-		Environment.SetEnvironmentVariable("PARSE_FILE", TempFile());
-		string facebook = TempFile();
-		File.Copy(Path.Combine(AppContext.BaseDirectory, "Facebook", "Facebook.json"), facebook);
-		Environment.SetEnvironmentVariable("FACEBOOK_FILE", facebook);
-	}
-
-	static string TempFile() { return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json"); }
-
-	static DBHandler db { get { return DBHandler.instance; } }
-
-	void Boot()
-	{
-		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", mPrefs);
-		Engine.Reset();
-		Scenes.Boot();
-		Engine.Frame();
-	}
-
 	// changes the saved data as time passing would, then starts again
 	void EditSavedData(Action<Dictionary<string, object>> edit)
 	{

@@ -3,21 +3,36 @@ using SODA;
 using UnityEngine;
 using UnityEngine.UI;
 
-// `show`'s board part: every layer of the current map that holds tiles, as a grid of tags (top row first,
+// `show`'s board part: every shown layer of the current map that holds tiles, as a grid of tags (top row first,
 // labelled with the row and column that `swap` takes), then the HUD's moves, score and targets.
 // `swap` and `tap`: mouse input on board cells through the camera.
 public static class Board {
 
 	// a press on the first cell, a drag onto the second, a release
 	public static void Swap(int r1, int c1, int r2, int c2) {
+		if(NoBoard()) {
+			return;
+		}
 		Mouse(r1, c1, true);
 		Mouse(r2, c2, true);
 		Mouse(r2, c2, false);
 	}
 
 	public static void Tap(int r, int c) {
+		if(NoBoard()) {
+			return;
+		}
 		Mouse(r, c, true);
 		Mouse(r, c, false);
+	}
+
+	// after the level, SelectLevelScene holds no board
+	static bool NoBoard() {
+		if(Camera.main != null) {
+			return false;
+		}
+		Console.WriteLine("no board");
+		return true;
 	}
 
 	static void Mouse(int r, int c, bool pressed) {
@@ -38,7 +53,7 @@ public static class Board {
 			foreach(Tile tile in layer.Tiles) {
 				width = tile == null ? width : Math.Max(width, tile.m_strTag.Length);
 			}
-			if(Array.TrueForAll(layer.Tiles, tile => tile == null)) {
+			if(!layer.gameObject.activeSelf || Array.TrueForAll(layer.Tiles, tile => tile == null)) {
 				continue;
 			}
 			Console.WriteLine("layer " + layer.name);

@@ -36,13 +36,18 @@ public static class Program {
 		}
 	}
 
-	// boots (a new account reseeds Random in its first frame), then seeds and loads the GameScene with that level as the map screen would, and runs its first frame (the Start calls)
-	public static void StartLevel(int level, int seed) {
+	// the boot scene and its first frame (a new account reseeds Random there)
+	public static void Boot() {
 		Engine.Reset();
 		Engine.RegisterScene("GameScene", Scenes.GameScene);
 		Engine.RegisterScene("SelectLevelScene", Scenes.SelectLevelScene);
 		Scenes.Boot();
 		Engine.Frame();
+	}
+
+	// boots, then seeds and loads the GameScene with that level as the map screen would, and runs its first frame (the Start calls)
+	public static void StartLevel(int level, int seed) {
+		Boot();
 		UnityEngine.Random.seed = seed;
 		RamData.level = level;
 		Application.LoadLevel("GameScene");

@@ -212,13 +212,7 @@ namespace SODA
 
 		public void delaySetElemStableFlag(float fDelay, Tile tile)
 		{
-			StartCoroutine(delaySetElemStable(fDelay, tile));
-		}
-
-		IEnumerator delaySetElemStable(float fDelay, Tile tile)
-		{
-			yield return new WaitForSeconds(fDelay);
-			tile.m_bStableFlag = true;
+			StartCoroutine(delayCall(fDelay, () => tile.m_bStableFlag = true));
 		}
 
 		// tiles are taken from every layer that holds them; the caller plays the break sound (as useRemovePropInKey does)
@@ -278,6 +272,7 @@ namespace SODA
 			Tile propTile = chain[nTilePos];
 			int nKey = (int)(MapSize.x*propTile.m_nRow+propTile.m_nCol);
 			SodaJamUtil.checkGrowJam(ref chain);
+			SodaJamUtil.checkJamFish(ref chain);
 			SodaRainbowCakeUtil.checkRainbowCake(ref chain);
 			foreach (Tile tile in chain) {
 				Tile elemTile = tile;
@@ -671,8 +666,7 @@ namespace SODA
 			m_bSwapTwoProp6Flag = false;
 			m_nAutoMatchNum = 0;
 			Tile tile1, tile2;
-			if (m_bGridStableFlag && !SodaUtil.isMatch3Enable(out tile1, out tile2, true)) {
-				shuffleTiles();
+			if (m_bGridStableFlag && SodaUtil.m_tileMapInstance == this && !SodaUtil.isMatch3Enable(out tile1, out tile2, true) && shuffleTiles()) {
 				m_bGridStableFlag = false;
 			}
 		}
@@ -758,14 +752,18 @@ namespace SODA
 			m_bRemoveNetTerrainFlag = false;
 		}
 
-		// no move left: plain tiles swap places in random pairs until a move exists, then fly there
-		void shuffleTiles()
+		// no move left: plain tiles swap places in random pairs until a move exists, then fly there;
+		// false when no deal of them makes a move
+		bool shuffleTiles()
 		{
 			List<Tile> tiles = new List<Tile>();
 			getAllBasicTiles(ref tiles);
 			tiles.RemoveAll(tile => !tile.isCanMove());
 			Tile tile1, tile2;
-			while (true) {
+			for (int nTry = 0; ; nTry++) {
+				if (nTry == 100) {
+					return false;
+				}
 				for (int i = tiles.Count - 1; i > 0; i--) {
 					int j = Random.Range(0, i + 1);
 					Tile tile = tiles[i];
@@ -787,6 +785,7 @@ namespace SODA
 				Tile tile = tiles[tiles.Count - 1];
 				SodaUtil.SuffleSingleTile(ref tile);
 			}
+			return true;
 		}
 
 		static void swapTilePairs(List<Tile> tiles)

@@ -10,25 +10,20 @@ using UnityEngine;
 
 namespace Facebook.Unity
 {
-	public delegate void InitDelegate();
 	public delegate void FacebookDelegate<T>(T result) where T : IResult;
-	public enum HttpMethod { GET, POST, DELETE }
+	public enum HttpMethod { GET, DELETE }
 
 	public interface IResult
 	{
-		string Error { get; }
 		IDictionary<string, object> ResultDictionary { get; }
 	}
 	public interface ILoginResult : IResult { }
 	public interface IGraphResult : IResult { Texture2D Texture { get; } }
-	public interface IAppRequestResult : IResult { string RequestID { get; } }
 
-	class Result : ILoginResult, IGraphResult, IAppRequestResult
+	class Result : ILoginResult, IGraphResult
 	{
-		public string Error { get; set; }
 		public IDictionary<string, object> ResultDictionary { get; set; }
 		public Texture2D Texture { get; set; }
-		public string RequestID { get; set; }
 	}
 
 	public static class FB
@@ -44,11 +39,7 @@ namespace Facebook.Unity
 
 		static Dictionary<string, object> Entry(object o) { return (Dictionary<string, object>)o; }
 
-		public static void Init(InitDelegate onInitComplete = null)
-		{
-			IsLoggedIn = false;
-			if (onInitComplete != null) onInitComplete();
-		}
+		public static void Init() { IsLoggedIn = false; }
 
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
 		{
@@ -68,9 +59,7 @@ namespace Facebook.Unity
 			List<object> requests = (List<object>)data["requests"];
 			string[] path = query.Split('?')[0].Trim('/').Split('/');
 			string id = path[0] == "me" ? (string)me["id"] : path[0];
-			if (!IsLoggedIn)
-				result.Error = "not logged in";
-			else if (method == HttpMethod.DELETE)
+			if (method == HttpMethod.DELETE)
 			{
 				bool success = requests.RemoveAll(r => (string)Entry(r)["id"] == id) > 0;
 				File.WriteAllText(DataFile, Json.Serialize(data));
@@ -84,33 +73,22 @@ namespace Facebook.Unity
 				result.ResultDictionary = new Dictionary<string, object> { { "data", requests.Where(r => (string)Entry(r)["to"] == id).ToList() } };
 			else if (path[1] == "picture")
 				result.Texture = new Texture2D { name = id };
-			if (result.Error == null && result.ResultDictionary == null && result.Texture == null)
-				result.Error = "unknown path " + query;
 			if (callback != null) callback(result);
 		}
 
 		// with no recipients the friend selector picks every friend
 		public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null,
-			int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
+			int? maxRecipients = null, string data = "", string title = "")
 		{
-			Result result = new Result();
-			if (!IsLoggedIn)
-				result.Error = "not logged in";
-			else
-			{
-				Dictionary<string, object> file = Load();
-				Dictionary<string, object> me = Entry(file["user"]);
-				List<object> requests = (List<object>)file["requests"];
-				List<object> recipients = new List<object>(to ?? ((List<object>)file["friends"]).Select(f => (string)Entry(f)["id"]));
-				result.RequestID = Guid.NewGuid().ToString("N");
-				foreach (string id in recipients)
-					requests.Add(new Dictionary<string, object> {
-						{ "id", result.RequestID + "_" + id }, { "to", id }, { "from", new Dictionary<string, object> { { "id", me["id"] }, { "name", me["name"] } } },
-						{ "message", message }, { "data", data } });
-				File.WriteAllText(DataFile, Json.Serialize(file));
-				result.ResultDictionary = new Dictionary<string, object> { { "request", result.RequestID }, { "to", recipients } };
-			}
-			if (callback != null) callback(result);
+			Dictionary<string, object> file = Load();
+			Dictionary<string, object> me = Entry(file["user"]);
+			List<object> requests = (List<object>)file["requests"];
+			string request = Guid.NewGuid().ToString("N");
+			foreach (string id in to ?? ((List<object>)file["friends"]).Select(f => (string)Entry(f)["id"]))
+				requests.Add(new Dictionary<string, object> {
+					{ "id", request + "_" + id }, { "to", id }, { "from", new Dictionary<string, object> { { "id", me["id"] }, { "name", me["name"] } } },
+					{ "message", message }, { "data", data } });
+			File.WriteAllText(DataFile, Json.Serialize(file));
 		}
 	}
 }

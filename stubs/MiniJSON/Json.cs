@@ -190,18 +190,8 @@ namespace MiniJSON
 	}
 }
 
+// FBHandler's using names this namespace and calls nothing in it; a namespace is only seen through a type.
 namespace Facebook.MiniJSON
 {
-	public static class Json
-	{
-		public static object Deserialize(string json)
-		{
-			return global::MiniJSON.Json.Deserialize(json);
-		}
-
-		public static string Serialize(object obj)
-		{
-			return global::MiniJSON.Json.Serialize(obj);
-		}
-	}
+	static class Json { }
 }

@@ -14,9 +14,7 @@ namespace UnityEngine
 		public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
 		public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(false); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
-		public void SendMessage(string methodName) { m_GameObject.SendMessage(methodName, null); }
+		public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(); }
 		public void SendMessage(string methodName, object value) { m_GameObject.SendMessage(methodName, value); }
 	}
 
@@ -24,18 +22,7 @@ namespace UnityEngine
 	{
 		[SerializeField] bool m_Enabled = true;
 
-		public bool enabled
-		{
-			get { return m_Enabled; }
-			set
-			{
-				if (m_Enabled == value) return;
-				m_Enabled = value;
-				MonoBehaviour mb = this as MonoBehaviour;
-				if ((object)mb != null && mb.m_Awoken && Engine.s_Suppress == 0 && gameObject.activeInHierarchy)
-					Engine.Call(mb, value ? "OnEnable" : "OnDisable");
-			}
-		}
+		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 	}
 
 	public class MonoBehaviour : Behaviour

@@ -94,7 +94,6 @@ namespace UnityEngine
 				foreach (Coroutine c in s_Coroutines.ToArray())
 					if (!c.m_Done && c.m_Frame < s_Frame && Ready(c)) Step(c);
 				s_Coroutines.RemoveAll(c => c.m_Done);
-				Broadcast("LateUpdate");
 				foreach (Pending p in s_Delayed.FindAll(p => p.due <= s_Time + Eps))
 				{
 					s_Delayed.Remove(p);
@@ -199,7 +198,7 @@ namespace UnityEngine
 				if (!b.m_Destroyed && b.gameObject.activeInHierarchy) Wake(b);
 		}
 
-		// Applies a change of activation or parent, then sends OnEnable/OnDisable to the behaviours it switched.
+		// Applies a change of activation or parent, then wakes the behaviours it switched on and stops the coroutines of those it switched off.
 		internal static void ChangeActive(GameObject go, Action change)
 		{
 			if (go.m_Asset || s_Suppress > 0) { change(); return; }
@@ -212,11 +211,7 @@ namespace UnityEngine
 				bool after = b.gameObject.activeInHierarchy;
 				if (b.m_Destroyed || after == before[i]) continue;
 				if (after) Wake(b);
-				else
-				{
-					StopCoroutines(b);
-					if (b.enabled && b.m_Awoken) Call(b, "OnDisable");
-				}
+				else StopCoroutines(b);
 			}
 		}
 
@@ -237,7 +232,7 @@ namespace UnityEngine
 			{
 				obj.m_Destroying = true;
 				Component c = obj as Component;
-				if (c is MonoBehaviour) Closing((MonoBehaviour)c, c.gameObject.activeInHierarchy);
+				if (c is MonoBehaviour) Closing((MonoBehaviour)c);
 				if ((object)c != null) c.gameObject.m_Components.Remove(c);
 				obj.m_Destroyed = true;
 			}
@@ -246,11 +241,10 @@ namespace UnityEngine
 		static void DestroyTree(GameObject go)
 		{
 			go.m_Destroying = true;
-			bool active = go.activeInHierarchy;
 			foreach (Component c in go.m_Components.ToArray())
 			{
 				c.m_Destroying = true;
-				if (c is MonoBehaviour && !go.m_Asset) Closing((MonoBehaviour)c, active);
+				if (c is MonoBehaviour && !go.m_Asset) Closing((MonoBehaviour)c);
 			}
 			foreach (Transform t in go.transform.m_Children.ToArray()) DestroyTree(t.gameObject);
 			Transform p = go.transform.m_Parent;
@@ -259,12 +253,10 @@ namespace UnityEngine
 			go.m_Destroyed = true;
 		}
 
-		static void Closing(MonoBehaviour b, bool active)
+		static void Closing(MonoBehaviour b)
 		{
 			StopCoroutines(b);
-			if (!b.m_Awoken) return;
-			if (active && b.enabled) Call(b, "OnDisable");
-			Call(b, "OnDestroy");
+			if (b.m_Awoken) Call(b, "OnDestroy");
 		}
 
 		// ---- coroutines ----
@@ -353,6 +345,5 @@ namespace UnityEngine
 			else Engine.LoadScene(name);
 		}
 		public static void OpenURL(string url) { Engine.OnOpenURL(url); }
-		public static void Quit() { Debug.Log("Application.Quit"); }
 	}
 }

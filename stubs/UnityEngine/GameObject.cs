@@ -38,11 +38,7 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type type)
 		{
-			if (typeof(Transform).IsAssignableFrom(type))
-			{
-				if (type == typeof(RectTransform) && !(m_Transform is RectTransform)) m_Transform = m_Transform.ToRect();
-				return m_Transform;
-			}
+			if (typeof(Transform).IsAssignableFrom(type)) return m_Transform;
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c.m_GameObject = this;
 			m_Components.Add(c);
@@ -58,21 +54,19 @@ namespace UnityEngine
 		}
 
 		public T GetComponentInChildren<T>() { T[] all = GetComponentsInChildren<T>(); return all.Length > 0 ? all[0] : default(T); }
-		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive)
+		public T[] GetComponentsInChildren<T>()
 		{
 			var r = new List<T>();
-			Collect(this, includeInactive, r);
+			Collect(this, r);
 			return r.ToArray();
 		}
-		static void Collect<T>(GameObject go, bool inactive, List<T> r)
+		static void Collect<T>(GameObject go, List<T> r)
 		{
-			if (!inactive && !go.activeInHierarchy) return;
+			if (!go.activeInHierarchy) return;
 			foreach (Component c in go.m_Components) if (c is T) r.Add((T)(object)c);
-			foreach (Transform t in go.m_Transform.m_Children) Collect(t.gameObject, inactive, r);
+			foreach (Transform t in go.m_Transform.m_Children) Collect(t.gameObject, r);
 		}
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null); }
 		public void SendMessage(string methodName, object value)
 		{
 			bool found = false;
@@ -81,17 +75,11 @@ namespace UnityEngine
 			if (!found) Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
-		// A name, or a path "A/B/C" (a leading '/' means A is a root); active objects only.
+		// By name; active objects only.
 		public static GameObject Find(string name)
 		{
-			bool rooted = name.StartsWith("/");
-			string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-			foreach (GameObject o in Engine.s_Objects.ToArray())
-			{
-				if (o.m_Destroyed || o.name != parts[0] || (rooted && o.transform.parent != null)) continue;
-				Transform t = parts.Length == 1 ? o.transform : o.transform.Find(parts[1]);
-				if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-			}
+			foreach (GameObject o in Engine.s_Objects)
+				if (!o.m_Destroyed && o.name == name && o.activeInHierarchy) return o;
 			return null;
 		}
 	}

@@ -10,10 +10,7 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class SerializeField : Attribute { }
 
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class HideInInspector : Attribute { }
-
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
+	public enum HideFlags { HideInHierarchy = 1 }
 
 	public class Object
 	{
@@ -42,7 +39,6 @@ namespace UnityEngine
 		public static void Destroy(Object obj) { Engine.DestroyLater(obj, 0); }
 		public static void Destroy(Object obj, float t) { Engine.DestroyLater(obj, t); }
 		public static void DestroyObject(Object obj) { Engine.DestroyLater(obj, 0); }
-		public static void DestroyObject(Object obj, float t) { Engine.DestroyLater(obj, t); }
 		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 		public static void DontDestroyOnLoad(Object obj)
 		{
@@ -64,12 +60,6 @@ namespace UnityEngine
 			if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
 			Component comp = original as Component;
 			GameObject src = (object)comp != null ? comp.gameObject : original as GameObject;
-			if ((object)src == null)
-			{
-				Object copy = (Object)original.MemberwiseClone();
-				copy.name = original.name + "(Clone)";
-				return copy;
-			}
 			var map = new Dictionary<Object, Object>();
 			var pairs = new List<Component[]>();
 			GameObject clone;

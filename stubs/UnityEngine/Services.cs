@@ -9,7 +9,6 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) { Console.Error.WriteLine(message); }
-		public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); }
 		public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
 		public static void LogException(Exception exception) { Console.Error.WriteLine("Exception: " + exception); }
 	}
@@ -49,8 +48,8 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		public static int width { get; set; } = 640;
-		public static int height { get; set; } = 1136;
+		public static int width { get; } = 640;
+		public static int height { get; } = 1136;
 	}
 
 	// Orthographic only; the camera's rotation is ignored.

@@ -28,7 +28,6 @@ namespace UnityEngine
 			get { return m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation; }
 			set { m_LocalRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
 		}
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 lossyScale { get { return m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale); } }
 
 		public Vector3 TransformPoint(Vector3 p)
@@ -45,7 +44,6 @@ namespace UnityEngine
 		static float Div(float a, float b) { return b == 0 ? 0 : a / b; }
 
 		public void Rotate(float x, float y, float z) { m_LocalRotation = m_LocalRotation * Quaternion.Euler(x, y, z); }
-		public void Rotate(Vector3 euler) { Rotate(euler.x, euler.y, euler.z); }
 
 		public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
 		public Transform root { get { return m_Parent == null ? this : m_Parent.root; } }
@@ -84,21 +82,6 @@ namespace UnityEngine
 			return t;
 		}
 		public Transform FindChild(string name) { return Find(name); }
-
-		internal Transform ToRect()
-		{
-			RectTransform r = new RectTransform();
-			r.m_GameObject = m_GameObject;
-			r.m_LocalPosition = m_LocalPosition;
-			r.m_LocalRotation = m_LocalRotation;
-			r.m_LocalScale = m_LocalScale;
-			r.m_Parent = m_Parent;
-			r.m_Children = m_Children;
-			foreach (Transform c in m_Children) c.m_Parent = r;
-			if (m_Parent != null) m_Parent.m_Children[m_Parent.m_Children.IndexOf(this)] = r;
-			m_GameObject.m_Components[0] = r;
-			return r;
-		}
 	}
 
 	public sealed class RectTransform : Transform

@@ -22,7 +22,6 @@ namespace UnityEngine.Events
 		[NonSerialized] List<UnityAction> m_Calls = new List<UnityAction>();
 
 		public void AddListener(UnityAction call) { m_Calls.Add(call); }
-		public void RemoveAllListeners() { m_Calls.Clear(); }
 
 		public void Invoke()
 		{
@@ -72,9 +71,7 @@ namespace UnityEngine.UI
 
 	public class Selectable : UIBehaviour
 	{
-		public bool interactable = true;
-		public Graphic targetGraphic;
-		public Image image { get { return targetGraphic != null ? targetGraphic as Image : GetComponent<Image>(); } set { targetGraphic = value; } }
+		public Image image { get { return GetComponent<Image>(); } }
 	}
 
 	public class Button : Selectable

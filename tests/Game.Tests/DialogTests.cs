@@ -132,6 +132,7 @@ public class DialogTests : TestScene
 			Click("RatePanel(Clone)/CloseButton");
 		}
 		List<string> urls = new List<string>();
+		Action<string> openURL = Engine.OnOpenURL;
 		Engine.OnOpenURL = urls.Add;
 		for (int i = 0; i < 2; i++)
 		{
@@ -140,6 +141,7 @@ public class DialogTests : TestScene
 		}
 		Assert.Equal(10 + Config.RATE_BONUS_GEM, db.GetGemCount());
 		Assert.True(db.rated);
+		Engine.OnOpenURL = openURL;
 		Assert.Equal(new[] { "market://details?id=YOUR_PACKAGE_NAME" }, urls);
 	}
 

@@ -35,11 +35,7 @@ public abstract class TestScene : IDisposable
 	protected void Boot()
 	{
 		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", mPrefs);
-		Engine.Reset();
-		Engine.RegisterScene("GameScene", Scenes.GameScene);
-		Engine.RegisterScene("SelectLevelScene", Scenes.SelectLevelScene);
-		Scenes.Boot();
-		Engine.Frame();
+		Program.Boot();
 		UnityEngine.Random.seed = 0;
 	}
 

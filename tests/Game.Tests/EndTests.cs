@@ -100,18 +100,6 @@ public class EndTests : TestScene
 	}
 
 	[Fact]
-	public void MouseRunningAwayShowsTheMicePanel()
-	{
-		TileMap map = Start(7, 1);
-		Board.Swap(1, 5, 0, 5);
-		Settle();
-		Assert.Null(Top);
-		Move();
-		Assert.Equal("MiceRanawayPanel(Clone)", Top);
-		Assert.Equal(enumGameStatus.STATUS_OVER_OUTMOVE, map.m_enumGameStatus);
-	}
-
-	[Fact]
 	public void PauseButtonAndBackKeyOpenQuitAndResumeGoesBackToPlay()
 	{
 		Start(1, 3);

@@ -53,10 +53,11 @@ public class SpecialTests : TestScene
 	}
 
 	[Fact]
-	public void MiceClimbARowAMoveAndOneAtTheEscapeRowRunsAway()
+	public void MiceClimbARowAndTheWheelTurnsOnceAMoveAndAMouseAtTheEscapeRowRunsAway()
 	{
 		TileMap map = Start(7, 1);
 		Tile mouse = At(7, 0);
+		Tile[] wheel = { At(5, 6), At(5, 7), At(4, 7), At(4, 6) };
 		Board.Swap(1, 5, 0, 5);
 		Settle();
 		Assert.Equal("1/3", Target("elemMan"));	// the one in the row
@@ -64,22 +65,14 @@ public class SpecialTests : TestScene
 		Assert.Equal(2, SodaUtil.getCurLevelGingerMans());	// a new one at a gingerPos cell
 		Assert.True(At(0, 7).isGingerman() || At(0, 8).isGingerman());
 		Assert.Equal(enumGameStatus.STATUS_RUNNING, map.m_enumGameStatus);
+		Assert.Equal(new[] { At(5, 7), At(4, 7), At(4, 6), At(5, 6) }, wheel);
+		Assert.All(wheel, tile => Assert.Equal(SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(tile.m_nCol, tile.m_nRow)), (Vector2)tile.transform.position));
 
 		MoveAt(7, 4);
 		Assert.True(mouse == null);
-		Assert.NotEqual(enumGameStatus.STATUS_RUNNING, map.m_enumGameStatus);
 		Assert.Equal("1/3", Target("elemMan"));
-	}
-
-	[Fact]
-	public void WheelTurnsItsFourTilesOnceAMove()
-	{
-		Start(7, 1);
-		Tile[] before = { At(5, 6), At(5, 7), At(4, 7), At(4, 6) };
-		Board.Swap(1, 5, 0, 5);
-		Settle();
-		Assert.Equal(new[] { At(5, 7), At(4, 7), At(4, 6), At(5, 6) }, before);
-		Assert.All(before, tile => Assert.Equal(SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(tile.m_nCol, tile.m_nRow)), (Vector2)tile.transform.position));
+		Assert.Equal("MiceRanawayPanel(Clone)", Top);
+		Assert.Equal(enumGameStatus.STATUS_OVER_OUTMOVE, map.m_enumGameStatus);
 	}
 
 	[Fact]

@@ -56,6 +56,11 @@ public static class Panels {
 		return animator == null || animator.GetBool("isShow");
 	}
 
+	// an open panel covers what lies under it (the HUD, the panels below it on the stack)
+	static bool Covered(Transform panel) {
+		return PopPanel.popPanels.Count > 0 && PopPanel.popPanels.Peek() != null && PopPanel.popPanels.Peek().transform != panel;
+	}
+
 	public static void Click(string path) {
 		Transform t = Canvas(), panel = null;
 		foreach(string step in path.Split('/')) {
@@ -67,7 +72,7 @@ public static class Panels {
 			panel = panel ?? t;
 		}
 		Button button = t != null ? t.GetComponent<Button>() : null;
-		if(button == null || !button.enabled || !t.gameObject.activeInHierarchy || !Shown(panel)) {
+		if(button == null || !button.enabled || !t.gameObject.activeInHierarchy || !Shown(panel) || Covered(panel)) {
 			Console.WriteLine("no button at " + path);
 			return;
 		}

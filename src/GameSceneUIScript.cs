@@ -31,6 +31,9 @@ public class GameSceneUIScript : MonoBehaviour
 	// the HUD's buttons (and the back key: pause)
 	public void OnPauseClicked()
 	{
+		if (LevelDataMapUtil.instance.m_curTileMap.isLevelEnded()) {
+			return;
+		}
 		AudioManager.instance.PlayButtonSound();
 		QuitPanelScript.CreateAndShow(transform);
 	}
@@ -48,6 +51,9 @@ public class GameSceneUIScript : MonoBehaviour
 	// none left: buy some; else the next tap on a cell uses it
 	void OnBoosterClicked(string strItemKey)
 	{
+		if (LevelDataMapUtil.instance.m_curTileMap.isLevelEnded()) {
+			return;
+		}
 		AudioManager.instance.PlayButtonSound();
 		if (DBHandler.instance.GetGameItemCount(strItemKey) == 0) {
 			PurchaseItemScript.CreateAndShow(transform, strItemKey);

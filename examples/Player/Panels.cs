@@ -30,7 +30,11 @@ public static class Panels {
 		case "Failed": FailedPanelScript.CreateAndShow(canvas, Targets()); break;
 		case "Quit": QuitPanelScript.CreateAndShow(canvas); break;
 		case "PurchaseItem": PurchaseItemScript.CreateAndShow(canvas, args[1]); break;
-		case "LevelComplete": LevelCompleteScript.CreateAndShow(canvas, int.Parse(args[1]), int.Parse(args[2])); break;
+		case "LevelComplete":
+			// as the level's own end does: the score is saved (the best is kept), then the panel opens
+			DBHandler.instance.SaveLevelScore(RamData.level, int.Parse(args[2]));
+			LevelCompleteScript.CreateAndShow(canvas, int.Parse(args[1]), int.Parse(args[2]));
+			break;
 		default: Console.WriteLine("no panel " + args[0]); break;
 		}
 	}

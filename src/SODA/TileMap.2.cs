@@ -14,7 +14,9 @@ namespace SODA
 		void checkLevelEnd()
 		{
 			LevelDataMapUtil util = LevelDataMapUtil.instance;
-			if (m_enumGameStatus == enumGameStatus.STATUS_OVER_MICERUNAWAY) {
+			if (isLevelQuit()) {
+				return;
+			}else if (m_enumGameStatus == enumGameStatus.STATUS_OVER_MICERUNAWAY) {
 				m_enumGameStatus = enumGameStatus.STATUS_OVER_OUTMOVE;
 				OutMoveScript.CreateAndShow(util.m_GameSceneUI.transform, getTargetsLeft(), true);
 			}else if (m_enumGameStatus != enumGameStatus.STATUS_RUNNING) {
@@ -28,6 +30,18 @@ namespace SODA
 				m_enumGameStatus = enumGameStatus.STATUS_OVER_OUTMOVE;
 				OutMoveScript.CreateAndShow(util.m_GameSceneUI.transform, getTargetsLeft());
 			}
+		}
+
+		// Quit has opened the Failed panel: the level ended there
+		bool isLevelQuit()
+		{
+			return LevelDataMapUtil.instance.m_GameSceneUI.GetComponentInChildren<FailedPanelScript>() != null;
+		}
+
+		// the HUD's Pause and boosters take no click once the level has ended
+		public bool isLevelEnded()
+		{
+			return m_enumGameStatus != enumGameStatus.STATUS_RUNNING || isLevelQuit();
 		}
 
 		List<TargetInfo> getTargetsLeft()
@@ -52,6 +66,9 @@ namespace SODA
 				m_bAutoRowProp = true;
 				SodaUtil.useAutoProp();
 			} while (!m_bGridStableFlag);
+			if (isLevelQuit()) {
+				yield break;
+			}
 
 			int nScore = util.m_GameSceneUI.m_nScore;
 			DBHandler.instance.SaveLevelScore(RamData.level, nScore);

@@ -281,6 +281,9 @@ namespace SODA
 			}
 			Tile newTile = SodaUtil.getTileByTag(propTile.getRewardPropTag());
 			newTile.m_enumPropType = propTile.m_enumRewardPropType;
+			if (propTile.m_enumPropType != enumPROPTYPE.PropType_NULL) {
+				SodaUtil.useProp(propTile);
+			}
 			removeTile(propTile.gameObject);
 			placeTile(newTile, SodaUtil.getLayerByName("elem"), nKey);
 			SodaUtil.useEffect(newTile, enumParticleEffectType.EnumPSEffectType_CreateProp);

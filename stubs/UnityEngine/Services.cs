@@ -25,7 +25,9 @@ namespace UnityEngine
 		{
 			s_Path = Environment.GetEnvironmentVariable("PLAYERPREFS_FILE");
 			if (string.IsNullOrEmpty(s_Path)) s_Path = "PlayerPrefs.json";
-			s_Data = File.Exists(s_Path) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(s_Path)) : new Dictionary<string, string>();
+			string text = File.Exists(s_Path) ? File.ReadAllText(s_Path) : "";
+			// an empty file is no saved data
+			s_Data = text.Trim() != "" ? JsonSerializer.Deserialize<Dictionary<string, string>>(text) : new Dictionary<string, string>();
 		}
 
 		public static void Save() { File.WriteAllText(s_Path, JsonSerializer.Serialize(s_Data)); }

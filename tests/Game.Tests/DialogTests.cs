@@ -204,7 +204,6 @@ public class DialogTests : TestScene
 	public void LevelCompleteRanksTheFriendsAndThePlayerForTheLevel()
 	{
 		FBHandler.instance.Login();
-		db.SaveLevelScore(1, 2000);
 		Open("LevelComplete", "2", "2000");
 		Assert.Equal("Level 1", Text("LevelCompletePanel(Clone)/Title"));
 		Transform content = Find("LevelCompletePanel(Clone)/FBTopList/HasLogin/Content");

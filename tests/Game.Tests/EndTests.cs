@@ -24,9 +24,16 @@ public class EndTests : TestScene
 	[Fact]
 	public void WonLevelTurnsTheMovesLeftIntoPropsFiresThemSavesTheScoreAndShowsItsStars()
 	{
-		Start(2, 1);
+		TileMap map = Start(2, 1);
 		db.SaveLevelScore(1, 100);	// level 1 passed: scores are kept level after level
 		Board.Swap(0, 5, 1, 5);
+		for (int i = 0; i < 600 && map.m_enumGameStatus == enumGameStatus.STATUS_RUNNING; i++)
+			Engine.Frame();
+		// the level has ended: the HUD takes no click during the bonus props
+		Panels.Click("PauseButton");
+		Panels.Click("Booster1");
+		Assert.Null(Top);
+		Assert.Null(map.m_strGameItemKey);
 		int nProps = 0;
 		for (int i = 0; i < 3600 && Top == null; i++)
 		{
@@ -80,6 +87,33 @@ public class EndTests : TestScene
 		Click("OutMovePanel(Clone)/CloseButton");
 		Assert.Equal("FailedPanel(Clone)", Top);
 		Assert.Equal(4, db.GetLifeInfo().lifeCount);
+	}
+
+	[Fact]
+	public void AQuitLevelEndsAtTheFailedPanelForOneLife()
+	{
+		// paused during the winning move, quit during its bonus props: no LevelComplete, no score
+		TileMap map = Start(2, 1);
+		Board.Swap(0, 5, 1, 5);
+		Click("PauseButton");
+		for (int i = 0; i < 600 && map.m_enumGameStatus == enumGameStatus.STATUS_RUNNING; i++)
+			Engine.Frame();
+		Click("QuitPanel(Clone)/QuitButton");
+		Engine.Run(25f);
+		Assert.Equal(new[] { "FailedPanel(Clone)" }, PopPanel.popPanels.Select(panel => panel.name));
+		Assert.Equal(0, db.GetScore(2));
+
+		// quit while the last move plays out: no OutMove
+		Start(3, 1);
+		Util.m_nCurMoves = 1;
+		Tile tile1, tile2;
+		SodaUtil.isMatch3Enable(out tile1, out tile2, false);
+		Board.Swap(tile1.m_nRow, tile1.m_nCol, tile2.m_nRow, tile2.m_nCol);
+		Panels.Click("PauseButton");
+		Click("QuitPanel(Clone)/QuitButton");
+		Engine.Run(10f);
+		Assert.Equal(new[] { "FailedPanel(Clone)" }, PopPanel.popPanels.Select(panel => panel.name));
+		Assert.Equal(3, db.GetLifeInfo().lifeCount);
 	}
 
 	[Fact]

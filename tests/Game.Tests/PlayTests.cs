@@ -122,6 +122,18 @@ public class PlayTests : TestScene
 		Board.Swap(1, 2, 0, 2);
 		Engine.Run(0.5f);
 		Assert.Equal(enumPROPTYPE.PropType_FISH, Assert.Single(Cells((r, c) => At(r, c).m_strTag == "elem5_fish")).m_enumPropType);
+
+		// a prop in the row, on the cell that the new prop takes (seed 3): it goes off, its row clears
+		DeadBoard(3);
+		Put(0, 0, "elem5");
+		Put(0, 1, "elem5");
+		Put(1, 2, "elem5");
+		Put(0, 3, "elem5_4H");
+		List<Tile> rest = Cells((r, c) => r == 0 && c > 3);
+		Board.Swap(1, 2, 0, 2);
+		Engine.Run(0.5f);
+		Assert.Equal("elem5_4V", At(0, 3).m_strTag);
+		AssertGone(rest);
 	}
 
 	[Fact]

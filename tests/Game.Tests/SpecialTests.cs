@@ -41,9 +41,10 @@ public class SpecialTests : TestScene
 		TileMap map = Start(6, 1);
 		Board.Swap(0, 5, 1, 5);
 		Settle();
-		Assert.Equal(0, Count("elem", "nut1"));
-		Assert.Equal(0, map.m_nCurLevelNut1);
-		Assert.Equal("1/1", Target("nut1"));
+		Assert.Equal("1/2", Target("nut1"));
+		// the next nut drops in from the spawn row
+		Assert.Equal("nut1", At(8, 4).m_strTag);
+		Assert.Equal(1, map.m_nCurLevelNut1);
 
 		Start(6, 1);
 		Board.Swap(4, 2, 5, 2);

@@ -44,6 +44,7 @@ public class StartTests : TestScene
 	[Fact]
 	public void PlayerDataCallsStartFromTheNewPlayerDefaults()
 	{
+		File.WriteAllText(mPrefs, "");	// an empty file (as mktemp makes) is no saved data
 		Boot();
 		LifeInfo life = db.GetLifeInfo();
 		Assert.Equal(new[] { 5, 5, 0 }, new[] { life.maxLifeCount, life.lifeCount, life.recoverSec });

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using UnityEngine;
 
 // The host's part: builds the scenes, runs frames, reads one command a line and prints what the screen shows.
@@ -27,7 +28,7 @@ public static class Program {
 			case "show": Show(); break;
 			case "swap": Board.Swap(int.Parse(words[1]), int.Parse(words[2]), int.Parse(words[3]), int.Parse(words[4])); break;
 			case "tap": Board.Tap(int.Parse(words[1]), int.Parse(words[2])); break;
-			case "open": Panels.Open(words[1..]); break;
+			case "open": Panels.Open(words.Skip(1).ToArray()); break;
 			case "click": Panels.Click(words[1]); break;
 			case "back": Panels.Back(); break;
 			case "quit": return;

@@ -1039,7 +1039,13 @@ namespace SODA
         if (nCountHor >= 3 && nCountVer >= 3 && isCanReward(horizontalChain) && isCanReward(verticalChain))
         {
             chain = horizontalChain;
-            foreach (Tile tile in verticalChain) if (!horizontalChain.Contains(tile)) chain.Add(tile);
+            foreach (Tile tile in verticalChain)
+            {
+                if (!horizontalChain.Contains(tile))
+                {
+                    chain.Add(tile);
+                }
+            }
 
             return true;
         }

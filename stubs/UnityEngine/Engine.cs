@@ -34,8 +34,14 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (GameObject go in Roots()) DestroyNow(go);
-			s_Objects.Clear(); s_Behaviours.Clear(); s_PendingStart.Clear(); s_Coroutines.Clear();
-			s_Invokes.Clear(); s_Delayed.Clear(); s_DestroyQueue.Clear(); s_Scenes.Clear();
+			s_Objects.Clear();
+			s_Behaviours.Clear();
+			s_PendingStart.Clear();
+			s_Coroutines.Clear();
+			s_Invokes.Clear();
+			s_Delayed.Clear();
+			s_DestroyQueue.Clear();
+			s_Scenes.Clear();
 			s_PendingLevel = null;
 			s_Time = 0; s_Frame = 0;
 			Input.s_Pressed = Input.s_Prev = Input.s_NextPressed = false;

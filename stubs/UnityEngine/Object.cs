@@ -42,7 +42,8 @@ namespace UnityEngine
 		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 		public static void DontDestroyOnLoad(Object obj)
 		{
-			GameObject go = obj as GameObject ?? (obj as Component)?.gameObject;
+			GameObject go = obj as GameObject;
+			if (obj is Component) go = ((Component)obj).gameObject;
 			if ((object)go != null) go.transform.root.gameObject.m_KeepOnLoad = true;
 		}
 

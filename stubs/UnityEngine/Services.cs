@@ -50,8 +50,8 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		public static int width { get; } = 640;
-		public static int height { get; } = 1136;
+		public static int width { get { return 640; } }
+		public static int height { get { return 1136; } }
 	}
 
 	// Orthographic only; the camera's rotation is ignored.

@@ -20,7 +20,11 @@ public class DialogTests : TestScene
 		RamData.level = 1;
 	}
 
-	static void Open(params string[] args) { Panels.Open(args); Engine.Run(0.5f); }
+	static void Open(params string[] args)
+	{
+		Panels.Open(args);
+		Engine.Run(0.5f);
+	}
 
 	static string Texts(Transform t, params string[] children) { return string.Join(" ", children.Select(c => t.Find(c).GetComponent<Text>().text)); }
 

@@ -67,7 +67,9 @@ public class PlayTests : TestScene
 	public void SwapThatMatchesNothingSwapsBackAndTakesNoMove()
 	{
 		TileMap map = DeadBoard(0);
-		Put(8, 0, "elem5"); Put(8, 1, "elem5"); Put(7, 2, "elem5");
+		Put(8, 0, "elem5");
+		Put(8, 1, "elem5");
+		Put(7, 2, "elem5");
 		Tile a = At(4, 4), b = At(4, 5);
 		Board.Swap(4, 4, 4, 5);
 		Assert.False(map.m_bGridStableFlag);
@@ -93,14 +95,21 @@ public class PlayTests : TestScene
 
 		// four in a column: a 4H
 		DeadBoard(1);
-		Put(0, 0, "elem5"); Put(1, 0, "elem5"); Put(3, 0, "elem5"); Put(2, 1, "elem5");
+		Put(0, 0, "elem5");
+		Put(1, 0, "elem5");
+		Put(3, 0, "elem5");
+		Put(2, 1, "elem5");
 		Board.Swap(2, 1, 2, 0);
 		Engine.Run(0.5f);
 		Assert.Single(Cells((r, c) => c == 0 && r < 4 && At(r, c).m_strTag == "elem5_4H"));
 
 		// an L: a T prop
 		DeadBoard(1);
-		Put(0, 0, "elem5"); Put(0, 1, "elem5"); Put(1, 2, "elem5"); Put(2, 2, "elem5"); Put(0, 3, "elem5");
+		Put(0, 0, "elem5");
+		Put(0, 1, "elem5");
+		Put(1, 2, "elem5");
+		Put(2, 2, "elem5");
+		Put(0, 3, "elem5");
 		Board.Swap(0, 3, 0, 2);
 		Engine.Run(0.5f);
 		Tile t = Assert.Single(Cells((r, c) => At(r, c).m_strTag == "elem5_T"));
@@ -109,7 +118,11 @@ public class PlayTests : TestScene
 
 		// five in a row: the 5-ball
 		DeadBoard(1);
-		Put(0, 0, "elem5"); Put(0, 1, "elem5"); Put(0, 3, "elem5"); Put(0, 4, "elem5"); Put(1, 2, "elem5");
+		Put(0, 0, "elem5");
+		Put(0, 1, "elem5");
+		Put(0, 3, "elem5");
+		Put(0, 4, "elem5");
+		Put(1, 2, "elem5");
 		Board.Swap(1, 2, 0, 2);
 		Engine.Run(0.5f);
 		Tile ball = Assert.Single(Cells((r, c) => At(r, c).m_strTag == "elem_5"));
@@ -118,7 +131,11 @@ public class PlayTests : TestScene
 
 		// a square with the row that the swap made: a fish
 		DeadBoard(1);
-		Put(0, 0, "elem5"); Put(0, 1, "elem5"); Put(1, 0, "elem5"); Put(1, 1, "elem5"); Put(1, 2, "elem5");
+		Put(0, 0, "elem5");
+		Put(0, 1, "elem5");
+		Put(1, 0, "elem5");
+		Put(1, 1, "elem5");
+		Put(1, 2, "elem5");
 		Board.Swap(1, 2, 0, 2);
 		Engine.Run(0.5f);
 		Assert.Equal(enumPROPTYPE.PropType_FISH, Assert.Single(Cells((r, c) => At(r, c).m_strTag == "elem5_fish")).m_enumPropType);
@@ -140,7 +157,9 @@ public class PlayTests : TestScene
 	public void TilesThatFallIntoARowAreMatchedToo()
 	{
 		DeadBoard(2);
-		Put(0, 0, "elem5"); Put(1, 0, "elem5"); Put(2, 1, "elem5");
+		Put(0, 0, "elem5");
+		Put(1, 0, "elem5");
+		Put(2, 1, "elem5");
 		List<Tile> cascade = new List<Tile> { Put(3, 0, "elem6"), Put(0, 1, "elem6"), Put(0, 2, "elem6") };
 		Board.Swap(2, 1, 2, 0);
 		Settle();

@@ -9,14 +9,20 @@ public class SpecialTests : TestScene
 {
 	static Tile In(string layer, int row, int col) { return SodaUtil.getLayerByName(layer).Tiles[row * 9 + col]; }
 
-	static string Target(string key) { TargetInfo info = LevelDataMapUtil.instance.m_targetInfoList.Find(t => t.key == key); return info.collectCount + "/" + info.targetCount; }
+	static string Target(string key)
+	{
+		TargetInfo info = LevelDataMapUtil.instance.m_targetInfoList.Find(t => t.key == key);
+		return info.collectCount + "/" + info.targetCount;
+	}
 
 	static int Count(string layer, string tag) { return TileMap.GetInstance().getTargetNums(SodaUtil.getLayerByName(layer), tag); }
 
 	// a row of three of a colour at (row, col..col+2), made by a swap from the row above
 	static void MoveAt(int row, int col)
 	{
-		Put(row, col, "elem5"); Put(row, col + 1, "elem5"); Put(row + 1, col + 2, "elem5");
+		Put(row, col, "elem5");
+		Put(row, col + 1, "elem5");
+		Put(row + 1, col + 2, "elem5");
 		Board.Swap(row + 1, col + 2, row, col + 2);
 		Settle();
 	}

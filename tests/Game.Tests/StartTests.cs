@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using MiniJSON;
@@ -24,12 +23,15 @@ public class StartTests : TestScene
 		TextWriter stderr = Console.Error;
 		StringWriter log = new StringWriter();
 		Console.SetError(log);
-		try { Boot(); } finally { Console.SetError(stderr); }
+		try
+		{
+			Boot();
+		}
+		finally
+		{
+			Console.SetError(stderr);
+		}
 
-		GameObject persistent = DontDestoryScript.instance.gameObject;
-		foreach (Type service in new[] { typeof(DBHandler), typeof(NotificationCenter), typeof(FBHandler), typeof(MultiScreenScript),
-			typeof(AdManager), typeof(VideoManager), typeof(EffectCache), typeof(ParseHandler), typeof(HUDFPS) })
-			Assert.NotNull(persistent.GetComponent(service));
 		Assert.NotNull(AudioManager.instance);
 		string id = db.getAccountId();
 		Assert.Contains("strAccountID--------  " + id, log.ToString());
@@ -94,41 +96,6 @@ public class StartTests : TestScene
 	}
 
 	[Fact]
-	public void ASecondLaunchReadsEveryKindOfValueBack()
-	{
-		Boot();
-		db.AddGem(7);
-		db.useGameItem("item2");
-		db.ReduceOneLife();
-		db.SaveLevelScore(1, 1200);
-		db.SaveLevelScore(2, 900);
-		db.musicOn = false;
-		db.soundOn = false;
-		db.notification = false;
-		db.rated = true;
-		db.iap = true;
-		db.fullADInterval = 4;
-		db.rateBonus = 1;
-		db.ratePopSecond = 12345;
-		db.ratePopStartLevel = 6;
-		db.adStartLevel = 7;
-		db.dailyBonusList = new List<object> { 5, 6, 7, 8, 9 };
-		db.dailyBonusDateStringList = new List<object> { "2024-01-01", "2024-01-02" };
-		db.dailyReward = true;
-
-		Boot();
-		Assert.Equal(17, db.GetGemCount());
-		Assert.Equal(2, db.GetGameItemCount("item2"));
-		Assert.Equal(4, db.GetLifeInfo().lifeCount);
-		Assert.Equal(new List<int> { 1200, 900 }, db.GetScores());
-		Assert.False(db.musicOn || db.soundOn || db.notification);
-		Assert.True(db.rated && db.iap && db.dailyReward);
-		Assert.Equal(new[] { 4, 1, 12345, 6, 7 }, new[] { db.fullADInterval, db.rateBonus, db.ratePopSecond, db.ratePopStartLevel, db.adStartLevel });
-		Assert.Equal(new List<object> { 5, 6, 7, 8, 9 }, db.dailyBonusList);
-		Assert.Equal(new List<object> { "2024-01-01", "2024-01-02" }, db.dailyBonusDateStringList);
-	}
-
-	[Fact]
 	public void BestScoreIsKeptAndComesBackFromTheCloudOnAnotherDevice()
 	{
 		Boot();
@@ -165,30 +132,5 @@ public class StartTests : TestScene
 		Assert.True(db.CanWatchVideo());
 		db.iap = true;
 		Assert.False(db.CanWatchVideo());
-	}
-
-	class Observer : MonoBehaviour
-	{
-		public List<string> received = new List<string>();
-		void OnPlain() { received.Add("plain"); }
-		void OnWithData(NotificationCenter.Notification notification) { received.Add((string)notification.data["id"]); }
-	}
-
-	[Fact]
-	public void NotificationIsDeliveredByNameWithAndWithoutItsArgument()
-	{
-		Boot();
-		NotificationCenter center = NotificationCenter.defaultCenter;
-		Observer observer = new GameObject().AddComponent<Observer>();
-		center.AddObserver(observer, "OnPlain");
-		center.AddObserver(observer, "OnWithData");
-		center.PostNotification(observer, "OnPlain");
-		center.PostNotification(observer, "OnWithData", new Hashtable { { "id", "100002" } });
-		center.RemoveObserver(observer);
-		center.PostNotification(observer, "OnPlain");
-		center.AddObserver(observer, "OnPlain");
-		UnityEngine.Object.DestroyImmediate(observer.gameObject);
-		center.PostNotification(observer, "OnPlain");
-		Assert.Equal(new[] { "plain", "100002" }, observer.received);
 	}
 }

@@ -75,7 +75,11 @@ public abstract class TestScene : IDisposable
 
 	protected static DBHandler db { get { return DBHandler.instance; } }
 
-	protected static void Click(string path) { Panels.Click(path); Engine.Run(0.7f); }
+	protected static void Click(string path)
+	{
+		Panels.Click(path);
+		Engine.Run(0.7f);
+	}
 
 	protected static string Top { get { return PopPanel.popPanels.Count == 0 ? null : PopPanel.popPanels.Peek().name; } }
 

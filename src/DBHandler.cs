@@ -105,8 +105,8 @@ public class DBHandler : MonoBehaviour
 		LifeInfo LifeInfo;
 		LifeInfo= new LifeInfo ();
 
-		int maxLife = (int)mData ["maxLife"];
-		int updatelifeSec = (int)mData ["updatelifeSec"];
+		int maxLife = Convert.ToInt32(mData ["maxLife"]);
+		int updatelifeSec = Convert.ToInt32(mData ["updatelifeSec"]);
 		int now = Util.GetSecondNow ();
 		int duration = now - updatelifeSec;
 
@@ -135,8 +135,8 @@ public class DBHandler : MonoBehaviour
 
 	//Return isSuccess
 	public bool ReduceOneLife(){
-		int maxLife = (int)mData ["maxLife"];
-		int updatelifeSec = (int)mData ["updatelifeSec"];
+		int maxLife = Convert.ToInt32(mData ["maxLife"]);
+		int updatelifeSec = Convert.ToInt32(mData ["updatelifeSec"]);
 		int now = Util.GetSecondNow ();
 		int duration = now - updatelifeSec;
 
@@ -162,7 +162,7 @@ public class DBHandler : MonoBehaviour
 
 	public void addOneLife(){
 		
-		int updatelifeSec = (int)mData ["updatelifeSec"];
+		int updatelifeSec = Convert.ToInt32(mData ["updatelifeSec"]);
 
 		updatelifeSec -= Config.LIFE_INCREASE_SEC;
 	
@@ -175,7 +175,7 @@ public class DBHandler : MonoBehaviour
 	}
 
 	public void refillAllHeart(){
-		int maxLife = (int)mData ["maxLife"];
+		int maxLife = Convert.ToInt32(mData ["maxLife"]);
 		int now = Util.GetSecondNow ();
 		mData ["updatelifeSec"] = now - Config.LIFE_INCREASE_SEC * maxLife;
 
@@ -183,21 +183,21 @@ public class DBHandler : MonoBehaviour
 	}
 
 	public int GetGemCount(){
-		return (int)mData [ROOT_GEM];
+		return Convert.ToInt32(mData [ROOT_GEM]);
 	}
 
 
 	public int AddGem(int add){
 		AudioManager.instance.PlayIapSound ();
 
-		mData [ROOT_GEM] = (int)mData [ROOT_GEM] + add;
+		mData [ROOT_GEM] = Convert.ToInt32(mData [ROOT_GEM]) + add;
 		PersistentData ();
-		return (int)mData [ROOT_GEM];
+		return Convert.ToInt32(mData [ROOT_GEM]);
 	}
 
 
 	public int GetGameItemCount(string itemKey){
-		return (int)mData [itemKey];
+		return Convert.ToInt32(mData [itemKey]);
 	}
 
 
@@ -209,15 +209,15 @@ public class DBHandler : MonoBehaviour
 	}
 
 	public int useGameItem(string itemKey){
-		mData [itemKey] = (int)mData [itemKey] - 1;
+		mData [itemKey] = Convert.ToInt32(mData [itemKey]) - 1;
 		PersistentData ();
-		return (int)mData [itemKey];
+		return Convert.ToInt32(mData [itemKey]);
 	}
 
 	public void RewardFirstIap(){
 		AddGem(10);
 		string itemKey=Config.GAMEITEM_KEY[0];
-		mData[itemKey]=(int)mData[itemKey]+3;
+		mData[itemKey]=Convert.ToInt32(mData[itemKey])+3;
 
 		PersistentData ();
 	}
@@ -261,7 +261,7 @@ public class DBHandler : MonoBehaviour
 			return 0;
 		}
 		
-		int _score = (int)((Dictionary<string, object>)mData [ROOT_SCORE]) ["level" + level];
+		int _score = Convert.ToInt32(((Dictionary<string, object>)mData [ROOT_SCORE]) ["level" + level]);
 		return _score;
 	}
 
@@ -299,7 +299,7 @@ public class DBHandler : MonoBehaviour
 			int saveLevelCount = GetMaxPassedLevel();
 			
 			if(level<=saveLevelCount){
-				int localscore = (int)localScoresObj["level"+level];
+				int localscore = Convert.ToInt32(localScoresObj["level"+level]);
 				
 				if(localscore<netscore){
 					localScoresObj["level"+level]=netscore;
@@ -387,7 +387,7 @@ public class DBHandler : MonoBehaviour
 	{
 		get {
 			if(mData.ContainsKey(ROOT_AD_INTERVAL))
-				return (int)mData [ROOT_AD_INTERVAL];
+				return Convert.ToInt32(mData [ROOT_AD_INTERVAL]);
 			else
 				return Config.DEFAULT_AD_INTERVAL;
 		}
@@ -401,7 +401,7 @@ public class DBHandler : MonoBehaviour
 	{
 		get {
 			if(mData.ContainsKey(ROOT_RATE_BOUNUS))
-				return (int)mData [ROOT_RATE_BOUNUS];
+				return Convert.ToInt32(mData [ROOT_RATE_BOUNUS]);
 			else
 				return 0;
 		}
@@ -416,7 +416,7 @@ public class DBHandler : MonoBehaviour
 		get {
 
 			if(mData.ContainsKey(ROOT_RATE_POP_SECOND))
-				return (int)mData [ROOT_RATE_POP_SECOND];
+				return Convert.ToInt32(mData [ROOT_RATE_POP_SECOND]);
 			else
 				return -1;
 		}
@@ -432,7 +432,7 @@ public class DBHandler : MonoBehaviour
 	{
 		get {
 			if(mData.ContainsKey(ROOT_RATE_STARTLEVEL))
-				return (int)mData [ROOT_RATE_STARTLEVEL];
+				return Convert.ToInt32(mData [ROOT_RATE_STARTLEVEL]);
 			else
 				return Config.DEFAULT_RATE_STARTLEVEL;
 		}
@@ -447,7 +447,7 @@ public class DBHandler : MonoBehaviour
 	{
 		get {
 			if(mData.ContainsKey(ROOT_AD_STARTLEVEL))
-				return (int)mData [ROOT_AD_STARTLEVEL];
+				return Convert.ToInt32(mData [ROOT_AD_STARTLEVEL]);
 			else
 				return Config.DEFAULT_AD_STARTLEVEL;
 		}
@@ -514,7 +514,7 @@ public class DBHandler : MonoBehaviour
 
 			if(dateStr==watchVideoDate){
 
-				int count = (int)mData[ROOT_WATCHVIDEO_COUNT];
+				int count = Convert.ToInt32(mData[ROOT_WATCHVIDEO_COUNT]);
 				mData[ROOT_WATCHVIDEO_COUNT]=++count;
 
 			}else{
@@ -546,7 +546,7 @@ public class DBHandler : MonoBehaviour
 			string watchVideoDate = Convert.ToString(mData [ROOT_LASTWATCHVIDEO]);
 			
 			if(dateStr==watchVideoDate){
-				int watchVideoCount = (int)mData[ROOT_WATCHVIDEO_COUNT];
+				int watchVideoCount = Convert.ToInt32(mData[ROOT_WATCHVIDEO_COUNT]);
 				if(watchVideoCount>=Config.MAX_WATCHVIDEOCOUNT_ONEDAY)
 				{
 					return false;

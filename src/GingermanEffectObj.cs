@@ -13,6 +13,7 @@ public class GingermanEffectObj : MonoBehaviour
     private bool m_bNoNeedUpdateEffect;
 
     private bool m_bPlayBreath = true;
+    private Coroutine m_resetCoroutine;
     
 	
     public GameObject getEffectGO()
@@ -171,7 +172,11 @@ public class GingermanEffectObj : MonoBehaviour
 
     public void delayResetEffectType()
     {
-        StartCoroutine(delayResetEffect());
+        if(m_resetCoroutine != null)
+        {
+            StopCoroutine(m_resetCoroutine);
+        }
+        m_resetCoroutine = StartCoroutine(delayResetEffect());
     }
     
     

@@ -23,7 +23,7 @@ public class Across
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return startGrid.GetHashCode() * 31 + endGrid.GetHashCode();
     }
 
     public static bool operator ==(Across a, Across b)

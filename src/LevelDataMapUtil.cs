@@ -144,7 +144,7 @@ public class LevelDataMapUtil : MonoBehaviour
 			ParseLevelDataMultiLevel(ref dataMulti);
 			return true;
 		}
-		return true;
+		return false;
 	}
 
 	void ParseLevelDataVersion1(ref LevelData data)
@@ -908,6 +908,15 @@ public class LevelDataMapUtil : MonoBehaviour
 		if (!(m_targetParams.nMaxJam <= 0 || m_targetParams.nJam >= m_targetParams.nMaxJam))
 			return false;
 		
+		if (!(m_targetParams.nMaxBalloon <= 0 || m_targetParams.nBalloon >= m_targetParams.nMaxBalloon))
+			return false;
+		
+		if (!(m_targetParams.nMaxRainbowCake <= 0 || m_targetParams.nRainbowCake >= m_targetParams.nMaxRainbowCake))
+			return false;
+		
+		if (!(m_targetParams.nMaxBubble <= 0 || m_targetParams.nBubble >= m_targetParams.nMaxBubble))
+			return false;
+		
 		return true;
 	}
 
@@ -933,6 +942,9 @@ public class LevelDataMapUtil : MonoBehaviour
 	public bool isLevelTargetFinished()
 	{
 		List<string> keys = LevelTargetInfoLoader.getInstance().getTargetKeysByLevelID(LevelDataMapUtil.instance.m_nLevelID);
+		if (keys == null) {
+			return true;
+		}
 		int cntKeys = keys.Count;
 		for (int x = 0; x < cntKeys; x++) {
 			string key = keys[x];

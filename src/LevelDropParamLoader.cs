@@ -1,5 +1,6 @@
 using UnityEngine; 
 using System.Collections.Generic;
+using System.Globalization;
 
 public class LevelDropParamLoader
 {
@@ -62,28 +63,28 @@ public class LevelDropParamLoader
 			float fSum 	= 0f; 
 
 			strValue 							= strTokens_comma[3]; 
-			levelDropParam.fElemProb[0] 		= float.Parse ( strValue ); 
+			levelDropParam.fElemProb[0] 		= float.Parse ( strValue, CultureInfo.InvariantCulture ); 
 			fSum += levelDropParam.fElemProb[0]; 
 			strValue 							= strTokens_comma[4]; 
-			levelDropParam.fElemProb[1] 		= float.Parse ( strValue ); 
+			levelDropParam.fElemProb[1] 		= float.Parse ( strValue, CultureInfo.InvariantCulture ); 
 			fSum += levelDropParam.fElemProb[1]; 
 			strValue 							= strTokens_comma[5]; 
-			levelDropParam.fElemProb[2] 		= float.Parse ( strValue ); 
+			levelDropParam.fElemProb[2] 		= float.Parse ( strValue, CultureInfo.InvariantCulture ); 
 			fSum += levelDropParam.fElemProb[2]; 
 			strValue 							= strTokens_comma[6]; 
-			levelDropParam.fElemProb[3] 		= float.Parse ( strValue ); 
+			levelDropParam.fElemProb[3] 		= float.Parse ( strValue, CultureInfo.InvariantCulture ); 
 			fSum += levelDropParam.fElemProb[3]; 
 			strValue 							= strTokens_comma[7]; 
-			levelDropParam.fElemProb[4] 		= float.Parse ( strValue ); 
+			levelDropParam.fElemProb[4] 		= float.Parse ( strValue, CultureInfo.InvariantCulture ); 
 			fSum += levelDropParam.fElemProb[4]; 
 			strValue 							= strTokens_comma[8]; 
-			levelDropParam.fElemProb[5] 		= float.Parse ( strValue ); 
+			levelDropParam.fElemProb[5] 		= float.Parse ( strValue, CultureInfo.InvariantCulture ); 
 			fSum += levelDropParam.fElemProb[5]; 
 
 			strValue 							= strTokens_comma[9]; 
-			levelDropParam.fBirdProb 			= float.Parse ( strValue );  
+			levelDropParam.fBirdProb 			= float.Parse ( strValue, CultureInfo.InvariantCulture );  
 			strValue 							= strTokens_comma[10]; 
-			levelDropParam.fNutProb 			= float.Parse ( strValue );  
+			levelDropParam.fNutProb 			= float.Parse ( strValue, CultureInfo.InvariantCulture );  
 			levelDropParam.fNut1Prob 			= levelDropParam.fNutProb / 2f; 
 			levelDropParam.fNut2Prob 			= levelDropParam.fNutProb / 2f;  
 
@@ -110,13 +111,13 @@ public class LevelDropParamLoader
 			
 			//-------------------------------------------------------------------
 			strValue 							= strTokens_comma[11]; 
-			levelDropParam.fStar1Score 			= float.Parse ( strValue ); 
+			levelDropParam.fStar1Score 			= float.Parse ( strValue, CultureInfo.InvariantCulture ); 
 			strValue 							= strTokens_comma[12]; 
-			levelDropParam.fStar2Score 			= float.Parse ( strValue ); 
+			levelDropParam.fStar2Score 			= float.Parse ( strValue, CultureInfo.InvariantCulture ); 
 			strValue 							= strTokens_comma[13]; 
-			levelDropParam.fStar3Score 			= float.Parse ( strValue ); 
+			levelDropParam.fStar3Score 			= float.Parse ( strValue, CultureInfo.InvariantCulture ); 
 			strValue 							= strTokens_comma[14]; 
-			levelDropParam.fTotalScore 			= float.Parse ( strValue ); 
+			levelDropParam.fTotalScore 			= float.Parse ( strValue, CultureInfo.InvariantCulture ); 
 			
 			//-------------------------------------------------------------------
 			m_mapLevelDropParams.Add ( levelDropParam.nLevelID, levelDropParam ); 

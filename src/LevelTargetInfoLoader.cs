@@ -172,6 +172,8 @@ public class LevelTargetInfoLoader
 		string strKey = getTargetKeyByTag ( strTag ); 
 		
 		List<string> keys = getTargetKeysByLevelID ( nLevelID ); 
+		if ( keys == null )
+			return false; 
 		for ( int i=0; i<keys.Count; ++i )
 		{
 			if ( strKey == keys[i] )
@@ -184,6 +186,8 @@ public class LevelTargetInfoLoader
 	public bool	hasElemLayerTarget ( int nLevelID )
 	{
 		List<string> keys = getTargetKeysByLevelID ( nLevelID ); 
+		if ( keys == null )
+			return false; 
 		if ( keys.Contains ( "elemMan" ) || keys.Contains ( "elemBird" ) )
 			return true; 
 		

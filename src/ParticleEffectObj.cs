@@ -406,12 +406,17 @@ public class ParticleEffectObj : MonoBehaviour {
         }
         int nLastSepPos = strEffectPath.LastIndexOf('/');
         string strEffectName = strEffectPath.Substring(nLastSepPos + 1, strEffectPath.Length - nLastSepPos - 1);
+        // these effects follow their tile
+        bool bFollowTile = effectType == enumParticleEffectType.EnumPSEffectType_BOMBT2 || effectType == enumParticleEffectType.EnumPSEffectType_PROP5_ENERGY
+            || effectType == enumParticleEffectType.EnumPSEffectType_ELEMBEARBREATH || effectType == enumParticleEffectType.EnumPSEffectType_5ELEMBREATH
+            || effectType == enumParticleEffectType.EnumPSEffectType_BUBBLEBREATH || effectType == enumParticleEffectType.EnumPSEffectType_RAINBOWCAKE;
         ParticleEffectObj particleEffect = EffectCache.getCacheEffect(strEffectName);
         if (particleEffect != null)
         {
             particleEffect.m_effectGo.transform.position = new Vector3(posEffect.x, posEffect.y, -5.0f);
             particleEffect.m_effectGo.SetActive(true);
             particleEffect.m_enumPSEffectType = effectType;
+            particleEffect.m_bNoNeedUpdateEffect = !bFollowTile;
             return particleEffect;
         }
 
@@ -436,9 +441,7 @@ public class ParticleEffectObj : MonoBehaviour {
 			particleEffect = lastModel.AddComponent<ParticleEffectObj>();
             particleEffect.m_bNoNeedUpdateEffect = true;
             particleEffect.m_effectGo = lastModel;
-            if (effectType == enumParticleEffectType.EnumPSEffectType_BOMBT2 || effectType == enumParticleEffectType.EnumPSEffectType_PROP5_ENERGY
-                || effectType == enumParticleEffectType.EnumPSEffectType_ELEMBEARBREATH || effectType == enumParticleEffectType.EnumPSEffectType_5ELEMBREATH
-                || effectType == enumParticleEffectType.EnumPSEffectType_BUBBLEBREATH || effectType == enumParticleEffectType.EnumPSEffectType_RAINBOWCAKE)
+            if (bFollowTile)
             {
                 particleEffect.m_bNoNeedUpdateEffect = false;
             }

@@ -25,6 +25,9 @@ public class TARGETPARAMS
 	public int nCocWhite;
 	public int nIce;
 	public int nCookie;
+	public int nBalloon;
+	public int nRainbowCake;
+	public int nBubble;
 	public int nJam;
 	public int nNut1;
 	public int nNut2;

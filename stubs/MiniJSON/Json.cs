@@ -7,7 +7,7 @@ using System.Text;
 
 namespace MiniJSON
 {
-	// objects -> Dictionary<string,object>, arrays -> List<object>, whole numbers -> int (long when too large), others -> double
+	// objects -> Dictionary<string,object>, arrays -> List<object>, whole numbers -> long, others -> double
 	public static class Json
 	{
 		public static object Deserialize(string json)
@@ -88,7 +88,7 @@ namespace MiniJSON
 				return null;
 			long n;
 			if (long.TryParse(word, NumberStyles.Integer, CultureInfo.InvariantCulture, out n))
-				return n >= int.MinValue && n <= int.MaxValue ? (object)(int)n : n;
+				return n;
 			return double.Parse(word, CultureInfo.InvariantCulture);
 		}
 

@@ -41,15 +41,7 @@ namespace Parse
 		static List<object> Load()
 		{
 			if (!File.Exists(FilePath)) File.Copy(Path.Combine(AppContext.BaseDirectory, "Parse", "ParseSeed.json"), FilePath);
-			return (List<object>)ToCloud(Json.Deserialize(File.ReadAllText(FilePath)));
-		}
-
-		static object ToCloud(object value)
-		{
-			if (value is int) return (long)(int)value;
-			if (value is List<object>) return ((List<object>)value).Select(ToCloud).ToList();
-			if (value is Dictionary<string, object>) return ((Dictionary<string, object>)value).ToDictionary(kv => kv.Key, kv => ToCloud(kv.Value));
-			return value;
+			return (List<object>)Json.Deserialize(File.ReadAllText(FilePath));
 		}
 
 		internal static IEnumerable<ParseObject> Find(Func<Dictionary<string, object>, bool> match)

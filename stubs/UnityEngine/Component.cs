@@ -30,6 +30,7 @@ namespace UnityEngine
 		internal bool m_Awoken, m_Started;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
+		public void StopCoroutine(Coroutine routine) { routine.m_Done = true; }
 		public void Invoke(string methodName, float time) { Engine.s_Invokes.Add(new Engine.Pending(this, methodName, Engine.s_Time + time)); }
 	}
 

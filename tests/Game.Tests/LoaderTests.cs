@@ -1,3 +1,4 @@
+using System.Globalization;
 using Xunit;
 
 // The level loaders read the shipped csv files through Resources.
@@ -6,7 +7,13 @@ public class LoaderTests : TestScene
 	[Fact]
 	public void DropProbabilitiesOfLevel1()
 	{
+		// read again on a device whose locale writes a decimal comma
 		LevelDropParamLoader loader = LevelDropParamLoader.getInstance();
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		loader.m_mapLevelDropParams.Clear();
+		loader.Init();
+		CultureInfo.CurrentCulture = culture;
 		LEVELDROPPARAM param = loader.getDropParamByLevelID(1);
 		Assert.Equal(25, param.nMoves);
 		Assert.Equal(0f, param.fNut1Prob);
@@ -44,6 +51,8 @@ public class LoaderTests : TestScene
 		Assert.True(loader.isLevelTargetType(1, "elem4bird"));
 		Assert.False(loader.isLevelTargetType(1, "coc1"));
 		Assert.Null(loader.getTargetKeysByLevelID(99));
+		Assert.False(loader.isLevelTargetType(99, "coc1"));
+		Assert.False(loader.hasElemLayerTarget(99));
 		Assert.Equal("coc", loader.getTargetKeyByTag("coc1"));
 		Assert.Equal("elemMan", loader.getTargetKeyByTag("elem3man"));
 

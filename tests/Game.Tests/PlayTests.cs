@@ -254,6 +254,9 @@ public class PlayTests : TestScene
 	public void FiveBallSwappedWithATileSendsABoltToEachTileOfItsColour()
 	{
 		TileMap map = DeadBoard(4);
+		// an energy effect let go after its time goes back to the cache: the ball's takes it, follows the ball and goes back when the ball goes
+		SodaUtil.useEffect(new Vector2(0, 0), enumParticleEffectType.EnumPSEffectType_PROP5_ENERGY);
+		Engine.Run(2f);
 		Tile ball = Put(4, 4, "elem_5");
 		List<Tile> colour = Cells((r, c) => At(r, c).m_strTag == "elem2");
 		Assert.Equal(20, colour.Count);
@@ -270,6 +273,7 @@ public class PlayTests : TestScene
 		Settle();
 		Assert.Empty(LevelDataMapUtil.instance.m_objEffectDir.GetComponentsInChildren<LightningBolt>());
 		Assert.Equal(24, LevelDataMapUtil.instance.m_nCurMoves);
+		Assert.DoesNotContain(EffectCache.m_objEffectCacheDir.GetComponentsInChildren<ParticleEffectObj>(), effect => effect.name == "5_swap(Clone)");
 	}
 
 	// two props side by side at (4,4) and (4,5), swapped: the combo's area is around the second one; the tiles of the area before the swap

@@ -41,6 +41,7 @@ public class StartTests : TestScene
 		Boot();
 		Assert.Equal(id, db.getAccountId());
 		Assert.Equal(15, db.GetGemCount());
+		Assert.Equal(2, db.useGameItem("item1"));
 	}
 
 	[Fact]
@@ -104,6 +105,8 @@ public class StartTests : TestScene
 		db.SaveLevelScore(1, 300);
 		db.SaveLevelScore(2, 700);
 		Assert.Equal(new List<int> { 500, 700 }, db.GetScores());
+		Boot();
+		Assert.Equal(new List<int> { 500, 700 }, db.GetScores());
 
 		mPrefs = TempFile();
 		Boot();
@@ -118,7 +121,9 @@ public class StartTests : TestScene
 	public void VideosAreLimitedPerDay()
 	{
 		Boot();
-		for (int i = 0; i < Config.MAX_WATCHVIDEOCOUNT_ONEDAY; i++)
+		db.WatchVideoDone();
+		Boot();	// the day's count is read back
+		for (int i = 1; i < Config.MAX_WATCHVIDEOCOUNT_ONEDAY; i++)
 		{
 			Assert.True(db.CanWatchVideo());
 			db.WatchVideoDone();

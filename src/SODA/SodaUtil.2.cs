@@ -65,27 +65,27 @@ namespace SODA
                             && nOffsetCol >= 0 && nOffsetCol < m_tileMapInstance.MapSize.x)
                         {
                             int key1 = (int)(m_tileMapInstance.MapSize.x * (float)nOffsetRow + (float)nOffsetCol);
-                            if (null != cocLayer.Tiles[key1])
+                            if (null != cocLayer && null != cocLayer.Tiles[key1])
                             {
                                 return true;
                             }
-                            else if (null != cookieLayer.Tiles[key1])
+                            else if (null != cookieLayer && null != cookieLayer.Tiles[key1])
                             {
                                 return true;
                             }
-                            else if (null != netLayer.Tiles[key1])
+                            else if (null != netLayer && null != netLayer.Tiles[key1])
                             {
                                 return true;
                             }
-                            else if (null != netTerrainLayer.Tiles[key1])
+                            else if (null != netTerrainLayer && null != netTerrainLayer.Tiles[key1])
                             {
                                 return true;
                             }
-                            else if (null != transLayer.Tiles[key1])
+                            else if (null != transLayer && null != transLayer.Tiles[key1])
                             {
                                 return true;
                             }
-                            else if (null != bearLayer.Tiles[key1])
+                            else if (null != bearLayer && null != bearLayer.Tiles[key1])
                             {
                                 return true;
                             }
@@ -550,6 +550,10 @@ namespace SODA
                 string strTag = getDirTagByGrid(nRow, nCol);
 
                 int nIndex = getDirIndex(nRow, nCol);
+                if (nIndex <= 0) // the first cell too (in soda, or a path of one cell): no cell before it
+                {
+                    return enumDropDir.DropDir_NULL;
+                }
 
                 List<Tile> vec = m_tileMapInstance.m_dictTilesDir[strTag];
 

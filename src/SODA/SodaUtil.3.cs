@@ -233,7 +233,7 @@ namespace SODA
                                 if (bSquare)
                                 {
                                     resChain_prop.Clear();
-                                    bool b_check = isCanAutoMatch5(ref resChain, ref resChain_prop);
+                                    bool b_check = isCanAutoMatch5(ref fishChain, ref resChain_prop);
                                     if (b_check)
                                     {
                                         int tilePos = getModifyPropTilepos(ref resChain_prop);
@@ -245,7 +245,7 @@ namespace SODA
                                     }
                                     else
                                     {
-                                        bool bCheckT = isCanAutoMatchT(ref resChain, ref resChain_prop);
+                                        bool bCheckT = isCanAutoMatchT(ref fishChain, ref resChain_prop);
                                         if (bCheckT)
                                         {
                                             int tilePos = getModifyPropTilepos(ref resChain_prop);
@@ -257,7 +257,7 @@ namespace SODA
                                         else
                                         {
                                             bool v4 = false;
-                                            bool b_4check = isCanAutoMatch4(ref resChain, ref resChain_prop, out v4);
+                                            bool b_4check = isCanAutoMatch4(ref fishChain, ref resChain_prop, out v4);
                                             if (b_4check)
                                             {
                                                 int tilePos = getModifyPropTilepos(ref resChain_prop);
@@ -387,8 +387,8 @@ namespace SODA
                 int row = tile.m_nRow;
                 int col = tile.m_nCol;
                 int k1 = (int)(m_tileMapInstance.MapSize.x * row + col);
-                Tile netTile = netLayer.Tiles[k1];
-                Tile netTerrTile = netterrLayer.Tiles[k1];
+                Tile netTile = netLayer != null ? netLayer.Tiles[k1] : null;
+                Tile netTerrTile = netterrLayer != null ? netterrLayer.Tiles[k1] : null;
                 if (netTile == null || (netTerrTile == null) || (tile.m_enumPropType == enumPROPTYPE.PropType_OTHER))
                 {
                     break;

@@ -282,7 +282,7 @@ namespace SODA
 								{
 									continue;
 								}
-								if(elem.m_strTag.Contains(strBaseTag))
+								if(strBaseTag != string.Empty && elem.m_strTag.Contains(strBaseTag))
 								{
 									Tile cocTile = cookieLayer.Tiles[nKeyOrder];
 									if(cocTile != null)

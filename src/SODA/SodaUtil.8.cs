@@ -775,9 +775,20 @@ namespace SODA
 			List<int> randomIndexs = new List<int>();
 			int nBeginIndex = (int)(allBasicTiles.Count - 1);
 			
+			// a prop for each move, as long as there are tiles to take them
+			int nFreeCount = 0;
+			foreach(Tile tile in allBasicTiles) {
+				if(tile.isFishTargetGrid() == false)
+					nFreeCount++;
+			}
+			if(nFreeCount == 0)
+				return false;
+			if(nFreeCount < LevelDataMapUtil.instance.m_nCurMoves)
+				LevelDataMapUtil.instance.m_nCurMoves = nFreeCount;
+
 			UnityEngine.Random.seed = Util.GetSecondNow ();
 			while (true) {
-				int nRand = UnityEngine.Random.Range (0, nBeginIndex);
+				int nRand = UnityEngine.Random.Range (0, nBeginIndex + 1);
 
 				bool bRes = randomIndexs.Contains(nRand);
 				if(!bRes) {

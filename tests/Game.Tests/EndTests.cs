@@ -56,6 +56,24 @@ public class EndTests : TestScene
 		Assert.Null(GameObject.Find("LevelDataMapUtil"));
 		Assert.NotNull(GameObject.Find("Canvas"));
 		Assert.Empty(PopPanel.popPanels);
+
+		// no plain tile left to take the moves: no prop; fewer plain tiles than moves (the last one too): a prop each, and the moves run out
+		Start(1, 1);
+		for (int row = 0; row < 9; row++)
+		{
+			for (int col = 0; col < 9; col++)
+			{
+				Put(row, col, "elem" + (1 + 2 * (row % 2) + col % 2) + "bird");
+			}
+		}
+		Assert.False(SodaUtil.restMoveToProp());
+		Put(0, 0, "elem1");
+		Put(8, 8, "elem2");
+		Assert.True(SodaUtil.restMoveToProp());
+		Engine.Run(2f);
+		Assert.Equal(0, Util.m_nCurMoves);
+		Assert.NotEqual(enumPROPTYPE.PropType_NULL, At(0, 0).m_enumPropType);
+		Assert.NotEqual(enumPROPTYPE.PropType_NULL, At(8, 8).m_enumPropType);
 	}
 
 	[Fact]

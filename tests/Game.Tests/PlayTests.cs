@@ -151,6 +151,21 @@ public class PlayTests : TestScene
 		Engine.Run(0.5f);
 		Assert.Equal("elem5_4V", At(0, 3).m_strTag);
 		AssertGone(rest);
+
+		// a square at the left end of a row of five, as falling tiles can leave them: the turn's own check makes the 5-ball
+		DeadBoard(1);
+		Put(0, 0, "elem5");
+		Put(0, 1, "elem5");
+		for (int col = 0; col < 5; col++)
+		{
+			Put(1, col, "elem5");
+		}
+		Put(8, 6, "elem6");
+		Put(8, 7, "elem6");
+		Put(7, 8, "elem6");
+		Board.Swap(7, 8, 8, 8);
+		Settle();
+		Assert.Single(Cells((r, c) => At(r, c).m_strTag == "elem_5"));
 	}
 
 	[Fact]
@@ -274,6 +289,16 @@ public class PlayTests : TestScene
 		Assert.Empty(LevelDataMapUtil.instance.m_objEffectDir.GetComponentsInChildren<LightningBolt>());
 		Assert.Equal(24, LevelDataMapUtil.instance.m_nCurMoves);
 		Assert.DoesNotContain(EffectCache.m_objEffectCacheDir.GetComponentsInChildren<ParticleEffectObj>(), effect => effect.name == "5_swap(Clone)");
+
+		// set off while every other tile still falls, it finds no colour: no bolt
+		DeadBoard(4);
+		ball = Put(4, 4, "elem_5");
+		foreach (Tile tile in SodaUtil.getLayerByName("elem").Tiles)
+		{
+			tile.m_bStableFlag = tile == ball;
+		}
+		SodaUtil.useProp(ball);
+		Assert.Empty(LevelDataMapUtil.instance.m_objEffectDir.GetComponentsInChildren<LightningBolt>());
 	}
 
 	// two props side by side at (4,4) and (4,5), swapped: the combo's area is around the second one; the tiles of the area before the swap

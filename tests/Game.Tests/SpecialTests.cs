@@ -141,6 +141,14 @@ public class SpecialTests : TestScene
 		Settle();
 		Assert.Equal(18, Count("soda", "soda"));
 		Assert.NotNull(In("soda", 1, 4));
+
+		// bottles raise it to the top row, whose cells are first on their drop path: no cell before them gives a direction
+		for (int i = 0; i < 7; i++)
+		{
+			SodaUtil.useSodaBottle(At(0, 0));
+		}
+		Assert.NotNull(In("soda", 8, 4));
+		Assert.Equal(enumDropDir.DropDir_NULL, SodaUtil.getGridDropDir(8, 4));
 	}
 
 	[Fact]

@@ -222,7 +222,7 @@ namespace SODA
 
                     if (0 == i)
                     {
-                        if (isCanDropGrid(row1, nCol))
+                        if (isCanDropGrid(row1, col1))
                         {
                             return false;
                         }
@@ -804,7 +804,7 @@ namespace SODA
                     }
                     else
                     {
-                        retain += new Vector3(0.0f, fDelta, 0.0f);
+                        retain += new Vector3(fDelta, 0.0f, 0.0f);
                     }
                 }
                 else

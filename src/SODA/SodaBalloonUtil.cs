@@ -50,8 +50,8 @@ public class SodaBalloonUtil {
 				continue;
 			}
 			
-			bool bHoneyEffect = isBalloonKey(near4[i]);
-			if (!bHoneyEffect) {
+			bool bBalloon = isBalloonKey(near4[i]);
+			if (!bBalloon) {
 				continue;
 			}
 			

@@ -71,8 +71,8 @@ namespace SODA
 						honeycomb.height = 4;
 					}
 					
-					float fRowTotal = 0;
 					float fColTotal = 0;
+					float fRowTotal = 0;
 					int count = 0;
 					for (int x=0; x<honeycomb.width; ++x)
 					{
@@ -81,14 +81,14 @@ namespace SODA
 							Grid grid = new Grid( (j-y), (i+x) );
 							honeycomb.useGrids.Add(grid);
 							
-							fRowTotal += (i+x);
-							fColTotal += (j-y);
+							fColTotal += (i+x);
+							fRowTotal += (j-y);
 							++count;
 						}
 					}
 					
-					honeycomb.fCenterCol = fRowTotal / count;
-					honeycomb.fCenterRow = fColTotal / count;
+					honeycomb.fCenterCol = fColTotal / count;
+					honeycomb.fCenterRow = fRowTotal / count;
 					
 					m_honeycombs.Add(honeycomb);
 					initHoneycombSprite(tile);
@@ -148,7 +148,7 @@ namespace SODA
 			TileLayer netLayer = SodaUtil.getLayerByName("net");
 			TileLayer netTerrainLayer = SodaUtil.getLayerByName("netTerrain");
 			
-			bool found1 = false;
+			bool bPlayedGreatSound = false;
 			for (int i = 0; i < m_honeycombs.Count; ++i)
 			{
 				HONEYCOMB honeycomb = m_honeycombs[i];
@@ -200,9 +200,9 @@ namespace SODA
 					
 					honeycomb.bFindFlag = true;
 					m_honeycombs[i] = honeycomb;
-					if(!found1)
+					if(!bPlayedGreatSound)
 					{
-						found1 = true;
+						bPlayedGreatSound = true;
 						AudioManager.instance.PlayGreatSound();
 					}
 				}

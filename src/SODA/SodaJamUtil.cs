@@ -130,8 +130,8 @@ namespace SODA
                 }
             }
 
-            int nCount2 = jamKeys.Count;
-            if (nCount2 == 0) {
+            int nJamCount = jamKeys.Count;
+            if (nJamCount == 0) {
                 m_listNeedCheckJamKeys.Clear();
                 return;
             }
@@ -149,20 +149,20 @@ namespace SODA
                 int col1 = nCheckKey % (int)TileMap.GetInstance().MapSize.x;
                 Vector2 pos1 = SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(col1, row1));
 
-                float nMinDis = 1000000;
-                for (int j = 0; j < nCount2; ++j) {
+                float fMinDis = 1000000;
+                for (int j = 0; j < nJamCount; ++j) {
                     int nJamKey = jamKeys[j];
                     int row2 = nJamKey / (int)TileMap.GetInstance().MapSize.x;
                     int col2 = nJamKey % (int)TileMap.GetInstance().MapSize.x;
                     Vector2 pos2 = SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(col2, row2));
 
                     float fDis = Vector2.Distance(pos2, pos1);
-                    if (fDis < nMinDis) {
-                        nMinDis = fDis;
+                    if (fDis < fMinDis) {
+                        fMinDis = fDis;
                     }
                 }
 
-                m_listNeedCheckJamKeys[i].m_fSortJamValue = nMinDis;
+                m_listNeedCheckJamKeys[i].m_fSortJamValue = fMinDis;
             }
 
             m_listNeedCheckJamKeys.Sort(delegate(JAMINFO p1, JAMINFO p2) {
@@ -297,19 +297,19 @@ namespace SODA
         {
             TileLayer jamLayer = SodaUtil.getLayerByName("jam");
             TileLayer metaLayer = SodaUtil.getLayerByName("meta");
-            int num = 0;
+            int nCanJamCount = 0;
             for (int col = 0; col < TileMap.GetInstance().MapSize.x; ++col) {
                 for (int row = 0; row < TileMap.GetInstance().MapSize.y; ++row) {
                     int nkey = (int)(TileMap.GetInstance().MapSize.x * row + col);
                     Tile metaTile = metaLayer.Tiles[nkey];
                     Tile jamTile = jamLayer.Tiles[nkey];
                     if (metaTile == null && jamTile == null) {
-                        num++;
+                        nCanJamCount++;
                     }
                 }
             }
 
-            return num;
+            return nCanJamCount;
         }
 
         //判断chain中是否有jam格子 如果有的话 chain中有fish的话 就标记fish 变成果酱
@@ -392,13 +392,13 @@ namespace SODA
                 }
             }
 
-            int nCount2 = jamKeys.Count;
-            if (nCount2 == 0) {
+            int nJamCount = jamKeys.Count;
+            if (nJamCount == 0) {
                 m_listNeedCheckJamKeys.Clear();
                 return;
             }
         
-            for (int i = 0; i < nCount2; ++i) {
+            for (int i = 0; i < nJamCount; ++i) {
                 int nJamKey = jamKeys[i];
                 int row = nJamKey / (int)TileMap.GetInstance().MapSize.x;
                 int col = nJamKey % (int)TileMap.GetInstance().MapSize.x;
@@ -468,28 +468,28 @@ namespace SODA
                 }
             }
 
-            int nCount2 = jamKeys.Count;
-            if (nCount2 == 0) {
+            int nJamCount = jamKeys.Count;
+            if (nJamCount == 0) {
                 m_listNeedCheckJamKeys.Clear();
                 return;
             }
         
-            for (int i = 0; i < nCount2; ++i) {
+            for (int i = 0; i < nJamCount; ++i) {
                 int nJamKey = jamKeys[i];
                 int row = nJamKey / (int)TileMap.GetInstance().MapSize.x;
                 int col = nJamKey % (int)TileMap.GetInstance().MapSize.x;
 
                 //只往上找
                 if (row <= curRow) {
-                    for (int iLeft = row; iLeft >= 0; --iLeft) {
-                        int nkey = (int)(TileMap.GetInstance().MapSize.x * iLeft + curCol);
+                    for (int iRow = row; iRow >= 0; --iRow) {
+                        int nkey = (int)(TileMap.GetInstance().MapSize.x * iRow + curCol);
                         bool bIn = isJamGrid(nkey);
                         if (bIn) {
                             continue;
                         }
                         bool bJamCanGrow = isCanGrowJam(nkey);
                         if (!bJamCanGrow) {
-                            bool bMeta2 = SodaUtil.isMeta2Grid(iLeft, curCol);
+                            bool bMeta2 = SodaUtil.isMeta2Grid(iRow, curCol);
                             if (bMeta2) {
                                 continue;
                             }
@@ -505,15 +505,15 @@ namespace SODA
 
                 //只往下找
                 if (row >= curRow) {
-                    for (int iRight = row; iRight < TileMap.GetInstance().MapSize.y; ++iRight) {
-                        int nkey = (int)(TileMap.GetInstance().MapSize.x * iRight + curCol);
+                    for (int iRow = row; iRow < TileMap.GetInstance().MapSize.y; ++iRow) {
+                        int nkey = (int)(TileMap.GetInstance().MapSize.x * iRow + curCol);
                         bool bIn = isJamGrid(nkey);
                         if (bIn) {
                             continue;
                         }
                         bool bJamCanGrow = isCanGrowJam(nkey);
                         if (!bJamCanGrow) {
-                            bool bMeta2 = SodaUtil.isMeta2Grid(iRight, curCol);
+                            bool bMeta2 = SodaUtil.isMeta2Grid(iRow, curCol);
                             if (bMeta2) {
                                 continue;
                             }

@@ -379,22 +379,22 @@ namespace SODA
             int resPos = 0;
             TileLayer netLayer = getLayerByName("net");
             TileLayer netterrLayer = getLayerByName("netTerrain");
-            int num = 0;
+            int nTry = 0;
             do
             {
                 resPos = UnityEngine.Random.Range(0, chainNum);
                 Tile tile = chain[resPos];
                 int row = tile.m_nRow;
                 int col = tile.m_nCol;
-                int k1 = (int)(m_tileMapInstance.MapSize.x * row + col);
-                Tile netTile = netLayer != null ? netLayer.Tiles[k1] : null;
-                Tile netTerrTile = netterrLayer != null ? netterrLayer.Tiles[k1] : null;
+                int nKey = (int)(m_tileMapInstance.MapSize.x * row + col);
+                Tile netTile = netLayer != null ? netLayer.Tiles[nKey] : null;
+                Tile netTerrTile = netterrLayer != null ? netterrLayer.Tiles[nKey] : null;
                 if (netTile == null || (netTerrTile == null) || (tile.m_enumPropType == enumPROPTYPE.PropType_OTHER))
                 {
                     break;
                 }
-                num++;
-            } while (num < 100);
+                nTry++;
+            } while (nTry < 100);
 
             return resPos;
         }
@@ -419,10 +419,10 @@ namespace SODA
                 List<Tile> list = m_tileMapInstance.m_dictTilesDir[strKey];
                 for (int i = list.Count - 1; i >= 0; i--)
                 {
-                    int k3 = list[i].m_nRow;
-                    int k4 = list[i].m_nCol;
-                    int k2 = (int)(m_tileMapInstance.MapSize.x * k3 + k4);
-                    Tile elemTile = baseElemLayer.Tiles[k2];
+                    int nRow = list[i].m_nRow;
+                    int nCol = list[i].m_nCol;
+                    int nGridKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
+                    Tile elemTile = baseElemLayer.Tiles[nGridKey];
                     if (elemTile == null)
                     {
                         continue;
@@ -445,10 +445,10 @@ namespace SODA
                 List<Tile> list = m_tileMapInstance.m_dictTilesDir[strKey];
                 for (int i = list.Count - 1; i >= 0; i--)
                 {
-                    int k3 = list[i].m_nRow;
-                    int k4 = list[i].m_nCol;
-                    int k2 = (int)(m_tileMapInstance.MapSize.x * k3 + k4);
-                    Tile elemTile = baseElemLayer.Tiles[k2];
+                    int nRow = list[i].m_nRow;
+                    int nCol = list[i].m_nCol;
+                    int nGridKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
+                    Tile elemTile = baseElemLayer.Tiles[nGridKey];
                     if (elemTile == null)
                     {
                         continue;
@@ -457,7 +457,7 @@ namespace SODA
                     {
                         continue;
                     }
-                    bRes |= elemTile.initDropPath(ref k3, ref k4, true);
+                    bRes |= elemTile.initDropPath(ref nRow, ref nCol, true);
                     if (elemTile.m_dropPath.Count > 30)
                     {
                         CookieLog.Log("--- elemTile.m_dropPath.Count:   " + elemTile.m_dropPath.Count);
@@ -482,10 +482,10 @@ namespace SODA
                 List<Tile> list = m_tileMapInstance.m_dictTilesDir[strKey];
                 for (int i = list.Count - 1; i >= 0; i--)
                 {
-                    int k3 = list[i].m_nRow;
-                    int k4 = list[i].m_nCol;
-                    int k2 = (int)(m_tileMapInstance.MapSize.x * k3 + k4);
-                    Tile elemTile = baseElemLayer.Tiles[k2];
+                    int nRow = list[i].m_nRow;
+                    int nCol = list[i].m_nCol;
+                    int nGridKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
+                    Tile elemTile = baseElemLayer.Tiles[nGridKey];
                     if (elemTile == null)
                     {
                         continue;
@@ -515,28 +515,28 @@ namespace SODA
             }
             TileLayer sodaLayer = getLayerByName("soda");
             int nSetCreatePropNum = UnityEngine.Random.Range(3, 6);
-            int nClickCratePropNum = 0;
+            int nCreatedPropNum = 0;
             while (true)
             {
                 bool bOut = true;
                 foreach (string strKey in m_tileMapInstance.m_dictTilesDir.Keys)
                 {
                     List<Tile> list = m_tileMapInstance.m_dictTilesDir[strKey];
-                    int k3 = list[0].m_nRow;
-                    int k4 = list[0].m_nCol;
-                    int k2 = (int)(m_tileMapInstance.MapSize.x * k3 + k4);
+                    int nRow = list[0].m_nRow;
+                    int nCol = list[0].m_nCol;
+                    int nGridKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
                     if (sodaLayer != null)
                     {
-                        Tile sodaTile = sodaLayer.Tiles[k2];
+                        Tile sodaTile = sodaLayer.Tiles[nGridKey];
                         if (sodaTile != null)
                         {
                             continue;
                         }
                     }
-                    Tile elemTile = baseElemLayer.Tiles[k2];
-                    if (elemTile == null && isCanDropGrid(k3, k4))
+                    Tile elemTile = baseElemLayer.Tiles[nGridKey];
+                    if (elemTile == null && isCanDropGrid(nRow, nCol))
                     {
-                        enumDropDir enumdropdir = getGridDropDir(k3, k4);
+                        enumDropDir enumdropdir = getGridDropDir(nRow, nCol);
                         switch (enumdropdir)
                         {
                             case enumDropDir.DropDir_TB:
@@ -572,10 +572,10 @@ namespace SODA
                         bool bCreateNut = false;
                         if (nutInfoLayer != null)
                         {
-                            Tile nutTile = nutInfoLayer.Tiles[k2];
+                            Tile nutTile = nutInfoLayer.Tiles[nGridKey];
                             if (nutTile != null && nutTile.tag == "nutIn")
                             {
-                                bool bRandom = getRandomNutTile(out newElemTile, k4);
+                                bool bRandom = getRandomNutTile(out newElemTile, nCol);
                                 if (bRandom)
                                 {
                                     bCreateNut = true;
@@ -586,12 +586,12 @@ namespace SODA
                         if (m_tileMapInstance.m_bSwapTwoProp6Flag && !bCreateNut)
                         {
                             int nStep = UnityEngine.Random.Range(0, 100);
-                            if (nStep < 20 && nClickCratePropNum < nSetCreatePropNum)
+                            if (nStep < 20 && nCreatedPropNum < nSetCreatePropNum)
                             {
-                                nClickCratePropNum++;
+                                nCreatedPropNum++;
                                 bCreateProp = true;
                                 newElemTile = getRandomPropTile(out strSubTag);
-                                CookieLog.Log(string.Format("--dropNewElement--createProp--{0}", nClickCratePropNum));
+                                CookieLog.Log(string.Format("--dropNewElement--createProp--{0}", nCreatedPropNum));
                             }
                         }
                         if (!bCreateProp && !bCreateNut)
@@ -599,16 +599,16 @@ namespace SODA
                             newElemTile = getRandomTile(out strSubTag);
                         }
 
-                        int nKey = (int)(m_tileMapInstance.MapSize.x * k3 + k4);
-                        newElemTile.m_nRow = k3;
-                        newElemTile.m_nCol = k4;
+                        int nKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
+                        newElemTile.m_nRow = nRow;
+                        newElemTile.m_nCol = nCol;
                         newElemTile.m_dirTag = strKey;
-                        Vector2 pos = GetGridIndexPosInWorldSpace(new Vector2(k4 + nXoffset, k3 + nYoffset));
+                        Vector2 pos = GetGridIndexPosInWorldSpace(new Vector2(nCol + nXoffset, nRow + nYoffset));
                         newElemTile.gameObject.transform.position = pos;
 
                         baseElemLayer.Tiles[nKey] = newElemTile;
 
-                        Vector2 pos1 = GetGridIndexPosInWorldSpace(new Vector2(k4, k3));
+                        Vector2 pos1 = GetGridIndexPosInWorldSpace(new Vector2(nCol, nRow));
                         newElemTile.m_dropPath.Add(pos);
                         newElemTile.m_dropPath.Add(pos1);
                         newElemTile.drop();
@@ -641,33 +641,33 @@ namespace SODA
             foreach (string strKey in m_tileMapInstance.m_dictTilesDir.Keys)
             {
                 List<Tile> list = m_tileMapInstance.m_dictTilesDir[strKey];
-                int k3 = list[list.Count - 1].m_nRow;
-                int k4 = list[list.Count - 1].m_nCol;
-                int k2 = (int)(m_tileMapInstance.MapSize.x * k3 + k4);
-                Tile sodaTile = sodaLayer.Tiles[k2];
+                int nRow = list[list.Count - 1].m_nRow;
+                int nCol = list[list.Count - 1].m_nCol;
+                int nGridKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
+                Tile sodaTile = sodaLayer.Tiles[nGridKey];
                 if (sodaTile == null)
                 {
                     continue;
                 }
-                Tile elemTile = baseElemLayer.Tiles[k2];
+                Tile elemTile = baseElemLayer.Tiles[nGridKey];
                 if (elemTile == null)
                 {
-                    if (!isCanDropGrid(k3, k4))
+                    if (!isCanDropGrid(nRow, nCol))
                     {
                         continue;
                     }
                     string strSubTag;
                     Tile newElemTile = getRandomTile(out strSubTag);
-                    int nKey = (int)(m_tileMapInstance.MapSize.x * k3 + k4);
-                    newElemTile.m_nRow = k3;
-                    newElemTile.m_nCol = k4;
+                    int nKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
+                    newElemTile.m_nRow = nRow;
+                    newElemTile.m_nCol = nCol;
                     newElemTile.m_dirTag = strKey;
-                    Vector2 pos = GetGridIndexPosInWorldSpace(new Vector2(k4, k3 - nYoffset));
+                    Vector2 pos = GetGridIndexPosInWorldSpace(new Vector2(nCol, nRow - nYoffset));
                     newElemTile.gameObject.transform.position = pos;
 
                     baseElemLayer.Tiles[nKey] = newElemTile;
 
-                    Vector2 pos1 = GetGridIndexPosInWorldSpace(new Vector2(k4, k3));
+                    Vector2 pos1 = GetGridIndexPosInWorldSpace(new Vector2(nCol, nRow));
                     newElemTile.m_dropPath.Add(pos);
                     newElemTile.m_dropPath.Add(pos1);
                     newElemTile.drop();
@@ -686,16 +686,16 @@ namespace SODA
         public static void useRemovePropInKey(int nKey, bool bBoosterFlag)
         {
             TileLayer elemLayer = getLayerByName("elem");
-            Tile tile1 = elemLayer.Tiles[nKey];
+            Tile elemTile = elemLayer.Tiles[nKey];
 
-            if (tile1 != null && tile1.isCanMoveProp())
+            if (elemTile != null && elemTile.isCanMoveProp())
             {
-                if (tile1.m_strTag == "elem_5")
+                if (elemTile.m_strTag == "elem_5")
                 {
-                    m_tileMapInstance.m_listActiveProp5s.Add(tile1);
+                    m_tileMapInstance.m_listActiveProp5s.Add(elemTile);
                     //-----------特效--------
-                    ParticleEffectObj.CreateAndShow(tile1, enumParticleEffectType.EnumPSEffectType_BOMBT2);
-                    ParticleEffectObj.CreateAndShow(tile1, enumParticleEffectType.EnumPSEffectType_PROP5_ENERGY);
+                    ParticleEffectObj.CreateAndShow(elemTile, enumParticleEffectType.EnumPSEffectType_BOMBT2);
+                    ParticleEffectObj.CreateAndShow(elemTile, enumParticleEffectType.EnumPSEffectType_PROP5_ENERGY);
                     //-----------特效--------
                     return;
                 }
@@ -708,22 +708,22 @@ namespace SODA
             TileLayer netTerr_Layer = getLayerByName("netTerrain");
             TileLayer bubble_Layer = getLayerByName("bubble");
 
-            if (tile1 != null)
+            if (elemTile != null)
             {
-                if (tile1.m_bIsNeedRemove)
+                if (elemTile.m_bIsNeedRemove)
                 {
-                    if (tile1.m_bHasRemoved)
+                    if (elemTile.m_bHasRemoved)
                     {
-                        tile1.m_bHasRemoved = false;
+                        elemTile.m_bHasRemoved = false;
                         CookieLog.Log("--1---?????????--------" + nKey.ToString());
                     }
                     return;
                 }
-                if (tile1.m_strTag.Contains("nut"))
+                if (elemTile.m_strTag.Contains("nut"))
                 {
                     return;
                 }
-                if (tile1.m_strTag.Contains("rainbowcake"))
+                if (elemTile.m_strTag.Contains("rainbowcake"))
                 {
                     return;
                 }
@@ -733,9 +733,9 @@ namespace SODA
                 Tile net_tile = net_Layer.Tiles[nKey];
                 if (net_tile != null)//net
                 {
-                    if (tile1 != null)
+                    if (elemTile != null)
                     {
-                        tile1.m_bUsedProp5Flag = false;
+                        elemTile.m_bUsedProp5Flag = false;
                     }
                     if (net_tile.m_bIsNeedRemove == false)
                     {
@@ -760,9 +760,9 @@ namespace SODA
                 Tile netTerr_tile = netTerr_Layer.Tiles[nKey];
                 if (netTerr_tile != null)//net's terrain
                 {
-                    if (tile1 != null)
+                    if (elemTile != null)
                     {
-                        tile1.m_bUsedProp5Flag = false;
+                        elemTile.m_bUsedProp5Flag = false;
                     }
                     if (netTerr_tile.m_bIsNeedRemove == false)
                     {
@@ -787,9 +787,9 @@ namespace SODA
                 Tile trans_tile = trans_Layer.Tiles[nKey];
                 if (trans_tile != null)//trans
                 {
-                    if (tile1 != null)
+                    if (elemTile != null)
                     {
-                        tile1.m_bUsedProp5Flag = false;
+                        elemTile.m_bUsedProp5Flag = false;
                     }
                     if (trans_tile.m_bIsNeedRemove == false)
                     {
@@ -813,9 +813,9 @@ namespace SODA
                 Tile cookie_tile = cookie_Layer.Tiles[nKey];
                 if (cookie_tile != null)//cookie
                 {
-                    if (tile1 != null)
+                    if (elemTile != null)
                     {
-                        tile1.m_bUsedProp5Flag = false;
+                        elemTile.m_bUsedProp5Flag = false;
                     }
 
                     if (cookie_tile.m_bIsNeedRemove == false)
@@ -840,9 +840,9 @@ namespace SODA
                 Tile coc_tile = coc_Layer.Tiles[nKey];
                 if (coc_tile != null)//coc
                 {
-                    if (tile1 != null)
+                    if (elemTile != null)
                     {
-                        tile1.m_bUsedProp5Flag = false;
+                        elemTile.m_bUsedProp5Flag = false;
                     }
                     if (coc_tile.m_bIsNeedRemove == false)
                     {
@@ -911,17 +911,17 @@ namespace SODA
                     }
                 }
             }
-            if (tile1 != null && !tile1.m_bIsNeedRemove)//elem
+            if (elemTile != null && !elemTile.m_bIsNeedRemove)//elem
             {
-                bool bNeedRemove = (tile1.m_nRemoveType != 0) ? true : false;
-                if (bBoosterFlag && !bNeedRemove && tile1.m_enumPropType == enumPROPTYPE.PropType_OTHER)
+                bool bNeedRemove = (elemTile.m_nRemoveType != 0) ? true : false;
+                if (bBoosterFlag && !bNeedRemove && elemTile.m_enumPropType == enumPROPTYPE.PropType_OTHER)
                 {
-                    tile1.m_bIsNeedRemove = true;
-                    m_tileMapInstance.removeTile(tile1.gameObject);
+                    elemTile.m_bIsNeedRemove = true;
+                    m_tileMapInstance.removeTile(elemTile.gameObject);
                 }
                 else
                 {
-                    markTileNeedRemove(ref tile1);
+                    markTileNeedRemove(ref elemTile);
                 }
                 return;
             }
@@ -990,9 +990,9 @@ namespace SODA
             Vector2 pos = new Vector2(p.pos.x, p.pos.y);
             useEffect(pos, enumParticleEffectType.EnumPSEffectType_FISH_PRECRUSH);
             Vector2 posIndex = TransformPositionToGridIndex(pos);
-            int k1 = (int)posIndex.y;
-            int k2 = (int)posIndex.x;
-            int nKey = (int)(m_tileMapInstance.MapSize.x * k1 + k2);
+            int nRow = (int)posIndex.y;
+            int nCol = (int)posIndex.x;
+            int nKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
             resetFishTargetGrid(nKey);
 
             useRemovePropInKey(nKey, true);

@@ -191,7 +191,7 @@ namespace SODA
 
             int nDirIndex = SodaUtil.getDirIndex(nRow, nCol);
 
-            List<Tile> m_dirTileVector = m_tileMapInstance.m_dictTilesDir[strDirTag];
+            List<Tile> dirTiles = m_tileMapInstance.m_dictTilesDir[strDirTag];
 
             bool bFlag = false;
             TileLayer sodaLayer = SodaUtil.getLayerByName("soda");
@@ -210,7 +210,7 @@ namespace SODA
                 //正向遍历
                 for (int i = nDirIndex - 1; i >= 0; i--)
                 {
-                    Tile t = m_dirTileVector[i];
+                    Tile t = dirTiles[i];
                     int row1 = t.m_nRow;
                     int col1 = t.m_nCol;
                     int key1 = (int)(m_tileMapInstance.MapSize.x * (float)row1 + (float)col1);
@@ -237,9 +237,9 @@ namespace SODA
             else
             {
                 //反向遍历
-                for (int i = nDirIndex + 1; i < m_dirTileVector.Count; i++)
+                for (int i = nDirIndex + 1; i < dirTiles.Count; i++)
                 {
-                    Tile t = m_dirTileVector[i];
+                    Tile t = dirTiles[i];
                     int row1 = t.m_nRow;
                     int col1 = t.m_nCol;
                     int key1 = (int)(m_tileMapInstance.MapSize.x * (float)row1 + (float)col1);
@@ -424,9 +424,9 @@ namespace SODA
 
                 int nKey = (int)(tile_pre.m_nRow * m_tileMapInstance.MapSize.x + tile_pre.m_nCol);
 
-                Tile tNut = soda.Tiles[nKey];
+                Tile sodaTile = soda.Tiles[nKey];
 
-                if (null == tNut)
+                if (null == sodaTile)
                 {
                     return -3;
                 }
@@ -500,9 +500,9 @@ namespace SODA
 
                 int nKey = (int)(tile_next.m_nRow * m_tileMapInstance.MapSize.x + tile_next.m_nCol);
 
-                Tile tNut = soda.Tiles[nKey];
+                Tile sodaTile = soda.Tiles[nKey];
 
-                if (null == tNut)
+                if (null == sodaTile)
                 {
                     return -3;
                 }

@@ -20,23 +20,23 @@ namespace SODA {
 			}
 			
 			Tile orgTile = null;
-			string str = string.Empty;
-			string eftstr = string.Empty;
-			int num = -1;
+			string strTag = string.Empty;
+			string shortTag = string.Empty;
+			int iIndex = -1;
 			
 			if(isSrcTile)
 			{
-				str = srcTile.m_strTag;
+				strTag = srcTile.m_strTag;
 				orgTile = desTile;
 			}
 			else
 			{
-				str = desTile.m_strTag;
+				strTag = desTile.m_strTag;
 				orgTile = srcTile;
 			}
 			
-			num=str.IndexOf('_');
-			eftstr= str.Substring(0,num);
+			iIndex=strTag.IndexOf('_');
+			shortTag= strTag.Substring(0,iIndex);
 
 			TileLayer elemlayer =  getLayerByName("elem");
 			
@@ -70,19 +70,19 @@ namespace SODA {
 					//判断Net层 Net地形层
 					Tile netTile = netLayer.Tiles[id];
 					Tile neterrainTile = netterrainLayer.Tiles[id];
-					if (tmpElem.m_strTag == eftstr && netTile==null && neterrainTile==null)
+					if (tmpElem.m_strTag == shortTag && netTile==null && neterrainTile==null)
 					{
 						Tile dstTile = null;
-						int BIGRAND = UnityEngine.Random.Range(0,100);
-						if(BIGRAND<50)
+						int nRate = UnityEngine.Random.Range(0,100);
+						if(nRate<50)
 						{
-							string dstTag = eftstr + "_4H";
+							string dstTag = shortTag + "_4H";
 							dstTile = getTileByTag(dstTag);
 							dstTile.m_enumPropType = enumPROPTYPE.PropType_4H;
 						}
 						else
 						{
-							string dstTag = eftstr + "_4V";
+							string dstTag = shortTag + "_4V";
 							dstTile = getTileByTag(dstTag);
 							dstTile.m_enumPropType = enumPROPTYPE.PropType_4V;
 						}
@@ -90,7 +90,7 @@ namespace SODA {
 
 						SodaJamUtil.checkProp5TargetJamEnable(srcTile, desTile, tmpElem);
 					}
-					else if(tmpElem.m_strTag.Contains(eftstr))
+					else if(tmpElem.m_strTag.Contains(shortTag))
 					{
 						useProp5(orgTile, tmpElem);
 						SodaJamUtil.checkProp5TargetJamEnable(srcTile, desTile, tmpElem);
@@ -121,7 +121,7 @@ namespace SODA {
 			
 			string orglinestr = string.Empty;
 			string orgLineTilestr = string.Empty;
-			int num = -1;
+			int iIndex = -1;
 			if(isSrcTile)
 			{
 				orglinestr = srcTile.gameObject.tag;
@@ -135,11 +135,11 @@ namespace SODA {
 
 			string orglineEffStr = string.Empty;
 			string orgLineTileEffStr = string.Empty;
-			num=orglinestr.IndexOf('_');
-			orglineEffStr= orglinestr.Substring(0,num);
+			iIndex=orglinestr.IndexOf('_');
+			orglineEffStr= orglinestr.Substring(0,iIndex);
 			
-			num=orgLineTilestr.IndexOf('_');
-			orgLineTileEffStr= orgLineTilestr.Substring(0,num);
+			iIndex=orgLineTilestr.IndexOf('_');
+			orgLineTileEffStr= orgLineTilestr.Substring(0,iIndex);
 
 			TileLayer elemlayer =  getLayerByName("elem");
 			for (int j = 0; j < m_tileMapInstance.MapSize.y; j++)
@@ -185,7 +185,7 @@ namespace SODA {
 
 			string orglinestr = string.Empty;
 			string orgLineTilestr = string.Empty;
-			int num = -1;
+			int iIndex = -1;
 			if(isSrcTile)
 			{
 				orglinestr = srcTile.gameObject.tag;
@@ -199,11 +199,11 @@ namespace SODA {
 
 			string orglineEffStr = string.Empty;
 			string orgLineTileEffStr = string.Empty;
-			num=orglinestr.IndexOf('_');
-			orglineEffStr= orglinestr.Substring(0,num);
+			iIndex=orglinestr.IndexOf('_');
+			orglineEffStr= orglinestr.Substring(0,iIndex);
 			
-			num=orgLineTilestr.IndexOf('_');
-			orgLineTileEffStr= orgLineTilestr.Substring(0,num);
+			iIndex=orgLineTilestr.IndexOf('_');
+			orgLineTileEffStr= orgLineTilestr.Substring(0,iIndex);
 			
 			
 
@@ -220,8 +220,8 @@ namespace SODA {
 						{
 							
 							Tile dstTile = null;
-							int BIGRAND = UnityEngine.Random.Range(0,100);
-							if(BIGRAND<50)
+							int nRate = UnityEngine.Random.Range(0,100);
+							if(nRate<50)
 							{
 								dstTile = getTileByTag(orglinestr);
 								dstTile.m_enumPropType = enumPROPTYPE.PropType_4H;
@@ -255,7 +255,7 @@ namespace SODA {
 			
 			string orglinestr = string.Empty;
 			string orgLineTilestr = string.Empty;
-			int num = -1;
+			int iIndex = -1;
 			if(isSrcTile)
 			{
 				orglinestr = srcTile.gameObject.tag;
@@ -269,11 +269,11 @@ namespace SODA {
 
 			string orglineEffStr = string.Empty;
 			string orgLineTileEffStr = string.Empty;
-			num=orglinestr.IndexOf('_');
-			orglineEffStr = orglinestr.Substring(0,num);
+			iIndex=orglinestr.IndexOf('_');
+			orglineEffStr = orglinestr.Substring(0,iIndex);
 			
-			num=orgLineTilestr.IndexOf('_');
-			orgLineTileEffStr = orgLineTilestr.Substring(0,num);
+			iIndex=orgLineTilestr.IndexOf('_');
+			orgLineTileEffStr = orgLineTilestr.Substring(0,iIndex);
 			
 
 			TileLayer elemlayer =  getLayerByName("elem");
@@ -290,8 +290,8 @@ namespace SODA {
 							
 							//修改加入行列炸弹随机改变ID
 							Tile dstTile = null;
-							int BIGRAND = UnityEngine.Random.Range(0,100);
-							if(BIGRAND<50)
+							int nRate = UnityEngine.Random.Range(0,100);
+							if(nRate<50)
 							{
 								dstTile = getTileByTag(orglinestr);
 								dstTile.m_enumPropType = enumPROPTYPE.PropType_4V;
@@ -358,7 +358,7 @@ namespace SODA {
 				}
 				
 				LTBezierPath beizerPath = getFishFlyPath(startPos,endPos);
-				LTDescr LTDescr1 = LeanTween.move(effectpsGO, beizerPath.pts, fFishFlyTime).setOrientToPath2d(true);
+				LTDescr curTween = LeanTween.move(effectpsGO, beizerPath.pts, fFishFlyTime).setOrientToPath2d(true);
 				
 				FISHTARGETINFO info = new FISHTARGETINFO();
 				info.pos = fishTarget.transform.position;
@@ -366,7 +366,7 @@ namespace SODA {
 				
 				object[] parameters = new object[1];
                 parameters[0] = info;
-				LTDescr1.setOnComplete(setUseFishVComplete).setOnCompleteParam(parameters);
+				curTween.setOnComplete(setUseFishVComplete).setOnCompleteParam(parameters);
 				
 				
 				srcTile.m_enumPropType = enumPROPTYPE.PropType_NULL;
@@ -381,20 +381,20 @@ namespace SODA {
         	
         	AudioManager.instance.PlayLineBlastSound();
 			
-			object[] obj1=obj as object[];
-			FISHTARGETINFO info = obj1[0] as FISHTARGETINFO;
+			object[] oarr=obj as object[];
+			FISHTARGETINFO info = oarr[0] as FISHTARGETINFO;
 			
 			
 			Vector2 indexPos = TransformPositionToGridIndex(info.pos);
 			indexPos=ClampGridIndex(indexPos);
 			
-			int x = (int)indexPos.y;
-			int y = (int)indexPos.x;
+			int iRow = (int)indexPos.y;
+			int iCol = (int)indexPos.x;
 			
 			Vector2 effPos = new Vector2(info.pos.x,info.pos.y);
 			useEffect(effPos,enumParticleEffectType.EnumPSEffectType_EFFECT4V);
 			
-			int targetGridComboIndexID = (int)(m_tileMapInstance.MapSize.x * x + y);
+			int targetGridComboIndexID = (int)(m_tileMapInstance.MapSize.x * iRow + iCol);
 			resetFishTargetGrid(targetGridComboIndexID);
 			
 			bool isInJamGridFlag = SodaJamUtil.isJamGrid(targetGridComboIndexID);
@@ -403,7 +403,7 @@ namespace SODA {
 			
 			for (int i = 0; i < m_tileMapInstance.MapSize.y; i++)
 			{
-				int id = (int)(m_tileMapInstance.MapSize.x * i + y);
+				int id = (int)(m_tileMapInstance.MapSize.x * i + iCol);
 				Tile tmpTile= elemlayer.Tiles[id];
 
 				if(tmpTile!=null)
@@ -479,14 +479,14 @@ namespace SODA {
 				LTBezierPath beizerPath = getFishFlyPath(startPos, endPos);
 				
 				
-				LTDescr LTDescr1 = LeanTween.move(effectpsGO, beizerPath.pts, fFishFlyTime).setOrientToPath2d(true);
+				LTDescr curTween = LeanTween.move(effectpsGO, beizerPath.pts, fFishFlyTime).setOrientToPath2d(true);
 				FISHTARGETINFO info = new FISHTARGETINFO();
 				info.pos = fishTarget.transform.position;
 				info.bJamFish = newSrcTile.m_bNeedGrowJam;
 				
 				object[] parameters = new object[1];
                 parameters[0] = info;
-				LTDescr1.setOnComplete(setUseFishHComplete).setOnCompleteParam(parameters);
+				curTween.setOnComplete(setUseFishHComplete).setOnCompleteParam(parameters);
 				
 				
 				srcTile.m_enumPropType = enumPROPTYPE.PropType_NULL;
@@ -500,19 +500,19 @@ namespace SODA {
         {
         	AudioManager.instance.PlayLineBlastSound();
 			
-			object[] obj1=obj as object[];
-			FISHTARGETINFO info = obj1[0] as FISHTARGETINFO;
+			object[] oarr=obj as object[];
+			FISHTARGETINFO info = oarr[0] as FISHTARGETINFO;
 			
 			Vector2 indexPos = TransformPositionToGridIndex(info.pos);
 			
 			
-			int x = (int)indexPos.y;
-			int y = (int)indexPos.x;
+			int iRow = (int)indexPos.y;
+			int iCol = (int)indexPos.x;
 			
 			Vector2 effPos = new Vector2(info.pos.x,info.pos.y);
 			useEffect(effPos,enumParticleEffectType.EnumPSEffectType_EFFECT4H);
 			
-			int targetGridComboIndexID = (int)(m_tileMapInstance.MapSize.x * x + y);
+			int targetGridComboIndexID = (int)(m_tileMapInstance.MapSize.x * iRow + iCol);
 			
 			resetFishTargetGrid(targetGridComboIndexID);
 			
@@ -522,7 +522,7 @@ namespace SODA {
 			
 			for (int i = 0; i < m_tileMapInstance.MapSize.x; i++)
 			{
-				int id = (int)(m_tileMapInstance.MapSize.x * x + i);
+				int id = (int)(m_tileMapInstance.MapSize.x * iRow + i);
 				Tile tmpTile= elemlayer.Tiles[id];
 
 				if(tmpTile!=null)
@@ -560,14 +560,14 @@ namespace SODA {
             
             srcTile.m_bStableFlag = false;
         	desTile.m_bStableFlag = false;
-            LTDescr LTDescr1 = LeanTween.move(srcTile.gameObject, endSwapPos, fStableTime);
+            LTDescr curTween = LeanTween.move(srcTile.gameObject, endSwapPos, fStableTime);
             LeanTween.move(desTile.gameObject, endSwapPos, fStableTime);
             
             
             object[] parameters = new object[2];
             parameters[0] = srcTile;
             parameters[1] = desTile;
-            LTDescr1.setOnComplete(setFishAndPropSwapComplete).setOnCompleteParam(parameters);
+            curTween.setOnComplete(setFishAndPropSwapComplete).setOnCompleteParam(parameters);
             
         }
         public static void setFishAndPropSwapComplete(object obj)
@@ -670,7 +670,7 @@ namespace SODA {
 				}
 				LTBezierPath beizerPath = getFishFlyPath(startPos, endPos);
 				
-				LTDescr LTDescr1 = LeanTween.move(parentFlyEffectGO, beizerPath.pts, fFishFlyTime).setOrientToPath2d(true);
+				LTDescr curTween = LeanTween.move(parentFlyEffectGO, beizerPath.pts, fFishFlyTime).setOrientToPath2d(true);
 				
 				FISHTARGETINFO info = new FISHTARGETINFO();
 				info.pos = fishTarget.transform.position;
@@ -678,7 +678,7 @@ namespace SODA {
 				
 				object[] parameters = new object[1];
                 parameters[0] = info;
-				LTDescr1.setOnComplete(setUseFishTComplete).setOnCompleteParam(parameters);
+				curTween.setOnComplete(setUseFishTComplete).setOnCompleteParam(parameters);
 				
 				
 				srcTile.m_enumPropType = enumPROPTYPE.PropType_NULL;
@@ -695,16 +695,16 @@ namespace SODA {
         	
 			AudioManager.instance.PlayBombSound();
 			
-			object[] obj1=obj as object[];
-			FISHTARGETINFO info = obj1[0] as FISHTARGETINFO;
+			object[] oarr=obj as object[];
+			FISHTARGETINFO info = oarr[0] as FISHTARGETINFO;
 			
 			
 			Vector2 indexPos = TransformPositionToGridIndex(info.pos);
 			
-			int x = (int)indexPos.y;
-			int y = (int)indexPos.x;
+			int iRow = (int)indexPos.y;
+			int iCol = (int)indexPos.x;
 			
-			int targetGridComboIndexID = (int)(m_tileMapInstance.MapSize.x * x + y);
+			int targetGridComboIndexID = (int)(m_tileMapInstance.MapSize.x * iRow + iCol);
 			resetFishTargetGrid(targetGridComboIndexID);
 			
 			
@@ -717,13 +717,13 @@ namespace SODA {
 			
 			for (int i = -1; i <=1; i++)
 			{
-				int curY = x + i;
+				int curY = iRow + i;
 				if(curY < 0 || curY > (m_tileMapInstance.MapSize.y-1))
 					continue;
 				
 				for (int j = -1; j <= 1; j++)
 				{
-					int curX = y + j;
+					int curX = iCol + j;
 					if(curX < 0 || curX > (m_tileMapInstance.MapSize.x-1))
 						continue;
 					
@@ -774,7 +774,7 @@ namespace SODA {
 
 			string orglinestr = string.Empty;
 			string orgLineTilestr = string.Empty;
-			int num = -1;
+			int iIndex = -1;
 			if(isSrcTile)
 			{
 				orglinestr = srcTile.gameObject.tag;
@@ -788,11 +788,11 @@ namespace SODA {
 
 			string orglineEffStr = string.Empty;
 			string orgLineTileEffStr = string.Empty;
-			num=orglinestr.IndexOf('_');
-			orglineEffStr= orglinestr.Substring(0,num);
+			iIndex=orglinestr.IndexOf('_');
+			orglineEffStr= orglinestr.Substring(0,iIndex);
 			
-			num=orgLineTilestr.IndexOf('_');
-			orgLineTileEffStr= orgLineTilestr.Substring(0,num);
+			iIndex=orgLineTilestr.IndexOf('_');
+			orgLineTileEffStr= orgLineTilestr.Substring(0,iIndex);
 			
 			TileLayer elemlayer =  getLayerByName("elem");
 			for (int j = 0; j < m_tileMapInstance.MapSize.y; j++)

@@ -764,7 +764,7 @@ namespace SODA
                 return;
             }
 
-            Tile beextileToParticle = desTile;
+            Tile effectTile = desTile;
             int iRow = desTile.m_nRow;
             int iCol = desTile.m_nCol;
             TileLayer netTileLayer = getLayerByName("net");
@@ -773,14 +773,14 @@ namespace SODA
             var netTile = netTileLayer.Tiles[iTileKeyNew];
             if (netTile != null)
             {
-                beextileToParticle = netTile;
+                effectTile = netTile;
             }
             var netTerrainTile = netTerrainTileLayer.Tiles[iTileKeyNew];
             if (netTerrainTile != null)
             {
-                beextileToParticle = netTerrainTile;
+                effectTile = netTerrainTile;
             }
-            ParticleEffectObj particleEffectObj = ParticleEffectObj.CreateAndShow(beextileToParticle, enumParticleEffectType.EnumPSEffectType_BOMBT2);
+            ParticleEffectObj particleEffectObj = ParticleEffectObj.CreateAndShow(effectTile, enumParticleEffectType.EnumPSEffectType_BOMBT2);
         }
 
         public static void useProp5ReplaceProp(Tile proptile, Tile targettile, Tile replacetile)

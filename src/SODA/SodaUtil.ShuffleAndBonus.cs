@@ -14,10 +14,10 @@ namespace SODA
 				return;
 
 			TileLayer elemLayer = getLayerByName("elem");
-			int nBeginIndex = (int)(m_tileMapInstance.MapSize.x * m_tileMapInstance.MapSize.y-1);
-			int nRandomIndex = UnityEngine.Random.Range(0, nBeginIndex / 6);
+			int nLastIndex = (int)(m_tileMapInstance.MapSize.x * m_tileMapInstance.MapSize.y-1);
+			int nRandomIndex = UnityEngine.Random.Range(0, nLastIndex / 6);
 
-			for (int i = nRandomIndex; i <= nBeginIndex; i++) {
+			for (int i = nRandomIndex; i <= nLastIndex; i++) {
 				Tile tile = elemLayer.Tiles [i];
 				if(tile == null)
 					continue;
@@ -118,9 +118,9 @@ namespace SODA
 					if(rightTileElem != null && rightTileElem.isGingerman())
 						bRightGinger = true;
 
-					int nBeginTileIndex = (int)(m_tileMapInstance.MapSize.x * (j+1) + i);
+					int nDownTileIndex = (int)(m_tileMapInstance.MapSize.x * (j+1) + i);
 
-					Tile tileDownElem = elemLayer.Tiles [nBeginTileIndex];
+					Tile tileDownElem = elemLayer.Tiles [nDownTileIndex];
 					Tile leftDownTileElem = null;
 					Tile rightDownTileElem = null;
 
@@ -474,34 +474,34 @@ namespace SODA
 				int tileRow = t1.m_nRow;
 				int tileCol = t1.m_nCol;
 
-				int[] arrys = new int[4] {-1, -1, -1, -1};
+				int[] arrKeys = new int[4] {-1, -1, -1, -1};
 
 				// left
 				if(tileCol > 0) {
-					arrys [0] = (int)(m_tileMapInstance.MapSize.x * tileRow + tileCol - 1);
+					arrKeys [0] = (int)(m_tileMapInstance.MapSize.x * tileRow + tileCol - 1);
 				} 
 				// right
 				if(tileCol < m_tileMapInstance.MapSize.x - 1) {
-					arrys [1] = (int)(m_tileMapInstance.MapSize.x * tileRow + tileCol + 1);
+					arrKeys [1] = (int)(m_tileMapInstance.MapSize.x * tileRow + tileCol + 1);
 				}
 				// bottom
 				if(tileRow > 0 ) {
-					arrys [2] = (int)(m_tileMapInstance.MapSize.x * (tileRow - 1) + tileCol);
+					arrKeys [2] = (int)(m_tileMapInstance.MapSize.x * (tileRow - 1) + tileCol);
 				} 
 				// top
 				if(tileRow < m_tileMapInstance.MapSize.y - 1 ) {
-					arrys [3] = (int)(m_tileMapInstance.MapSize.x * (tileRow + 1) + tileCol);
+					arrKeys [3] = (int)(m_tileMapInstance.MapSize.x * (tileRow + 1) + tileCol);
 				}
 
 				for(int i = 0; i < 4; i++)
 				{
-					if (arrys [i] == -1)
+					if (arrKeys [i] == -1)
 						continue;
 
-					bool bBaseElem = TileMap.GetInstance ().isBaseElem (arrys [i]);
+					bool bBaseElem = TileMap.GetInstance ().isBaseElem (arrKeys [i]);
 					if (bBaseElem) {
 						tile1 = t1;
-						tile2 = tileLayer.Tiles [arrys [i]];
+						tile2 = tileLayer.Tiles [arrKeys [i]];
 						return true;
 					}
 				}
@@ -512,31 +512,31 @@ namespace SODA
 				int tileRow = t1.m_nRow;
 				int tileCol = t1.m_nCol;
 
-				int[] arrys = new int[4] {-1, -1, -1, -1};
+				int[] arrKeys = new int[4] {-1, -1, -1, -1};
 
 				// left
 				if(tileCol > 0) {
-					arrys [0] = (int)(m_tileMapInstance.MapSize.x * tileRow + tileCol - 1);
+					arrKeys [0] = (int)(m_tileMapInstance.MapSize.x * tileRow + tileCol - 1);
 				} 
 				// right
 				if(tileCol < m_tileMapInstance.MapSize.x - 1) {
-					arrys [1] = (int)(m_tileMapInstance.MapSize.x * tileRow + tileCol + 1);
+					arrKeys [1] = (int)(m_tileMapInstance.MapSize.x * tileRow + tileCol + 1);
 				}
 				// bottom
 				if(tileRow > 0 ) {
-					arrys [2] = (int)(m_tileMapInstance.MapSize.x * (tileRow - 1) + tileCol);
+					arrKeys [2] = (int)(m_tileMapInstance.MapSize.x * (tileRow - 1) + tileCol);
 				} 
 				// top
 				if(tileRow < m_tileMapInstance.MapSize.y - 1 ) {
-					arrys [3] = (int)(m_tileMapInstance.MapSize.x * (tileRow + 1) + tileCol);
+					arrKeys [3] = (int)(m_tileMapInstance.MapSize.x * (tileRow + 1) + tileCol);
 				}
 
 				for(int i = 0; i < 4; i++)
 				{
-					if (arrys [i] == -1)
+					if (arrKeys [i] == -1)
 						continue;
 
-					Tile t2 = tileLayer.Tiles[arrys [i]];
+					Tile t2 = tileLayer.Tiles[arrKeys [i]];
 					if (t2 == null)
 						continue;
 
@@ -566,36 +566,36 @@ namespace SODA
 			int tileRow = tile0.m_nRow;
 			int tileCol = tile0.m_nCol;
 
-			Tile [] arrys = new Tile [4] { null, null, null, null };
+			Tile [] arrNeighborTiles = new Tile [4] { null, null, null, null };
 
 			TileLayer tileLayer = getLayerByName ("elem");
 
 			// left
 			if(tileCol > 0) {
 				int nLeftIndex = (int)(m_tileMapInstance.MapSize.x * tileRow + tileCol - 1);
-				arrys[0] = tileLayer.Tiles[nLeftIndex];
+				arrNeighborTiles[0] = tileLayer.Tiles[nLeftIndex];
 			} 
 			// right
 			if(tileCol < (int)m_tileMapInstance.MapSize.x - 1) {
 				int nRightIndex = (int)(m_tileMapInstance.MapSize.x * tileRow + tileCol + 1);
-				arrys[1] = tileLayer.Tiles[nRightIndex];
+				arrNeighborTiles[1] = tileLayer.Tiles[nRightIndex];
 			}
 			// bottom
 			if(tileRow > 0 ) {
 				int nBottomIndex = (int)(m_tileMapInstance.MapSize.x * (tileRow - 1) + tileCol);
-				arrys[2] = tileLayer.Tiles[nBottomIndex];
+				arrNeighborTiles[2] = tileLayer.Tiles[nBottomIndex];
 			} 
 			// top
 			if(tileRow < m_tileMapInstance.MapSize.y - 1 ) {
 				int nTopIndex = (int)(m_tileMapInstance.MapSize.x * (tileRow + 1) + tileCol);
-				arrys [3] = tileLayer.Tiles [nTopIndex];
+				arrNeighborTiles [3] = tileLayer.Tiles [nTopIndex];
 			}
 
 			List<Tile> chain = new List<Tile> ();
 			List<Tile> tmpchain = new List<Tile> ();
 			for(int i = 0; i < 4; i++)
 			{
-				Tile tile = arrys [i];
+				Tile tile = arrNeighborTiles [i];
 				if (tile == null)
 					continue;
 
@@ -646,9 +646,9 @@ namespace SODA
 			TileLayer cocLayer = getLayerByName ("coc");
 			TileLayer iceLayer = getLayerByName ("ice");
 			TileLayer netLayer = getLayerByName ("net");
-			TileLayer netTerrain = getLayerByName("netTerrain");
-			TileLayer transTerrain = getLayerByName ("trans");
-			TileLayer cookieTerrain = getLayerByName ("cookie");
+			TileLayer netTerrainLayer = getLayerByName("netTerrain");
+			TileLayer transLayer = getLayerByName ("trans");
+			TileLayer cookieLayer = getLayerByName ("cookie");
 		
 			Tile tile = elemLayer.Tiles[nkey];
 			if(tile != null)
@@ -674,19 +674,19 @@ namespace SODA
 				tileNet.m_bFishTarget = false;
 			}
 
-			Tile tileNetTerrain = netTerrain.Tiles[nkey];
+			Tile tileNetTerrain = netTerrainLayer.Tiles[nkey];
 			if(tileNetTerrain != null)
 			{
 				tileNetTerrain.m_bFishTarget = false;
 			}
 
-			Tile transTile = transTerrain.Tiles[nkey];
+			Tile transTile = transLayer.Tiles[nkey];
 			if(transTile != null)
 			{
 				transTile.m_bFishTarget = false;
 			}
 
-			Tile cookieTile = cookieTerrain.Tiles[nkey];
+			Tile cookieTile = cookieLayer.Tiles[nkey];
 			if(cookieTile != null)
 			{
 				cookieTile.m_bFishTarget = false;
@@ -700,10 +700,10 @@ namespace SODA
 				return;
 			}
 
-			Vector3 endPosition = LevelDataMapUtil.instance.m_GameSceneUI.getMoveCountPosition();
-			Vector3 startPosition = elem.gameObject.transform.position;
+			Vector3 moveCountPosition = LevelDataMapUtil.instance.m_GameSceneUI.getMoveCountPosition();
+			Vector3 elemPosition = elem.gameObject.transform.position;
 			
-			Vector2 startPos = endPosition;
+			Vector2 startPos = moveCountPosition;
 			
 			ParticleEffectObj pEffect = ParticleEffectObj.CreateAndShow(
 				startPos, 
@@ -712,7 +712,7 @@ namespace SODA
 			float t = 0.5f;
 			pEffect.delayRemoveEffect (t+0.10f);
 			
-			LTDescr mTween = LeanTween.move(particleObj, startPosition, t);
+			LTDescr mTween = LeanTween.move(particleObj, elemPosition, t);
 			mTween.setOnComplete(setRestMoveToPropComplete).setOnCompleteParam(elem.gameObject);
 		}
 
@@ -745,19 +745,19 @@ namespace SODA
 					bH = false;
 				}
 				
-				Tile enumtile = getTileByTag(strRes);
-				enumtile.m_bStableFlag = true;
-				enumtile.m_enumPropType = enumPROPTYPE.PropType_4H;
+				Tile propTile = getTileByTag(strRes);
+				propTile.m_bStableFlag = true;
+				propTile.m_enumPropType = enumPROPTYPE.PropType_4H;
 				if(!bH)
 				{
-					enumtile.m_enumPropType = enumPROPTYPE.PropType_4V;
+					propTile.m_enumPropType = enumPROPTYPE.PropType_4V;
 				}
 
-				replaceTileSrcToDes(tile, ref enumtile);
+				replaceTileSrcToDes(tile, ref propTile);
 				AudioManager.instance.PlayRestMoveToPropSound();
 
 				ParticleEffectObj pEffect = ParticleEffectObj.CreateAndShow(
-					enumtile, 
+					propTile, 
 					enumParticleEffectType.EnumPSEffectType_CreateProp);
 				pEffect.delayRemoveEffect (0.5f);
 
@@ -773,7 +773,7 @@ namespace SODA
 			m_tileMapInstance.getAllBasicTiles (ref allBasicTiles);
 			
 			List<int> randomIndexs = new List<int>();
-			int nBeginIndex = (int)(allBasicTiles.Count - 1);
+			int nLastIndex = (int)(allBasicTiles.Count - 1);
 			
 			// a prop for each move, as long as there are tiles to take them
 			int nFreeCount = 0;
@@ -788,7 +788,7 @@ namespace SODA
 
 			UnityEngine.Random.seed = Util.GetSecondNow ();
 			while (true) {
-				int nRand = UnityEngine.Random.Range (0, nBeginIndex + 1);
+				int nRand = UnityEngine.Random.Range (0, nLastIndex + 1);
 
 				bool bRes = randomIndexs.Contains(nRand);
 				if(!bRes) {
@@ -830,12 +830,12 @@ namespace SODA
 
 		public static bool useAutoProp()
 		{
-			TileLayer tileElem = SodaUtil.getLayerByName ("elem");
+			TileLayer elemLayer = SodaUtil.getLayerByName ("elem");
 			int nGridNum = (int)(m_tileMapInstance.MapSize.x * m_tileMapInstance.MapSize.y - 1);
 	
 			for(int i = 0; i <= nGridNum; i++)
 			{
-				Tile tile = tileElem.Tiles [i];
+				Tile tile = elemLayer.Tiles [i];
 				if (tile == null)
 					continue;
 

@@ -837,10 +837,10 @@ namespace SODA
 			//已经刷出的饼干人数量
 			int nCurMen = getCurLevelGingerMans();
 			
-			int nRefreshIndex = Util.getRefreshGingerManValue(LevelDataMapUtil.instance.m_nLevelID);
+			int nRefreshLimit = Util.getRefreshGingerManValue(LevelDataMapUtil.instance.m_nLevelID);
 			
 			//刷出的数量达到预定义值后，就暂时停止刷新
-			if (nCurMen >= nRefreshIndex) return;
+			if (nCurMen >= nRefreshLimit) return;
 			
 			//关卡需要的饼干人数量
 			int nNeedMans = LevelDataMapUtil.instance.getRestTargetNum("elemMan");
@@ -857,7 +857,7 @@ namespace SODA
 					Tile pTile = pLayer.Tiles[nKey];
 					if (pTile == null) continue;
 
-					bool bExitGingerMan = false;
+					bool bExistGingerMan = false;
 					for (int k = 0; k < SodaUtil.m_tileMapInstance.MapSize.y; k++)
 					{
 						int nElemKey = (int)(SodaUtil.m_tileMapInstance.MapSize.x * k + i);
@@ -866,11 +866,11 @@ namespace SODA
 
 						if (pElemTile.isGingerman())
 						{
-							bExitGingerMan = true;
+							bExistGingerMan = true;
 							break;
 						}
 					}
-					if (!bExitGingerMan)
+					if (!bExistGingerMan)
 					{
 						listEmptyPosKeys.Add(nKey);
 					}

@@ -202,7 +202,7 @@ namespace SODA
 				nCnt++;
 				int nRandElem = Random.Range(0, 6);
 				string strElemRand = string.Format("elem{0}", nRandElem+1);
-				int nScatteredCaramel = 0;
+				int nSameTagCnt = 0;
 				for(int i=0; i<=nMax; i++)
 				{
 					Tile tile = layer.Tiles[i];
@@ -213,10 +213,10 @@ namespace SODA
 
 					if(tile.tag == strElemRand && isTileFishTargetEnable(tile))
 					{
-						nScatteredCaramel ++;
+						nSameTagCnt ++;
 						strRandTag = strElemRand;
 					}
-					if(nScatteredCaramel > 3)
+					if(nSameTagCnt > 3)
 					{
 						return strElemRand;
 					}
@@ -320,8 +320,8 @@ namespace SODA
 						
 						
 						proptile.m_enumPropType = enumPROPTYPE.PropType_NULL;
-						var t2 = LeanTween.scale(proptile.gameObject, new Vector3(1.2f, 1.2f, 1) , m_fProp5Time+0.1f);;
-						t2.setOnComplete(m_tileMapInstance.removeProp5).setOnCompleteParam(proptile.gameObject);
+						var tween = LeanTween.scale(proptile.gameObject, new Vector3(1.2f, 1.2f, 1) , m_fProp5Time+0.1f);;
+						tween.setOnComplete(m_tileMapInstance.removeProp5).setOnCompleteParam(proptile.gameObject);
 						break;
 					}
 				case enumPROPTYPE.PropType_T:
@@ -932,8 +932,8 @@ namespace SODA
 #region elem  -- Caramel puddle(Chocolate _2)
 			bSel = LevelTargetInfoLoader.getInstance().hasElemLayerTarget(nLevelID);
 			
-			bool bChocolateHole = LevelDataMapUtil.instance.isTargetType("balloon");
-			if(bSel || bChocolateHole)
+			bool bHasBalloonTarget = LevelDataMapUtil.instance.isTargetType("balloon");
+			if(bSel || bHasBalloonTarget)
 			{
 				List<Tile> listTiles;
 				getAllTilesByLayerName("elem", out listTiles);

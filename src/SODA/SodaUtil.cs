@@ -272,7 +272,7 @@ namespace SODA
 
 	public static bool getRandomNutTile(out Tile randomTile, int nCol)
 	{
-		bool bFalg = false;
+		bool bHasNut = false;
 
 		TileLayer layerElem = getLayerByName("elem");
 		for (int nRow = 0; nRow < m_tileMapInstance.MapSize.y; ++nRow)
@@ -286,12 +286,12 @@ namespace SODA
 
 			if (elemTile.m_strTag.Contains("nut"))
 			{
-				bFalg = true;
+				bHasNut = true;
 				break;
 			}
 		}
 
-		if (bFalg)
+		if (bHasNut)
 		{
 			randomTile = null;
 			return false;
@@ -842,11 +842,11 @@ namespace SODA
 	                sortTiles.Add(chain[3]);
 
 	                sortTiles.Sort(delegate(Tile p1, Tile p2) {
-	                    int nRow = p1.m_nRow.CompareTo(p2.m_nRow);
-	                    if (nRow == 0)
+	                    int nRowCompare = p1.m_nRow.CompareTo(p2.m_nRow);
+	                    if (nRowCompare == 0)
 	                        return p1.m_nCol.CompareTo(p2.m_nCol);
 	                    else
-	                        return nRow;
+	                        return nRowCompare;
 	                });
 
 	                int nLeftCol0 = sortTiles[0].m_nCol - 1;

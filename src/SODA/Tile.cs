@@ -1102,23 +1102,23 @@ namespace SODA
             {
 
                 bLoopFlag = false;
-                int nNextDir = SodaUtil.getNextDirKey(tempRow, tempCol);
-                if (nNextDir < 0)
+                int nNextKey = SodaUtil.getNextDirKey(tempRow, tempCol);
+                if (nNextKey < 0)
                     break;
 
                 enumDropDir tempDropDir = SodaUtil.getGridDropDir(tempRow, tempCol);
 
                 bool bEndFlag = true;
 
-                Tile tempTile = elemLayer.Tiles[nNextDir];
+                Tile tempTile = elemLayer.Tiles[nNextKey];
 
-                int nRows = nNextDir / (int)(SodaUtil.m_tileMapInstance.MapSize.x);
-                int nCols = nNextDir % (int)(SodaUtil.m_tileMapInstance.MapSize.x);
+                int nNextRow = nNextKey / (int)(SodaUtil.m_tileMapInstance.MapSize.x);
+                int nNextCol = nNextKey % (int)(SodaUtil.m_tileMapInstance.MapSize.x);
 
-                if ((null == tempTile) && (SodaUtil.isCanDropGrid(nRows, nCols)))
+                if ((null == tempTile) && (SodaUtil.isCanDropGrid(nNextRow, nNextCol)))
                 {
-                    tempRow = nRows;
-                    tempCol = nCols;
+                    tempRow = nNextRow;
+                    tempCol = nNextCol;
                     bEndFlag = false;
                 }
                 else if ((enumDropDir.DropDir_NULL != tempDropDir))

@@ -270,7 +270,7 @@ namespace SODA
             fruitJamSO.transform.localPosition = new Vector3(0f, 0f, 0f);
             fruitJamSO.transform.localRotation = Quaternion.Euler(0f, 0f, 330f);
             fruitJamSO.transform.localScale = new Vector3(-1f, -1f, 1f);
-            SpriteRenderer spriteRenderer = fruitJamSO.AddComponent<SpriteRenderer>() as SpriteRenderer;
+            SpriteRenderer spriteRenderer = fruitJamSO.AddComponent<SpriteRenderer>();
             spriteRenderer.sprite = fruitJamSprite;
             spriteRenderer.sortingLayerName = "UI";
             spriteRenderer.sortingOrder = 1;

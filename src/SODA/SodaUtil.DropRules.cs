@@ -9,7 +9,7 @@ namespace SODA
         //判断格子为空格
         public static bool isBlankGrid(int row, int col)
         {
-            int key = (int)(m_tileMapInstance.MapSize.x * (float)row + (float)col);
+            int key = (int)(m_tileMapInstance.MapSize.x * row + col);
 
             TileLayer metaLayer = SodaUtil.getLayerByName("meta");
 
@@ -64,7 +64,7 @@ namespace SODA
                         if (nOffsetRow >= 0 && nOffsetRow < m_tileMapInstance.MapSize.y
                             && nOffsetCol >= 0 && nOffsetCol < m_tileMapInstance.MapSize.x)
                         {
-                            int key1 = (int)(m_tileMapInstance.MapSize.x * (float)nOffsetRow + (float)nOffsetCol);
+                            int key1 = (int)(m_tileMapInstance.MapSize.x * nOffsetRow + nOffsetCol);
                             if (null != cocLayer && null != cocLayer.Tiles[key1])
                             {
                                 return true;
@@ -136,7 +136,7 @@ namespace SODA
                 return false;
             }
 
-            int key = (int)(m_tileMapInstance.MapSize.x * (float)row + (float)col);
+            int key = (int)(m_tileMapInstance.MapSize.x * row + col);
 
             Tile elemTile = elemLayer.Tiles[key];
             if (null != elemTile)
@@ -197,7 +197,7 @@ namespace SODA
             TileLayer sodaLayer = SodaUtil.getLayerByName("soda");
             if (null != sodaLayer)
             {
-                int key = (int)(m_tileMapInstance.MapSize.x * (float)nRow + (float)nCol);
+                int key = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
                 Tile sodaTile = sodaLayer.Tiles[key];
                 if (null != sodaTile)
                 {
@@ -213,7 +213,7 @@ namespace SODA
                     Tile t = dirTiles[i];
                     int row1 = t.m_nRow;
                     int col1 = t.m_nCol;
-                    int key1 = (int)(m_tileMapInstance.MapSize.x * (float)row1 + (float)col1);
+                    int key1 = (int)(m_tileMapInstance.MapSize.x * row1 + col1);
                     Tile elemTile1 = elemLayer.Tiles[key1];
                     if (null != elemTile1 && elemTile1.canDrop())
                     {
@@ -242,7 +242,7 @@ namespace SODA
                     Tile t = dirTiles[i];
                     int row1 = t.m_nRow;
                     int col1 = t.m_nCol;
-                    int key1 = (int)(m_tileMapInstance.MapSize.x * (float)row1 + (float)col1);
+                    int key1 = (int)(m_tileMapInstance.MapSize.x * row1 + col1);
                     Tile elemTile1 = elemLayer.Tiles[key1];
                     if (null != elemTile1 && elemTile1.canDrop())
                     {
@@ -598,7 +598,7 @@ namespace SODA
                 return string.Empty;
             }
 
-            int key = (int)(m_tileMapInstance.MapSize.x * (float)nRow + (float)nCol);
+            int key = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
             Tile t = dirLayer.Tiles[key];
             if (null == t)
             {
@@ -637,20 +637,20 @@ namespace SODA
                 Grid d1 = wheel.useGrids[1];
                 Grid d2 = wheel.useGrids[2];
                 Grid d3 = wheel.useGrids[3];
-                int key0 = (int)(m_tileMapInstance.MapSize.x * (float)d0.nRow + (float)d0.nCol);
-                int key1 = (int)(m_tileMapInstance.MapSize.x * (float)d1.nRow + (float)d1.nCol);
-                int key2 = (int)(m_tileMapInstance.MapSize.x * (float)d2.nRow + (float)d2.nCol);
-                int key3 = (int)(m_tileMapInstance.MapSize.x * (float)d3.nRow + (float)d3.nCol);
+                int key0 = (int)(m_tileMapInstance.MapSize.x * d0.nRow + d0.nCol);
+                int key1 = (int)(m_tileMapInstance.MapSize.x * d1.nRow + d1.nCol);
+                int key2 = (int)(m_tileMapInstance.MapSize.x * d2.nRow + d2.nCol);
+                int key3 = (int)(m_tileMapInstance.MapSize.x * d3.nRow + d3.nCol);
                 Tile t0 = elemLayer.Tiles[key0];
                 Tile t1 = elemLayer.Tiles[key1];
                 Tile t2 = elemLayer.Tiles[key2];
                 Tile t3 = elemLayer.Tiles[key3];
                 Tile wheelTile = wheelLayer.Tiles[key0];
                 wheelTile.playWheelRotateEffect();
-                Vector3 v0 = GetGridIndexPosInWorldSpace(new Vector2((float)d0.nCol, (float)d0.nRow));
-                Vector3 v1 = GetGridIndexPosInWorldSpace(new Vector2((float)d1.nCol, (float)d1.nRow));
-                Vector3 v2 = GetGridIndexPosInWorldSpace(new Vector2((float)d3.nCol, (float)d3.nRow));
-                Vector3 v3 = GetGridIndexPosInWorldSpace(new Vector2((float)d2.nCol, (float)d2.nRow));
+                Vector3 v0 = GetGridIndexPosInWorldSpace(new Vector2(d0.nCol, d0.nRow));
+                Vector3 v1 = GetGridIndexPosInWorldSpace(new Vector2(d1.nCol, d1.nRow));
+                Vector3 v2 = GetGridIndexPosInWorldSpace(new Vector2(d3.nCol, d3.nRow));
+                Vector3 v3 = GetGridIndexPosInWorldSpace(new Vector2(d2.nCol, d2.nRow));
 
                 string strDir0 = string.Empty;
                 if (null != t0)
@@ -852,7 +852,7 @@ namespace SODA
                 bool bHasLock = false;
                 foreach (Grid t in tmpBear.useGrids)
                 {
-                    int key = (int)(m_tileMapInstance.MapSize.x * (float)t.nRow + (float)t.nCol);
+                    int key = (int)(m_tileMapInstance.MapSize.x * t.nRow + t.nCol);
                     Tile tmpTile1 = null;
                     Tile tmpTile2 = null;
                     Tile tmpTile3 = null;
@@ -937,7 +937,7 @@ namespace SODA
             int row = tile.m_nRow;
             int col = tile.m_nCol;
 
-            int key = (int)(m_tileMapInstance.MapSize.x * (float)row + (float)col);
+            int key = (int)(m_tileMapInstance.MapSize.x * row + col);
 
             bool bFlag = handleNetTile(key);
             if (bFlag && enumPROPTYPE.PropType_NULL == tile.m_enumRewardPropType)
@@ -988,19 +988,19 @@ namespace SODA
                 int[] nKeyArray = { -1, -1, -1, -1 };
                 if (col > 0)
                 {
-                    nKeyArray[0] = (int)(m_tileMapInstance.MapSize.x * (float)row + (float)col - 1);
+                    nKeyArray[0] = (int)(m_tileMapInstance.MapSize.x * row + col - 1);
                 }
                 if (col < (m_tileMapInstance.MapSize.x - 1))
                 {
-                    nKeyArray[1] = (int)(m_tileMapInstance.MapSize.x * (float)row + (float)col + 1);
+                    nKeyArray[1] = (int)(m_tileMapInstance.MapSize.x * row + col + 1);
                 }
                 if (row > 0)
                 {
-                    nKeyArray[2] = (int)(m_tileMapInstance.MapSize.x * (float)(row - 1) + (float)col);
+                    nKeyArray[2] = (int)(m_tileMapInstance.MapSize.x * (row - 1) + col);
                 }
                 if (row < (m_tileMapInstance.MapSize.y - 1))
                 {
-                    nKeyArray[3] = (int)(m_tileMapInstance.MapSize.x * (float)(row + 1) + (float)col);
+                    nKeyArray[3] = (int)(m_tileMapInstance.MapSize.x * (row + 1) + col);
                 }
                 
                 for (int k = 0; k < 4; k++)
@@ -1028,19 +1028,19 @@ namespace SODA
                 int[] nKeyArray = { -1, -1, -1, -1 };
                 if (col > 0)
                 {
-                    nKeyArray[0] = (int)(m_tileMapInstance.MapSize.x * (float)row + (float)col - 1);
+                    nKeyArray[0] = (int)(m_tileMapInstance.MapSize.x * row + col - 1);
                 }
                 if (col < (m_tileMapInstance.MapSize.x - 1))
                 {
-                    nKeyArray[1] = (int)(m_tileMapInstance.MapSize.x * (float)row + (float)col + 1);
+                    nKeyArray[1] = (int)(m_tileMapInstance.MapSize.x * row + col + 1);
                 }
                 if (row > 0)
                 {
-                    nKeyArray[2] = (int)(m_tileMapInstance.MapSize.x * (float)(row - 1) + (float)col);
+                    nKeyArray[2] = (int)(m_tileMapInstance.MapSize.x * (row - 1) + col);
                 }
                 if (row < (m_tileMapInstance.MapSize.y - 1))
                 {
-                    nKeyArray[3] = (int)(m_tileMapInstance.MapSize.x * (float)(row + 1) + (float)col);
+                    nKeyArray[3] = (int)(m_tileMapInstance.MapSize.x * (row + 1) + col);
                 }
 
                 for (int k = 0; k < 4; k++)
@@ -1068,19 +1068,19 @@ namespace SODA
                 int[] nKeyArray = { -1, -1, -1, -1 };
                 if (col > 0)
                 {
-                    nKeyArray[0] = (int)(m_tileMapInstance.MapSize.x * (float)row + (float)col - 1);
+                    nKeyArray[0] = (int)(m_tileMapInstance.MapSize.x * row + col - 1);
                 }
                 if (col < (m_tileMapInstance.MapSize.x - 1))
                 {
-                    nKeyArray[1] = (int)(m_tileMapInstance.MapSize.x * (float)row + (float)col + 1);
+                    nKeyArray[1] = (int)(m_tileMapInstance.MapSize.x * row + col + 1);
                 }
                 if (row > 0)
                 {
-                    nKeyArray[2] = (int)(m_tileMapInstance.MapSize.x * (float)(row - 1) + (float)col);
+                    nKeyArray[2] = (int)(m_tileMapInstance.MapSize.x * (row - 1) + col);
                 }
                 if (row < (m_tileMapInstance.MapSize.y - 1))
                 {
-                    nKeyArray[3] = (int)(m_tileMapInstance.MapSize.x * (float)(row + 1) + (float)col);
+                    nKeyArray[3] = (int)(m_tileMapInstance.MapSize.x * (row + 1) + col);
                 }
 
                 for (int k = 0; k < 4; k++)

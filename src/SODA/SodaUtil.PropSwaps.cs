@@ -489,7 +489,7 @@ namespace SODA
             m_tileMapInstance.m_bTwoProp5Time = true;
             const int iRadius = 1;
 
-            m_tileMapInstance.handleProp55Timer(0.7f, iRadius, (int)desTile.m_nCol, (int)desTile.m_nRow);
+            m_tileMapInstance.handleProp55Timer(0.7f, iRadius, desTile.m_nCol, desTile.m_nRow);
         }
 
         public static void handleCircleRemoveElem(int nRadius, int x0, int y0)

@@ -773,7 +773,7 @@ namespace SODA
 			m_tileMapInstance.getAllBasicTiles (ref allBasicTiles);
 			
 			List<int> randomIndexs = new List<int>();
-			int nLastIndex = (int)(allBasicTiles.Count - 1);
+			int nLastIndex = allBasicTiles.Count - 1;
 			
 			// a prop for each move, as long as there are tiles to take them
 			int nFreeCount = 0;

@@ -278,7 +278,7 @@ namespace SODA
 		for (int nRow = 0; nRow < m_tileMapInstance.MapSize.y; ++nRow)
 		{
 			int tileKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
-			Tile elemTile = (Tile)layerElem.Tiles[tileKey];
+			Tile elemTile = layerElem.Tiles[tileKey];
 			if (elemTile == null)
 			{
 				continue;
@@ -424,7 +424,7 @@ namespace SODA
 		int nTileIndex = -1;
         for (int i = 0; i < nCount; ++i)
         {
-            TileData tiledata = (TileData)tileSet.TileList[i];
+            TileData tiledata = tileSet.TileList[i];
             if (tiledata.Tag == strTag)
             {
                 nTileIndex = i;
@@ -437,7 +437,7 @@ namespace SODA
             CookieLog.Log("----error -- getTileByTag----");
             return null;
         }
-		TileData tiledata1 = (TileData)tileSet.TileList[nTileIndex];
+		TileData tiledata1 = tileSet.TileList[nTileIndex];
 	
 		int nRow = 100;
         int nCol = 100;
@@ -513,7 +513,7 @@ namespace SODA
 		}
 		
 		int nTileIndex = Random.Range (0, 6);
-		TileData tiledata = (TileData)tileSet.TileList[nTileIndex];
+		TileData tiledata = tileSet.TileList[nTileIndex];
 
 		//get elem layer
 		TileLayer talyerElem = getLayerByName("elem");
@@ -614,7 +614,7 @@ namespace SODA
 		while (nNextCol < m_tileMapInstance.MapSize.x)
         {
 			int tileKey = (int)(nCurRow * m_tileMapInstance.MapSize.x + nNextCol);
-			Tile nextTile = (Tile)talyerElem.Tiles[tileKey];
+			Tile nextTile = talyerElem.Tiles[tileKey];
 			if (null == nextTile)
 			{
 				break;
@@ -638,7 +638,7 @@ namespace SODA
 		while (nNextCol >= 0)
 		{
 			int tileKey = (int)(nCurRow * m_tileMapInstance.MapSize.x + nNextCol);
-			Tile pervTile = (Tile)talyerElem.Tiles[tileKey];
+			Tile pervTile = talyerElem.Tiles[tileKey];
 			if (null == pervTile)
 			{
 				break;
@@ -685,7 +685,7 @@ namespace SODA
 		while (nNextRow < m_tileMapInstance.MapSize.y)
 		{
 			int tileKey = (int)(nNextRow * m_tileMapInstance.MapSize.x + nCurCol);
-			Tile nextTile = (Tile)talyerElem.Tiles[tileKey];
+			Tile nextTile = talyerElem.Tiles[tileKey];
 			if (null == nextTile)
 			{
 				break;
@@ -708,7 +708,7 @@ namespace SODA
 		while (nNextRow >= 0)
 		{
 			int tileKey = (int)(nNextRow * m_tileMapInstance.MapSize.x + nCurCol);
-			Tile pervTile = (Tile)talyerElem.Tiles[tileKey];
+			Tile pervTile = talyerElem.Tiles[tileKey];
 			if (null == pervTile)
 			{
 				break;
@@ -814,9 +814,9 @@ namespace SODA
 
 	        sortTiles.Clear ();
 
-	        Tile tile1 = (Tile)talyerElem.Tiles[tileKey1];
-	        Tile tile2 = (Tile)talyerElem.Tiles[tileKey2];
-	        Tile tile3 = (Tile)talyerElem.Tiles[tileKey3];
+	        Tile tile1 = talyerElem.Tiles[tileKey1];
+	        Tile tile2 = talyerElem.Tiles[tileKey2];
+	        Tile tile3 = talyerElem.Tiles[tileKey3];
 
 
 	        if (tile1 != null && tile2 != null && tile3 != null)
@@ -857,7 +857,7 @@ namespace SODA
 	                if (nLeftCol0 >= 0)
 	                {
 	                    int nKey = (int)(sortTiles[0].m_nRow * m_tileMapInstance.MapSize.x + nLeftCol0);
-	                    Tile LeftTile = (Tile)talyerElem.Tiles[nKey];
+	                    Tile LeftTile = talyerElem.Tiles[nKey];
 	                    if (LeftTile != null)
 	                    {
 	                        bool bFlag = LeftTile.isSameKind(sortTiles[0]);
@@ -869,7 +869,7 @@ namespace SODA
 	                if (nBottomRow0 >= 0)
 	                {
 	                    int nKey = (int)(nBottomRow0 * m_tileMapInstance.MapSize.x + sortTiles[0].m_nCol);
-	                    Tile bottom0 = (Tile)talyerElem.Tiles[nKey];
+	                    Tile bottom0 = talyerElem.Tiles[nKey];
 	                    if (bottom0 != null)
 	                    {
 	                        bool bFlag = bottom0.isSameKind(sortTiles[0]);
@@ -881,7 +881,7 @@ namespace SODA
 	                if (nRightCol1 < m_tileMapInstance.MapSize.x)
 	                {
 	                    int nKey = (int)(sortTiles[1].m_nRow * m_tileMapInstance.MapSize.x + nRightCol1);
-	                    Tile rightTile1 = (Tile)talyerElem.Tiles[nKey];
+	                    Tile rightTile1 = talyerElem.Tiles[nKey];
 	                    if (rightTile1 != null)
 	                    {
 	                        bool bFlag = rightTile1.isSameKind(sortTiles[1]);
@@ -893,7 +893,7 @@ namespace SODA
     	        	if (nBottomRow0 >= 0)
 	                {
 	                    int nKey = (int)(nBottomRow0 * m_tileMapInstance.MapSize.x + sortTiles[1].m_nCol);
-	                    Tile bottom1 = (Tile)talyerElem.Tiles[nKey];
+	                    Tile bottom1 = talyerElem.Tiles[nKey];
 	                    if (bottom1 != null)
 	                    {
 	                        bool bFlag = bottom1.isSameKind(sortTiles[1]);
@@ -905,7 +905,7 @@ namespace SODA
 	                if (nLeftCol0 >= 0)
 	                {
 	                    int nKey = (int) (sortTiles[2].m_nRow * m_tileMapInstance.MapSize.x + nLeftCol0);
-	                    Tile leftTile2 = (Tile)talyerElem.Tiles[nKey];
+	                    Tile leftTile2 = talyerElem.Tiles[nKey];
 	                    if (leftTile2 != null)
 	                    {
 	                        bool bFlag = leftTile2.isSameKind(sortTiles[2]);
@@ -917,7 +917,7 @@ namespace SODA
 	                if (nTopRow2 < m_tileMapInstance.MapSize.y)
 	                {
 	                    int nKey = (int) (nTopRow2 * m_tileMapInstance.MapSize.x + sortTiles[2].m_nCol);
-	                    Tile top2 = (Tile)talyerElem.Tiles[nKey];
+	                    Tile top2 = talyerElem.Tiles[nKey];
 	                    if (top2 != null)
 	                    {
 	                        bool bFlag = top2.isSameKind(sortTiles[2]);
@@ -929,7 +929,7 @@ namespace SODA
 	                if (nRightCol1 < m_tileMapInstance.MapSize.x)
 	                {
 	                    int nKey = (int) (sortTiles[3].m_nRow * m_tileMapInstance.MapSize.x + nRightCol1);
-	                    Tile rightTile3 = (Tile)talyerElem.Tiles[nKey];
+	                    Tile rightTile3 = talyerElem.Tiles[nKey];
 	                    if (rightTile3 != null)
 	                    {
 	                        bool bFlag = rightTile3.isSameKind(sortTiles[3]);
@@ -941,7 +941,7 @@ namespace SODA
 	                if (nTopRow2 < m_tileMapInstance.MapSize.y)
 	                {
 	                    int nKey = (int)(nTopRow2 * m_tileMapInstance.MapSize.x + sortTiles[3].m_nCol);
-	                    Tile top3 = (Tile)talyerElem.Tiles[nKey];
+	                    Tile top3 = talyerElem.Tiles[nKey];
 	                    if (top3 != null)
 	                    {
 	                        bool bFlag = top3.isSameKind(sortTiles[3]);

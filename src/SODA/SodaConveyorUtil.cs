@@ -54,8 +54,8 @@ namespace SODA
 				conveyor.m_ConveyorTiles.Sort(
 					delegate (Tile p1, Tile p2) 
 					{
-						int val = p1.m_nFallIndex.CompareTo(p2.m_nFallIndex);
-						return val; 
+						return p1.m_nFallIndex.CompareTo(p2.m_nFallIndex);
+
 					});
 			}
 			

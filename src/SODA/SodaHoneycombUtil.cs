@@ -280,8 +280,8 @@ namespace SODA
 		
 		public static void flyBees(Vector2 pos)
 		{
-			string strBee = string.Empty;
-			strBee = "honeycomb_bee";
+			string strBee = "honeycomb_bee";
+
 			
 			Tile bee = SodaUtil.getTileByTag(strBee);
 			bee.m_bGridElemFlag = false;

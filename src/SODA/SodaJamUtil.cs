@@ -59,9 +59,8 @@ namespace SODA
                 return false;
             }
             int nkey = (int)(TileMap.GetInstance().MapSize.x * tile.m_nRow + tile.m_nCol);
-            bool bResult = isJamGrid(nkey);
+            return isJamGrid(nkey);
 
-            return bResult;
         }
 
         //判断是否jamgrid格子

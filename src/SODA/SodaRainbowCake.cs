@@ -154,8 +154,8 @@ namespace SODA
                     m_listRainBowCakes[i].m_listBaseElemTags.Add(strElemTag);
                     ParticleEffectObj psEffectObj = m_listRainBowCakes[i].m_psEffectObj;
                     GameObject effectGO = psEffectObj.getEffectGO();
-                    string str = strElemTag;
-                    GameObject gameObjElem = effectGO.transform.Find(str).gameObject;
+                    GameObject gameObjElem = effectGO.transform.Find(strElemTag).gameObject;
+
                     gameObjElem.SetActive(true);
                     bDetectRemove = true;
                     //下面播放动画

@@ -346,7 +346,8 @@ namespace SODA
                                                         for (int i = 0; i < resChain.Count; i++)
                                                         {
                                                             Tile t = resChain[i];
-                                                            t.m_nRemoveType = 4369;
+                                                            t.m_nRemoveType = (int)enumREMOVETYPE.RemoveType_5;
+
                                                             if (t.m_dropPath.Count > 0)
                                                             {
                                                                 continue;

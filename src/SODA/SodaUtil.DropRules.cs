@@ -605,8 +605,8 @@ namespace SODA
                 return string.Empty;
             }
 
-            string tag = t.m_dirTag;
-            return tag;
+            return t.m_dirTag;
+
         }
 
         /// <summary>

@@ -193,8 +193,8 @@ namespace SODA
 
 		public static float getShuffleTime2(float fDis)		
 		{
-			float a = fDis;
-			float t = (0.10f * a);
+			float t = (0.10f * fDis);
+
 			return t;
 		}
 

@@ -658,8 +658,8 @@ namespace SODA
 
 			listJointInfos.Sort((JOINTINFO p1, JOINTINFO p2) =>
 			{
-				int nSort = p2.nJointValue.CompareTo(p1.nJointValue);
-				return nSort;
+				return p2.nJointValue.CompareTo(p1.nJointValue);
+
 			});
 		}
 		//-------------------------------------------------------

@@ -9,9 +9,7 @@ namespace SODA
 		{
 			Vector3 vecCenter = (strtPos + endPos) / 2;
 
-			Vector3 strt = strtPos;
-			Vector3 end = endPos;
-			Vector3 diff = end - vecCenter;
+			Vector3 diff = endPos - vecCenter;
 			Vector3 a1 = new Vector3(-diff.y, diff.x, diff.z);
 			
 			Vector3 b1 = new Vector3(diff.y, -diff.x, diff.z);
@@ -320,7 +318,8 @@ namespace SODA
 						
 						
 						proptile.m_enumPropType = enumPROPTYPE.PropType_NULL;
-						var tween = LeanTween.scale(proptile.gameObject, new Vector3(1.2f, 1.2f, 1) , m_fProp5Time+0.1f);;
+						var tween = LeanTween.scale(proptile.gameObject, new Vector3(1.2f, 1.2f, 1) , m_fProp5Time+0.1f);
+
 						tween.setOnComplete(m_tileMapInstance.removeProp5).setOnCompleteParam(proptile.gameObject);
 						break;
 					}

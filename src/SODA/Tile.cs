@@ -628,8 +628,7 @@ namespace SODA
         /// </summary>
         public bool isGridElem()
         {
-            bool bResult = (m_strTag.Contains("elem") || m_strTag == "bubble");
-            return bResult;
+            return (m_strTag.Contains("elem") || m_strTag == "bubble");
         }
 
         /// <summary>
@@ -637,9 +636,8 @@ namespace SODA
         /// </summary>
         public bool isBottleElem()
         {
-            string strTag = this.gameObject.tag;
-            bool bResult = strTag.Contains("_bottle");
-            return bResult;
+            return this.gameObject.tag.Contains("_bottle");
+
         }
 
         /// <summary>

@@ -102,35 +102,35 @@ public class DBHandler : MonoBehaviour
 
 	
 	public LifeInfo GetLifeInfo(){
-		LifeInfo LifeInfo;
-		LifeInfo= new LifeInfo ();
+		LifeInfo lifeInfo;
+		lifeInfo= new LifeInfo ();
 
 		int maxLife = Convert.ToInt32(mData ["maxLife"]);
 		int updatelifeSec = Convert.ToInt32(mData ["updatelifeSec"]);
 		int now = Util.GetSecondNow ();
 		int duration = now - updatelifeSec;
 
-		LifeInfo.maxLifeCount = maxLife;
+		lifeInfo.maxLifeCount = maxLife;
 
-		int secoundCount = (int)duration / Config.LIFE_INCREASE_SEC;
-		if (secoundCount >= maxLife) {
-			LifeInfo.lifeCount = maxLife;
-			LifeInfo.recoverSec = 0;
-		} else if (secoundCount<0) {
-			LifeInfo.lifeCount = 0;
-			LifeInfo.recoverSec = Mathf.Abs(duration%Config.LIFE_INCREASE_SEC);
+		int lifeCount = (int)duration / Config.LIFE_INCREASE_SEC;
+		if (lifeCount >= maxLife) {
+			lifeInfo.lifeCount = maxLife;
+			lifeInfo.recoverSec = 0;
+		} else if (lifeCount<0) {
+			lifeInfo.lifeCount = 0;
+			lifeInfo.recoverSec = Mathf.Abs(duration%Config.LIFE_INCREASE_SEC);
 		}else {
-			LifeInfo.lifeCount = secoundCount;
-			LifeInfo.recoverSec = Mathf.Abs(duration%Config.LIFE_INCREASE_SEC);
+			lifeInfo.lifeCount = lifeCount;
+			lifeInfo.recoverSec = Mathf.Abs(duration%Config.LIFE_INCREASE_SEC);
 		}
 
 		if (duration < 0) {
-			mData ["updatelifeSec"] = now - Config.LIFE_INCREASE_SEC * LifeInfo.lifeCount;
+			mData ["updatelifeSec"] = now - Config.LIFE_INCREASE_SEC * lifeInfo.lifeCount;
 			PersistentData ();
 		}
 
 
-		return LifeInfo;
+		return lifeInfo;
 	}
 
 	//Return isSuccess

@@ -40,8 +40,8 @@ public class DailyBonusScript : MonoBehaviour
 		
 		mAnimator.SetBool(mIsShowHash, true);
 
-		int m = (DBHandler.instance.dailyBonusDateStringList.Count - 1);
-		if(m > 4) m = 4;
+		int todayIndex = (DBHandler.instance.dailyBonusDateStringList.Count - 1);
+		if(todayIndex > 4) todayIndex = 4;
 
 		for ( int i = 0; i < itemsContainer.childCount; ++ i )
 		{
@@ -59,9 +59,9 @@ public class DailyBonusScript : MonoBehaviour
 
 			itemCountText.text									= string.Format ( "x {0}", DBHandler.instance.dailyBonusList[i].ToString() );
 
-			itemBar.material									= ( i > m ) ? mGrayMaterial : mNormalMaterial;
+			itemBar.material									= ( i > todayIndex ) ? mGrayMaterial : mNormalMaterial;
 
-			if ( i != m )
+			if ( i != todayIndex )
 			{
 				itembutton.enabled								= false;
 				itemVfxAnimator.enabled							= false;
@@ -75,7 +75,7 @@ public class DailyBonusScript : MonoBehaviour
 				itemParticleSystem.gameObject.SetActive ( true );
 			}
 
-			if( i > m )
+			if( i > todayIndex )
 			{
 				itemBar.material								= mGrayMaterial;
 				itemLogo.material								= mGrayMaterial;
@@ -100,8 +100,8 @@ public class DailyBonusScript : MonoBehaviour
 		{
 			if ( sender == allButtons[i] )
 			{
-				int foriginal = System.Convert.ToInt32(DBHandler.instance.dailyBonusList[i]);
-				DBHandler.instance.AddGem(foriginal);
+				int bonusGems = System.Convert.ToInt32(DBHandler.instance.dailyBonusList[i]);
+				DBHandler.instance.AddGem(bonusGems);
 				DBHandler.instance.dailyReward = true;
 				NotificationCenter.defaultCenter.PostNotification(this, "OnPurchaseDoneNotifycation");
 				// flurryParam

@@ -12,8 +12,8 @@ public class InfoScript : PopPanel {
 	public static void CreateAndShow(Transform parent) {
 		GameObject go = (GameObject)GameObject.Instantiate(Resources.Load("prefabs/Panel/InfoPanel"));
 		go.transform.SetParent(parent, false);
-		InfoScript InfoScript = go.GetComponent<InfoScript>();
-		InfoScript.InitAndShow();
+		InfoScript infoScript = go.GetComponent<InfoScript>();
+		infoScript.InitAndShow();
 	}
 
 	void InitAndShow() {

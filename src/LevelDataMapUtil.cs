@@ -985,11 +985,11 @@ public class LevelDataMapUtil : MonoBehaviour
 			return false;
 		}
 		
-		string nKey = LevelTargetInfoLoader.getInstance().getTargetKeyByTag(strTag);
+		string strKey = LevelTargetInfoLoader.getInstance().getTargetKeyByTag(strTag);
 		int cnt = m_targetInfoList.Count;
 		for (int i = 0; i < cnt; i++) {
 			string key = m_targetInfoList[i].key;
-			if (key == nKey) {
+			if (key == strKey) {
 				int nCollectCount = m_targetInfoList[i].collectCount;
 				int nTargetCount = m_targetInfoList[i].targetCount;
 				if (nCollectCount >= nTargetCount) {

@@ -45,9 +45,9 @@ public class ParticleEffectObj : MonoBehaviour {
         {
             particleEffect.m_effectGo.transform.position = new Vector3(newPos.x, newPos.y, -5.0f);
             particleEffect.m_effectGo.SetActive(true);
-            Animator m_Animator = particleEffect.m_effectGo.GetComponent<Animator>();
+            Animator animator = particleEffect.m_effectGo.GetComponent<Animator>();
             int vHash_nVertical = Animator.StringToHash("nVertical");
-            m_Animator.SetInteger(vHash_nVertical, nVertical);
+            animator.SetInteger(vHash_nVertical, nVertical);
             particleEffect.m_effectTile = effectTile;
             particleEffect.m_enumPSEffectType = effectType;
             particleEffect.m_bNoNeedUpdateEffect = true;
@@ -55,27 +55,27 @@ public class ParticleEffectObj : MonoBehaviour {
         }
 
         GameObject o = Resources.Load(strEffectPath, typeof(GameObject)) as GameObject;
-        ParticleEffectObj newbjEffect = null;
+        ParticleEffectObj newEffect = null;
 
         if (o != null)
         {
             GameObject lastModel = (GameObject)GameObject.Instantiate(o, new Vector3(newPos.x, newPos.y, -5.0f), Quaternion.identity);
-            newbjEffect = lastModel.AddComponent<ParticleEffectObj>();
+            newEffect = lastModel.AddComponent<ParticleEffectObj>();
 
-            Animator m_Animator = lastModel.GetComponent<Animator>();
+            Animator animator = lastModel.GetComponent<Animator>();
             int vHash_nVertical = Animator.StringToHash("nVertical");
-            m_Animator.SetInteger(vHash_nVertical, nVertical);
+            animator.SetInteger(vHash_nVertical, nVertical);
             //层次结构管理
             lastModel.transform.SetParent(EffectCache.m_objEffectCacheDir.transform, false);
-            newbjEffect.m_effectGo = lastModel;
-            newbjEffect.m_effectTile = effectTile;
-            newbjEffect.m_enumPSEffectType = effectType;
-            newbjEffect.m_bNoNeedUpdateEffect = true;
-            EffectCache.addCacheEffect(strEffectName, newbjEffect);
+            newEffect.m_effectGo = lastModel;
+            newEffect.m_effectTile = effectTile;
+            newEffect.m_enumPSEffectType = effectType;
+            newEffect.m_bNoNeedUpdateEffect = true;
+            EffectCache.addCacheEffect(strEffectName, newEffect);
         }
         else
             CookieLog.Log("error!! - dfasfasfadsfa");
-        return newbjEffect;
+        return newEffect;
     }
 
     public static ParticleEffectObj CreateAndShow(Vector2 posEffect, enumParticleEffectType effectType)

@@ -6,8 +6,8 @@ public class QuitPanelScript : PopPanel {
 	public static void CreateAndShow(Transform parent) {
 		GameObject go = (GameObject)GameObject.Instantiate(Resources.Load("prefabs/Panel/QuitPanel"));
 		go.transform.SetParent(parent, false);
-		QuitPanelScript QuitPanelScript = go.GetComponent<QuitPanelScript>();
-		QuitPanelScript.InitAndShow();
+		QuitPanelScript quitPanelScript = go.GetComponent<QuitPanelScript>();
+		quitPanelScript.InitAndShow();
 	}
 	
     //选择退出游戏

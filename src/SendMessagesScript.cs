@@ -42,16 +42,16 @@ public class SendMessagesScript : PopPanel {
 		foreach(var kv in FBHandler.instance.messages) {
 			FBMessage msg = kv.Value;
             mMessages.Add(msg);
-            RectTransform go = ((GameObject)GameObject.Instantiate(messageButtonPrefab)).GetComponent<RectTransform>();
-			go.SetParent(scrollContent.transform, false);
-			go.anchoredPosition = new Vector2(0, -5 - messageRectHeight * index);
-			Button messageButton = go.GetComponent<Button>();
+            RectTransform messageRect = ((GameObject)GameObject.Instantiate(messageButtonPrefab)).GetComponent<RectTransform>();
+			messageRect.SetParent(scrollContent.transform, false);
+			messageRect.anchoredPosition = new Vector2(0, -5 - messageRectHeight * index);
+			Button messageButton = messageRect.GetComponent<Button>();
 			messageButton.onClick.AddListener(()=>{
 				OnMessageClicked(messageButton);
 			});
-			Text fromNameText = go.transform.Find("FromName").GetComponent<Text>();
-			Text descriptionText = go.transform.Find("Description").GetComponent<Text>();
-            Image image = go.transform.Find("Image").GetComponent<Image>();
+			Text fromNameText = messageRect.transform.Find("FromName").GetComponent<Text>();
+			Text descriptionText = messageRect.transform.Find("Description").GetComponent<Text>();
+            Image image = messageRect.transform.Find("Image").GetComponent<Image>();
 			fromNameText.text = msg.fromName;
 			if(msg.data.IndexOf(Config.FB_SENDHEART_KEY) >= 0) {
 				descriptionText.text = "gave you one heart!";
@@ -61,7 +61,7 @@ public class SendMessagesScript : PopPanel {
 			}
 			
 			string id = msg.from;
-			RawImage avatarImage = go.transform.Find("AvatarImage").GetComponent<RawImage>();
+			RawImage avatarImage = messageRect.transform.Find("AvatarImage").GetComponent<RawImage>();
 			avatarImage.texture = FBHandler.instance.avatars.ContainsKey(id)? FBHandler.instance.avatars[id] : null;
 			index++;
 		}

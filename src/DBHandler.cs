@@ -112,7 +112,7 @@ public class DBHandler : MonoBehaviour
 
 		lifeInfo.maxLifeCount = maxLife;
 
-		int lifeCount = (int)duration / Config.LIFE_INCREASE_SEC;
+		int lifeCount = duration / Config.LIFE_INCREASE_SEC;
 		if (lifeCount >= maxLife) {
 			lifeInfo.lifeCount = maxLife;
 			lifeInfo.recoverSec = 0;

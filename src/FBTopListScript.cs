@@ -77,7 +77,7 @@ public class FBTopListScript : MonoBehaviour {
 				RankInfo rankInfo = mRankInfoList [i];
 				string fbid = rankInfo.fbid ;
 
-				RectTransform rt = (Instantiate (RankItemPrefab) as GameObject).GetComponent <RectTransform>();
+				RectTransform rt = Instantiate (RankItemPrefab).GetComponent <RectTransform>();
 				rt.SetParent (scrollContent, false);
 				rt.anchoredPosition = new Vector2 (200 * i, -57);
 

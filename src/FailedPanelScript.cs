@@ -24,7 +24,7 @@ public class FailedPanelScript : PopPanel {
 			return;
 		}
 		for(int i = 0; i < targets.Count; i++) {
-			RectTransform clone = (RectTransform)Instantiate(singleTargetPrefab);
+			RectTransform clone = Instantiate(singleTargetPrefab);
 			clone.GetComponent<SingleTargetScript>().Set(targets[i].targetImagePath, targets[i].collectCount, targets[i].targetCount);
 			clone.SetParent(targetContainer, false);
 			clone.localPosition = new Vector2((1 - targets.Count) * 0.5f * targetWidth + i * targetWidth, 6);

@@ -186,7 +186,7 @@ public class LevelDataMapUtil : MonoBehaviour
 				tile.m_nRow = nRow;
 				tile.m_nCol = nCol;
 				tile.m_dirTag = string.Empty;
-				Vector2 pos = SodaUtil.GetGridIndexPosInWorldSpace(new Vector2((float)nCol, (float)nRow));
+				Vector2 pos = SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(nCol, nRow));
 				tile.transform.position = pos;
 				layer.Tiles[index] = tile;
 				if (strTag == "nut1"){
@@ -250,7 +250,7 @@ public class LevelDataMapUtil : MonoBehaviour
 					tile.m_nRow = nRow;
 					tile.m_nCol = nCol;
 					tile.m_dirTag = string.Empty;
-					Vector2 pos = SodaUtil.GetGridIndexPosInWorldSpace(new Vector2((float)nCol, (float)nRow));
+					Vector2 pos = SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(nCol, nRow));
 					tile.transform.position = pos;
 					layer.Tiles[index] = tile;
 					if (strTag == "nut1"){
@@ -384,7 +384,7 @@ public class LevelDataMapUtil : MonoBehaviour
 		for (int x = 0; x < tileMap.MapSize.x; x++) {
 			for (int y = 0; y < tileMap.MapSize.y; y++) {
 				int nTileIndex = (int)(tileMap.MapSize.x*y+x);
-				tile = (Tile)dirLayer.Tiles[nTileIndex];
+				tile = dirLayer.Tiles[nTileIndex];
 				string strDirTag = string.Empty;
 				if (tile == null) {
 					strDirTag = string.Format("dir{0}", x+1);
@@ -392,14 +392,14 @@ public class LevelDataMapUtil : MonoBehaviour
 					tile.m_nRow = y;
 					tile.m_nCol = x;
 					tile.m_dirTag = strDirTag;
-					Vector2 pos = SodaUtil.GetGridIndexPosInWorldSpace(new Vector2((float)x, (float)y));
+					Vector2 pos = SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(x, y));
 					tile.transform.position = pos;
 					dirLayer.Tiles[nTileIndex] = tile;
 				}
 
 				tile.m_dirTag = tile.gameObject.tag;
 
-				Tile elemTile = (Tile)elemLayer.Tiles[nTileIndex];
+				Tile elemTile = elemLayer.Tiles[nTileIndex];
 				if (elemTile != null) {
 					elemTile.m_dirTag = tile.m_dirTag;
 				}
@@ -434,7 +434,7 @@ public class LevelDataMapUtil : MonoBehaviour
 		for (int i = 0; i < tileMap.MapSize.x; i++) {
 			for (int k = 0; k < tileMap.MapSize.y; k++) {
 				int nIndex = (int)(tileMap.MapSize.x*k+i);
-				Tile tile2 = (Tile)elemLayer.Tiles[nIndex];
+				Tile tile2 = elemLayer.Tiles[nIndex];
 				if (tile2 != null) {
 					tile2.m_nRow = k;
 					tile2.m_nCol = i;
@@ -453,7 +453,7 @@ public class LevelDataMapUtil : MonoBehaviour
 						tile2.m_enumPropType = enumPROPTYPE.PropType_NULL;
 					}
 				}
-				Tile dir = (Tile)dirLayer.Tiles[nIndex];
+				Tile dir = dirLayer.Tiles[nIndex];
 				if (dir != null) {
 					dir.m_nRow = k;
 					dir.m_nCol = i;
@@ -464,7 +464,7 @@ public class LevelDataMapUtil : MonoBehaviour
 		for (int i = 0; i < tileMap.MapSize.x; i++) {
 			for (int k = 0; k < tileMap.MapSize.y; k++) {
 				int nIndex = (int)(tileMap.MapSize.x*k+i);
-				tile = (Tile)elemLayer.Tiles[nIndex];
+				tile = elemLayer.Tiles[nIndex];
 				if (tile == null) {
 					continue;
 				}
@@ -478,7 +478,7 @@ public class LevelDataMapUtil : MonoBehaviour
 		for (int i = 0; i < tileMap.MapSize.x; i++) {
 			for (int k = 0; k < tileMap.MapSize.y; k++) {
 				int nIndex = (int)(tileMap.MapSize.x*k+i);
-				tile = (Tile)elemLayer.Tiles[nIndex];
+				tile = elemLayer.Tiles[nIndex];
 				if (tile == null) {
 					continue;
 				}
@@ -490,7 +490,7 @@ public class LevelDataMapUtil : MonoBehaviour
 		for (int i = 0; i < tileMap.MapSize.x; i++) {
 			for (int k = 0; k < tileMap.MapSize.y; k++) {
 				int nIndex = (int)(tileMap.MapSize.x*k+i);
-				tile = (Tile)elemBearLayer.Tiles[nIndex];
+				tile = elemBearLayer.Tiles[nIndex];
 				if (tile == null) {
 					continue;
 				}
@@ -538,7 +538,7 @@ public class LevelDataMapUtil : MonoBehaviour
 					tile.m_nRow = y;
 					tile.m_nCol = x;
 					tile.m_dirTag = strDirTag;
-					Vector2 pos = SodaUtil.GetGridIndexPosInWorldSpace(new Vector2((float)x, (float)y));
+					Vector2 pos = SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(x, y));
 					tile.transform.position = pos;
 					elemLayer.Tiles[index] = tile;
 					//判断3消

@@ -106,7 +106,7 @@ public class LevelDropParamLoader
 			for ( int i=0; i<6; ++i )
 			{
 				if ( bHasLayersForElem[i] )
-					levelDropParam.fElemBirdProb[i] = levelDropParam.fBirdProb / (float) nElemKindsInThisLevel;
+					levelDropParam.fElemBirdProb[i] = levelDropParam.fBirdProb / nElemKindsInThisLevel;
 			}
 			
 			//-------------------------------------------------------------------
@@ -191,7 +191,7 @@ public class LevelDropParamLoader
 		if (  bContains  )
 		{
 			LEVELDROPPARAM tmpLevelParam = m_mapLevelDropParams[nLevelID];
-			float fPercent = (float)nScore / tmpLevelParam.fTotalScore;
+			float fPercent = nScore / tmpLevelParam.fTotalScore;
 			return fPercent; 			
 		}
 		

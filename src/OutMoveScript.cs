@@ -48,7 +48,7 @@ public class OutMoveScript : PopPanel {
 			return;
 
 		for(int i = 0; i < targets.Count; i++) {
-			RectTransform clone = (RectTransform)Instantiate(singleTargetPrefab);
+			RectTransform clone = Instantiate(singleTargetPrefab);
 			SingleTargetScript singleTargetScript = clone.GetComponent<SingleTargetScript>();
 			singleTargetScript.Set(targets[i].targetImagePath, targets[i].collectCount, targets[i].targetCount);
 			clone.SetParent(targetContainer, false);

@@ -455,7 +455,7 @@ public class ParticleEffectObj : MonoBehaviour {
 
     public static ParticleEffectObj CreateAndShow(SODA.Tile effectTile, enumParticleEffectType effectType)
     {
-        Vector2 posEffect = (Vector2)effectTile.gameObject.transform.position;
+        Vector2 posEffect = effectTile.gameObject.transform.position;
         string strTag = effectTile.gameObject.tag;
         ParticleEffectObj particleEffectObj = ParticleEffectObj.CreateAndShow(posEffect, effectType, strTag);
         particleEffectObj.m_effectTile = effectTile;

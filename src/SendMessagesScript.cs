@@ -42,7 +42,7 @@ public class SendMessagesScript : PopPanel {
 		foreach(var kv in FBHandler.instance.messages) {
 			FBMessage msg = kv.Value;
             mMessages.Add(msg);
-            RectTransform messageRect = ((GameObject)GameObject.Instantiate(messageButtonPrefab)).GetComponent<RectTransform>();
+            RectTransform messageRect = GameObject.Instantiate(messageButtonPrefab).GetComponent<RectTransform>();
 			messageRect.SetParent(scrollContent.transform, false);
 			messageRect.anchoredPosition = new Vector2(0, -5 - messageRectHeight * index);
 			Button messageButton = messageRect.GetComponent<Button>();

@@ -38,7 +38,7 @@ public class ShopScript : PopPanel {
 		}
         Vector2 pos = new Vector2(0, 0);
         if(!DBHandler.instance.iap) {   //未购买过，显示首充奖励
-            RectTransform firstReward = (RectTransform)Instantiate(Resources.Load<RectTransform>("prefabs/UI/Firstreward"));
+            RectTransform firstReward = Instantiate(Resources.Load<RectTransform>("prefabs/UI/Firstreward"));
             firstReward.anchoredPosition = pos;
             firstReward.SetParent(scrollContainerRectTransform, false);
             pos += new Vector2(0, -106);

@@ -10,7 +10,7 @@ public class WheelEffectObj : MonoBehaviour
 
     public static WheelEffectObj CreateAndShow(SODA.Tile effectTile)
     {
-        Vector3 posEffect = (Vector2)effectTile.gameObject.transform.position;
+        Vector3 posEffect = effectTile.gameObject.transform.position;
         GameObject clone = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>("prefabs/effects/wheel_anim"), new Vector3(posEffect.x + 0.5f, posEffect.y - 0.5f, -5.0f), Quaternion.identity);
         clone.transform.SetParent(LevelDataMapUtil.instance.m_objEffectDir.transform, false);
         WheelEffectObj newWheelEffect = clone.GetComponent<WheelEffectObj>();

@@ -422,8 +422,8 @@ namespace SODA
                 {
                     int nRow = list[i].m_nRow;
                     int nCol = list[i].m_nCol;
-                    int nGridKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
-                    Tile elemTile = baseElemLayer.Tiles[nGridKey];
+                    int nKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
+                    Tile elemTile = baseElemLayer.Tiles[nKey];
                     if (elemTile == null)
                     {
                         continue;
@@ -448,8 +448,8 @@ namespace SODA
                 {
                     int nRow = list[i].m_nRow;
                     int nCol = list[i].m_nCol;
-                    int nGridKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
-                    Tile elemTile = baseElemLayer.Tiles[nGridKey];
+                    int nKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
+                    Tile elemTile = baseElemLayer.Tiles[nKey];
                     if (elemTile == null)
                     {
                         continue;
@@ -485,8 +485,8 @@ namespace SODA
                 {
                     int nRow = list[i].m_nRow;
                     int nCol = list[i].m_nCol;
-                    int nGridKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
-                    Tile elemTile = baseElemLayer.Tiles[nGridKey];
+                    int nKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
+                    Tile elemTile = baseElemLayer.Tiles[nKey];
                     if (elemTile == null)
                     {
                         continue;
@@ -525,16 +525,16 @@ namespace SODA
                     List<Tile> list = m_tileMapInstance.m_dictTilesDir[strKey];
                     int nRow = list[0].m_nRow;
                     int nCol = list[0].m_nCol;
-                    int nGridKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
+                    int nKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
                     if (sodaLayer != null)
                     {
-                        Tile sodaTile = sodaLayer.Tiles[nGridKey];
+                        Tile sodaTile = sodaLayer.Tiles[nKey];
                         if (sodaTile != null)
                         {
                             continue;
                         }
                     }
-                    Tile elemTile = baseElemLayer.Tiles[nGridKey];
+                    Tile elemTile = baseElemLayer.Tiles[nKey];
                     if (elemTile == null && isCanDropGrid(nRow, nCol))
                     {
                         enumDropDir enumdropdir = getGridDropDir(nRow, nCol);
@@ -573,7 +573,7 @@ namespace SODA
                         bool bCreateNut = false;
                         if (nutInfoLayer != null)
                         {
-                            Tile nutTile = nutInfoLayer.Tiles[nGridKey];
+                            Tile nutTile = nutInfoLayer.Tiles[nKey];
                             if (nutTile != null && nutTile.tag == "nutIn")
                             {
                                 bool bRandom = getRandomNutTile(out newElemTile, nCol);
@@ -600,7 +600,6 @@ namespace SODA
                             newElemTile = getRandomTile(out strSubTag);
                         }
 
-                        int nKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
                         newElemTile.m_nRow = nRow;
                         newElemTile.m_nCol = nCol;
                         newElemTile.m_dirTag = strKey;
@@ -644,13 +643,13 @@ namespace SODA
                 List<Tile> list = m_tileMapInstance.m_dictTilesDir[strKey];
                 int nRow = list[list.Count - 1].m_nRow;
                 int nCol = list[list.Count - 1].m_nCol;
-                int nGridKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
-                Tile sodaTile = sodaLayer.Tiles[nGridKey];
+                int nKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
+                Tile sodaTile = sodaLayer.Tiles[nKey];
                 if (sodaTile == null)
                 {
                     continue;
                 }
-                Tile elemTile = baseElemLayer.Tiles[nGridKey];
+                Tile elemTile = baseElemLayer.Tiles[nKey];
                 if (elemTile == null)
                 {
                     if (!isCanDropGrid(nRow, nCol))
@@ -659,7 +658,6 @@ namespace SODA
                     }
                     string strSubTag;
                     Tile newElemTile = getRandomTile(out strSubTag);
-                    int nKey = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
                     newElemTile.m_nRow = nRow;
                     newElemTile.m_nCol = nCol;
                     newElemTile.m_dirTag = strKey;

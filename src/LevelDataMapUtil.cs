@@ -150,8 +150,8 @@ public class LevelDataMapUtil : MonoBehaviour
 	void ParseLevelDataVersion1(ref LevelData data)
 	{
 		m_nTotalSubLevelNum = 1;
-		int version = (int)data.nVersion;
-		int levelID = (int)data.nLevelID;
+		int version = data.nVersion;
+		int levelID = data.nLevelID;
 		Transform trans = transform.FindChild("Tile Map");
 		if(trans == null)
 		{
@@ -202,8 +202,8 @@ public class LevelDataMapUtil : MonoBehaviour
 
 	void ParseLevelDataMultiLevel (ref LevelDataMultiLevel data)
 	{
-		int version = (int)data.nVersion;
-		int levelID = (int)data.nLevelID;
+		int version = data.nVersion;
+		int levelID = data.nLevelID;
 		List<SubLevelData> listSubLevelData = data.listSubLevelData;
 		int totalLevelNum = listSubLevelData.Count;
 		m_nTotalSubLevelNum = totalLevelNum;
@@ -534,18 +534,17 @@ public class LevelDataMapUtil : MonoBehaviour
 					string strName = "";
 					tile = SodaUtil.getRandomTile(out strName);
 
-					int index = (int)(tileMap.MapSize.x*y+x);
 					tile.m_nRow = y;
 					tile.m_nCol = x;
 					tile.m_dirTag = strDirTag;
 					Vector2 pos = SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(x, y));
 					tile.transform.position = pos;
-					elemLayer.Tiles[index] = tile;
+					elemLayer.Tiles[nTileIndex] = tile;
 					//判断3消
 					canMatch3 = tileMap.isCanMatch3(tile);
 					if (canMatch3) {
 						Object.DestroyObject(tile.gameObject);
-						elemLayer.Tiles[index] = null;
+						elemLayer.Tiles[nTileIndex] = null;
 					}
 				}while(canMatch3);
 			}

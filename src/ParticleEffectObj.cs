@@ -153,7 +153,7 @@ public class ParticleEffectObj : MonoBehaviour {
                 strEffectPath = "prefabs/effects/4crush_HV";
                 break;
             case enumParticleEffectType.EnumPSEffectType_FISH_PRECRUSH:
-				strEffectPath = string.Format("prefabs/effects/fish_crush");
+				strEffectPath = "prefabs/effects/fish_crush";
                 break;
             case enumParticleEffectType.EnumPSEffectType_PROP5_ENERGY:
                 strEffectPath = "prefabs/effects/5_swap";
@@ -186,133 +186,133 @@ public class ParticleEffectObj : MonoBehaviour {
                 strEffectPath = "prefabs/effects/combine_special_element";
                 break;
 			case enumParticleEffectType.EnumPSEffectType_FISHFLY:
-				strEffectPath = string.Format("prefabs/effects/bee_flying_gre");
+				strEffectPath = "prefabs/effects/bee_flying_gre";
 				if(strTag == "elem1_fish"){
-					strEffectPath = string.Format("prefabs/effects/bee_flying_gre");
+					strEffectPath = "prefabs/effects/bee_flying_gre";
 				}else if(strTag == "elem2_fish"){
-					strEffectPath = string.Format("prefabs/effects/bee_flying_blue");
+					strEffectPath = "prefabs/effects/bee_flying_blue";
 				}else if(strTag == "elem3_fish"){
-					strEffectPath = string.Format("prefabs/effects/bee_flying_yel");
+					strEffectPath = "prefabs/effects/bee_flying_yel";
 				}else if(strTag == "elem4_fish"){
-					strEffectPath = string.Format("prefabs/effects/bee_flying_orange");
+					strEffectPath = "prefabs/effects/bee_flying_orange";
 				}else if(strTag == "elem5_fish"){
-					strEffectPath = string.Format("prefabs/effects/bee_flying_pur");
+					strEffectPath = "prefabs/effects/bee_flying_pur";
 				}else if(strTag == "elem6_fish"){
-					strEffectPath = string.Format("prefabs/effects/bee_flying_red");
+					strEffectPath = "prefabs/effects/bee_flying_red";
 				}else if(strTag == "honeycomb_bee"){
-					strEffectPath = string.Format("prefabs/effects/bee_flying_honeycomb");
+					strEffectPath = "prefabs/effects/bee_flying_honeycomb";
 				}
 				else{}
 				break;
 			case enumParticleEffectType.EnumPSEffectType_FISHFLY_HV:
-				strEffectPath = string.Format("prefabs/effects/bee_flying_gre_4");
+				strEffectPath = "prefabs/effects/bee_flying_gre_4";
 				if(strTag.Contains("elem1")){
-					strEffectPath = string.Format("prefabs/effects/bee_flying_gre_4");
+					strEffectPath = "prefabs/effects/bee_flying_gre_4";
 				}else if(strTag.Contains("elem2")){
-					strEffectPath = string.Format("prefabs/effects/bee_flying_blue_4");
+					strEffectPath = "prefabs/effects/bee_flying_blue_4";
 				}else if(strTag.Contains("elem3")){
-					strEffectPath = string.Format("prefabs/effects/bee_flying_yel_4");
+					strEffectPath = "prefabs/effects/bee_flying_yel_4";
 				}else if(strTag.Contains("elem4")){
-					strEffectPath = string.Format("prefabs/effects/bee_flying_orange_4");
+					strEffectPath = "prefabs/effects/bee_flying_orange_4";
 				}else if(strTag.Contains("elem5")){
-					strEffectPath = string.Format("prefabs/effects/bee_flying_pur_4");
+					strEffectPath = "prefabs/effects/bee_flying_pur_4";
 				}else if(strTag.Contains("elem6")){
-					strEffectPath = string.Format("prefabs/effects/bee_flying_red_4");
+					strEffectPath = "prefabs/effects/bee_flying_red_4";
 				}else{}
 				break;
 			case enumParticleEffectType.EnumPSEffectType_FISHFLY_T:
-				strEffectPath = string.Format("prefabs/effects/bee_flying_gre_T");
+				strEffectPath = "prefabs/effects/bee_flying_gre_T";
 				if(strTag.Contains("elem1")){
-					strEffectPath = string.Format("prefabs/effects/bee_flying_gre_T");
+					strEffectPath = "prefabs/effects/bee_flying_gre_T";
 				}else if(strTag.Contains("elem2")){
-					strEffectPath = string.Format("prefabs/effects/bee_flying_blue_T");
+					strEffectPath = "prefabs/effects/bee_flying_blue_T";
 				}else if(strTag.Contains("elem3")){
-					strEffectPath = string.Format("prefabs/effects/bee_flying_yel_T");
+					strEffectPath = "prefabs/effects/bee_flying_yel_T";
 				}else if(strTag.Contains("elem4")){
-					strEffectPath = string.Format("prefabs/effects/bee_flying_orange_T");
+					strEffectPath = "prefabs/effects/bee_flying_orange_T";
 				}else if(strTag.Contains("elem5")){
-					strEffectPath = string.Format("prefabs/effects/bee_flying_pur_T");
+					strEffectPath = "prefabs/effects/bee_flying_pur_T";
 				}else if(strTag.Contains("elem6")){
-					strEffectPath = string.Format("prefabs/effects/bee_flying_red_T");
+					strEffectPath = "prefabs/effects/bee_flying_red_T";
 				}else{}
                 break;
             case enumParticleEffectType.EnumPSEffectType_DelElem:
-				strEffectPath = string.Format("prefabs/effects/fish_crush");
+				strEffectPath = "prefabs/effects/fish_crush";
                 if (strTag.Contains("_T"))
                 {
-					strEffectPath = string.Format("prefabs/effects/bomb_01");
+					strEffectPath = "prefabs/effects/bomb_01";
                 }
                 else if (strTag == "cookie1")
                 {
-					strEffectPath = string.Format("prefabs/effects/cookiebox_1_crush");
+					strEffectPath = "prefabs/effects/cookiebox_1_crush";
                 }
                 else if (strTag == "cookie2")
                 {
-					strEffectPath = string.Format("prefabs/effects/cookiebox_2_crush");
+					strEffectPath = "prefabs/effects/cookiebox_2_crush";
                 }
                 else if (strTag == "cookie3")
                 {
-					strEffectPath = string.Format("prefabs/effects/cookiebox_35_crush");
+					strEffectPath = "prefabs/effects/cookiebox_35_crush";
                 }
                 else if (strTag == "cookie4")
                 {
-					strEffectPath = string.Format("prefabs/effects/cookiebox_4_crush");
+					strEffectPath = "prefabs/effects/cookiebox_4_crush";
                 }
                 else if (strTag == "cookie5")
                 {
-					strEffectPath = string.Format("prefabs/effects/cookiebox_35_crush");
+					strEffectPath = "prefabs/effects/cookiebox_35_crush";
                 }
                 else if (strTag == "trans4")
                 {
-					strEffectPath = string.Format("prefabs/effects/trans4_crush");
+					strEffectPath = "prefabs/effects/trans4_crush";
                 }
                 else if (strTag.Contains("trans"))
                 {
-				strEffectPath = string.Format("prefabs/effects/trans1235_crush");
+				strEffectPath = "prefabs/effects/trans1235_crush";
                 }
                 else if (strTag.Contains("blackcoc"))
                 {
-				strEffectPath = string.Format("prefabs/effects/purplejelly_crush");
+				strEffectPath = "prefabs/effects/purplejelly_crush";
                 }
                 else if(strTag.Contains("coc"))
                 {
-				strEffectPath = string.Format("prefabs/effects/chocolatejelly_crush");
+				strEffectPath = "prefabs/effects/chocolatejelly_crush";
                 }
                 else if(strTag.Contains("ice"))
                 {
-				strEffectPath = string.Format("prefabs/effects/ice_crush");
+				strEffectPath = "prefabs/effects/ice_crush";
                 }
                 else if (strTag.Contains("netTerrain"))
                 {
-				strEffectPath = string.Format("prefabs/effects/bubblegum_crush");
+				strEffectPath = "prefabs/effects/bubblegum_crush";
                 }
                 else if(strTag.Contains("net"))
                 {
-				strEffectPath = string.Format("prefabs/effects/iron_crush");
+				strEffectPath = "prefabs/effects/iron_crush";
                 }
                 else if (strTag == "elem1")
                 {
-				strEffectPath = string.Format("prefabs/effects/gre_crush");
+				strEffectPath = "prefabs/effects/gre_crush";
                 }
                 else if (strTag == "elem2")
                 {
-				strEffectPath = string.Format("prefabs/effects/blue_crush");
+				strEffectPath = "prefabs/effects/blue_crush";
                 }
                 else if (strTag == "elem3")
                 {
-				strEffectPath = string.Format("prefabs/effects/yel_crush");
+				strEffectPath = "prefabs/effects/yel_crush";
                 }
                 else if (strTag == "elem4")
                 {
-				strEffectPath = string.Format("prefabs/effects/orange_crush");
+				strEffectPath = "prefabs/effects/orange_crush";
                 }
                 else if (strTag == "elem5")
                 {
-				strEffectPath = string.Format("prefabs/effects/pur_crush");
+				strEffectPath = "prefabs/effects/pur_crush";
                 }
                 else if (strTag == "elem6")
                 {
-				strEffectPath = string.Format("prefabs/effects/red_crush");
+				strEffectPath = "prefabs/effects/red_crush";
                 }
                 else if (strTag == "elem_5")
                 {
@@ -532,8 +532,8 @@ public class ParticleEffectObj : MonoBehaviour {
             for (int i = 1; i <= 6; i++)
             {
                 string strElem = "elem" + i;
-                string strElemAndLight = strElem;
-                GameObject objElemAndAnima = m_effectGo.transform.Find(strElemAndLight).gameObject;
+                GameObject objElemAndAnima = m_effectGo.transform.Find(strElem).gameObject;
+
                 objElemAndAnima.SetActive(false);
             }
         }

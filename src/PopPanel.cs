@@ -37,7 +37,7 @@ public class PopPanel : MonoBehaviour {
             //出栈mPopPanels
 			mPopPanels.Pop();
 			mAnimator.SetBool(mIsShowHash, false);
-			Destroy(gameObject, 0.6f);
+			Destroy(gameObject, Config.PANEL_DESTROY_DELAY);
 		}
 	}
 

@@ -434,23 +434,23 @@ public class LevelDataMapUtil : MonoBehaviour
 		for (int i = 0; i < tileMap.MapSize.x; i++) {
 			for (int k = 0; k < tileMap.MapSize.y; k++) {
 				int nIndex = (int)(tileMap.MapSize.x*k+i);
-				Tile tile2 = elemLayer.Tiles[nIndex];
-				if (tile2 != null) {
-					tile2.m_nRow = k;
-					tile2.m_nCol = i;
-					string strName = tile2.gameObject.tag;
+				Tile elemTile = elemLayer.Tiles[nIndex];
+				if (elemTile != null) {
+					elemTile.m_nRow = k;
+					elemTile.m_nCol = i;
+					string strName = elemTile.gameObject.tag;
 					if (strName.Contains("_fish")) {
-						tile2.m_enumPropType = enumPROPTYPE.PropType_FISH;
+						elemTile.m_enumPropType = enumPROPTYPE.PropType_FISH;
 					}else if (strName.Contains("_4V")) {
-						tile2.m_enumPropType = enumPROPTYPE.PropType_4V;
+						elemTile.m_enumPropType = enumPROPTYPE.PropType_4V;
 					}else if (strName.Contains("_4H")) {
-						tile2.m_enumPropType = enumPROPTYPE.PropType_4H;
+						elemTile.m_enumPropType = enumPROPTYPE.PropType_4H;
 					}else if (strName.Contains("_T")) {
-						tile2.m_enumPropType = enumPROPTYPE.PropType_T;
+						elemTile.m_enumPropType = enumPROPTYPE.PropType_T;
 					}else if (strName.Contains("_5")) {
-						tile2.m_enumPropType = enumPROPTYPE.PropType_5;
+						elemTile.m_enumPropType = enumPROPTYPE.PropType_5;
 					}else {
-						tile2.m_enumPropType = enumPROPTYPE.PropType_NULL;
+						elemTile.m_enumPropType = enumPROPTYPE.PropType_NULL;
 					}
 				}
 				Tile dir = dirLayer.Tiles[nIndex];

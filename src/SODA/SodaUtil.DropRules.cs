@@ -1050,13 +1050,13 @@ namespace SODA
                         continue;
                     }
 
-                    Tile to = transLayer.Tiles[nKeyArray[k]];
-                    if (null != to)
+                    Tile trans = transLayer.Tiles[nKeyArray[k]];
+                    if (null != trans)
                     {
                         bFlag = handleNetTile(nKeyArray[k]);
                         if (!bFlag)
                         {
-                            to.m_bIsNeedRemove = true;
+                            trans.m_bIsNeedRemove = true;
                         }
                     }
                 }
